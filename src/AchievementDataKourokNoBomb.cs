@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Data for the Kourok no bomb achievement; it has no fields.
+/// </summary>
+public class AchievementDataKourokNoBomb : AchievementData { }

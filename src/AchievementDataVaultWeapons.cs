@@ -1,0 +1,7 @@
+using UnityEngine;
+
+//Note: can't be a generic because the serialized value needs attributes
+public class AchievementDataVaultWeapons : AchievementData
+{
+
+}
