@@ -392,7 +392,7 @@ public class Attacks
         return m_attackId;
     }
 
-    public int GetNextAttackId(bool alreadyAttacking, bool forceComboEnd)
+    public int GetNextAttackId(bool alreadyAttacking, bool forceComboEnd = false)
     {
         int attackId = m_attackId;
         // A pending override takes precedence over every ordering type. It is not cleared here.
@@ -445,7 +445,7 @@ public class Attacks
         return null;
     }
 
-    public AttackData GetNextAttackData(bool alreadyAttacking, bool forceComboEnd)
+    public AttackData GetNextAttackData(bool alreadyAttacking, bool forceComboEnd = false)
     {
         int attackId = GetNextAttackId(alreadyAttacking, forceComboEnd);
         if (m_data.m_attacks.IsIndexValid(attackId))
@@ -489,7 +489,7 @@ public class Attacks
         EndAttackCleanup();
     }
 
-    public bool CanAttack(bool special)
+    public bool CanAttack(bool special = false)
     {
         // The special may start during a cooldown, but not while the special is already the
         // current attack. Any other attack needs the cooldown to have run out.

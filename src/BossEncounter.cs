@@ -760,7 +760,7 @@ public class BossEncounter
     private IEnumerator CoroutineSpawnHeroWinEffect()
     {
         // The delay and the effect come from the spawned boss instance, not from the prefab.
-        yield return Singleton<SystemLevel>.Get.WaitForTime(m_boss.GetHeroWinEffectDelay());
+        yield return Wait.WaitForTime(Singleton<SystemLevel>.Get, m_boss.GetHeroWinEffectDelay());
 
         if (m_boss.GetHeroWinEffect() != null && m_bossRoom != null)
         {
@@ -771,7 +771,7 @@ public class BossEncounter
 
     private IEnumerator CoroutineSpawnBossWinEffect()
     {
-        yield return Singleton<SystemLevel>.Get.WaitForTime(m_boss.GetBossWinEffectDelay());
+        yield return Wait.WaitForTime(Singleton<SystemLevel>.Get, m_boss.GetBossWinEffectDelay());
 
         if (m_boss.GetBossWinEffect() != null && m_bossRoom != null)
         {

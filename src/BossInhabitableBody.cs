@@ -48,7 +48,7 @@ public class BossInhabitableBody : Boss, IAttacksOwner
     private float           m_knockbackTime                 = 0.3f;
 
     [SerializeField]
-    private Attacks.eAttackOrderType m_attackOrderType         = Attacks.eAttackOrderType.Chain;
+    private Attacks.eAttackOrderType m_attackOrderType         = Attacks.eAttackOrderType.Combo;
     [SerializeField]
     private float                    m_comboResetTime          = 1.5f;
 

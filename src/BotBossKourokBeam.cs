@@ -48,7 +48,7 @@ public class BotBossKourokBeam : BotTrap
 
 	protected override void UpdateTarget()
 	{
-		if(Singleton<SystemBot>.Get.GetDifficulty() == eBotDifficulty.Easy)
+		if(Singleton<SystemBot>.Get.GetDifficulty() == SystemBot.eDifficulty.Easy)
 		{
 			base.UpdateTarget();
 			return;

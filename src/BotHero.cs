@@ -1256,7 +1256,7 @@ public class BotHero : Bot
             // Unlocked locks are skipped. Only the first locked one is handled each frame.
             if (prop.GetLocked() == true)
             {
-                if (prop.GetBotAction() == PropDoorLock.eBotAction.Hit)
+                if (prop.GetBotAction() == PropDoorLock.eBotAction.Attack)
                 {
                     if (UpdateSmashSmashable(prop.gameObject) == true)
                     {

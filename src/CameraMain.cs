@@ -81,7 +81,7 @@ public class CameraMain : MonoBehaviour
 		return m_posForDepthHandler;
 	}
 
-	public void SetTarget(Rect rect, Vector2 worldOffset, bool snap)
+	public void SetTarget(Rect rect, Vector2 worldOffset, bool snap = false)
 	{
 		// Adjust target so that the hero is moved down the screen, to allow for the UI
 		float safezone = SystemMenu.GetSafeZoneRatio();

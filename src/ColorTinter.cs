@@ -3,7 +3,7 @@ using UnityEngine;
 public class ColorTinter : ColorTinterBase
 {
     //VARIABLES
-    [SerializeField] eColour m_tint = eColour.NULL;
+    [SerializeField] eColour m_tint = eColour.None;
     [SerializeField] float m_tintAmountOverride = -1f;
     [SerializeField] Color m_tintManual = ColorTinterBase.COLOR_NOALPHA;
     

@@ -240,6 +240,7 @@ public class Constants : Singleton<Constants> {
 	// Directions
 	static public readonly Vector3 SCALE_FLIPPED = new Vector3(-1.0f, 1.0f, 1.0f);
 	static public readonly Vector2 TOP_WALL_OFFSET = new Vector2(0.0f, 14.0f);
+	public const float EFFECT_DEPTH_LOW = -10.0f;	// Effect z, 10 units toward the camera as Attacks spawns effects
 
 	// Masks
 	static public readonly int COL_MASK_WALLS = ( 1 << 9 | 1 << 24 );

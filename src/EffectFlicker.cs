@@ -122,7 +122,7 @@ public class EffectFlicker : MonoBehaviour
 		transform.localScale = Vector3.one * cameraScale;
 	}
 
-	public void Reposition(bool smooth)
+	public void Reposition(bool smooth = false)
 	{
 		GameObject heroObject = SystemLevel.GetHeroObject();
 

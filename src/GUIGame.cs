@@ -22,10 +22,10 @@ public class GUIGame : MonoBehaviour
     private GameObject m_prefabGUIChallengeEnd;
 
     /// <summary>
-    /// Indexed by player id, one entry per slot up to kPlayersMax. It is filled in Start, so calls
+    /// Indexed by player id, one entry per slot up to MAX_PLAYERS. It is filled in Start, so calls
     /// made before Start see null entries.
     /// </summary>
-    private GUIPlayer[] m_players = new GUIPlayer[Constants.kPlayersMax]; 
+    private GUIPlayer[] m_players = new GUIPlayer[Constants.MAX_PLAYERS]; 
 	/// <summary>
 	/// -1 forces the first Update to lay out players, because no real count equals it.
 	/// </summary>
@@ -94,7 +94,7 @@ public class GUIGame : MonoBehaviour
 	{
         if (m_prefabGUIPlayer != null)
         {
-            for (int i = 0; i < Constants.kPlayersMax; i++)
+            for (int i = 0; i < Constants.MAX_PLAYERS; i++)
             {
                 // Slots are spawned for every possible player, including inactive ones, so a
                 // player joining later only needs to be activated.
@@ -132,7 +132,7 @@ public class GUIGame : MonoBehaviour
 
         if(m_guiHeroStats.IsShown() == false)
         {
-            for (int i = 0; i < Constants.kPlayersMax; i++)
+            for (int i = 0; i < Constants.MAX_PLAYERS; i++)
             {
                 PlayerData p = SystemPlayers.GetPlayer(i);
                 // Only the first m_numActivePlayers active slots get a position. This lets

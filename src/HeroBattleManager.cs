@@ -294,7 +294,7 @@ public class HeroBattleManager
 
 			// The quadrant is passed on so that the spawn area, the flip and the clockwise
 			// portrait order all match the same quadrant.
-			SetupHeroPose( poseObj, activePlayers[activePlayerIndex], (eQuadrant)quadrantIterator );
+			SetupHeroPose( poseObj, activePlayers[activePlayerIndex], (eQuadrant)(int)quadrantIterator );
 			quadrantIterator.Next();
 
 			if( CallbackOnHeroBattleStart != null )

@@ -85,7 +85,7 @@ public class MenuButton : MonoBehaviour
         m_visible = visible;
     }
 
-    public virtual void OnSelect(bool instant)
+    public virtual void OnSelect(bool instant = false)
     {
 		m_selected = true;
 

@@ -92,7 +92,7 @@ public class MenuButtonEvolveMonster : MenuButtonEvolve {
 			m_canAfford = false;
 
 			foreach (Player current in playerMonster.GetEvolveTo()) {
-				int cost = current.GetEvolveCost(m_playerData.GameData, playerMonster.gameObject);
+				float cost = current.GetEvolveCost(m_playerData.GameData, playerMonster.gameObject);
 
 				// One evolution that is affordable and unlocked is enough to show the icon, so the
 				// loop stops at the first.

@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class MenuDebug : MonoBehaviour 
 {
-	public GameObject CreateInstance(int playerId)
+	public GameObject CreateInstance(int playerId = -1)
 	{
 		GameObject newGo = (GameObject)GameObject.Instantiate(gameObject);
 		newGo.GetComponent<MenuDebug>().Initialise(playerId);

@@ -43,7 +43,7 @@ public class MenuFlashEffect : MonoBehaviour
 	}
 	
 	// flash timer based on unscaled time
-	public void Flash(Color col, float scale, float time)
+	public void Flash(Color col, float scale = 1f, float time = 0.15f)
 	{
 		// StartCoroutine cannot run on a disabled or inactive object, so the request is ignored.
 		if( this.enabled && this.gameObject.activeInHierarchy )
@@ -125,7 +125,7 @@ public class MenuFlashEffect : MonoBehaviour
 	}
 	
 	
-	public void StartFlash(Color col, float scale)
+	public void StartFlash(Color col, float scale = 1f)
 	{
 		// Guard against a second call, which would record the flash colour as the "old" state and
 		// leave it on after EndFlash.

@@ -696,7 +696,7 @@ public class MenuJoinPlayer : MonoBehaviour
 	
 	void OnPlayerPlatformSignedIn(SystemUsers.PlatformSignInResult result, string userId)
 	{
-		if( result == SystemUsers.PlatformSignInResult.Success || result == SystemUsers.PlatformSignInResult.SuccessUnchanged )
+		if( result == SystemUsers.PlatformSignInResult.SuccessChanged || result == SystemUsers.PlatformSignInResult.SuccessUnchanged )
 		{
 			JoinOrLoad();
 		}

@@ -237,7 +237,7 @@ public class MenuMain : MonoBehaviour
 	
 	private void OnPrimaryUserSignedIn( SystemUsers.PlatformSignInResult result, string userId )
 	{
-		if ( result == SystemUsers.PlatformSignInResult.Success || result == SystemUsers.PlatformSignInResult.SuccessUnchanged )
+		if ( result == SystemUsers.PlatformSignInResult.SuccessChanged || result == SystemUsers.PlatformSignInResult.SuccessUnchanged )
 		{
 			StartCoroutine( CoroutineLoadGamePrimaryUser() );
 		}
@@ -249,7 +249,7 @@ public class MenuMain : MonoBehaviour
 
 	private void OnPrimaryUserChanged( SystemUsers.PlatformSignInResult result, string userId )
 	{
-		if ( result == SystemUsers.PlatformSignInResult.Success )
+		if ( result == SystemUsers.PlatformSignInResult.SuccessChanged )
 		{
             SceneManager.LoadScene( "SceneMenuMain" );
         }
@@ -263,7 +263,7 @@ public class MenuMain : MonoBehaviour
 
 		// Only a user that has not been loaded goes through TitleLoad; a loaded user skips
 		// straight to the next step.
-		if ( primaryUser.GetState() == SystemUsers.eUserStates.NotLoaded )
+		if ( primaryUser.GetState() == UserData.State.NotLoaded )
 		{
             m_states.SetStateIfFound( "TitleLoad" );
 
@@ -341,7 +341,7 @@ public class MenuMain : MonoBehaviour
 			user.SetPrimaryUser( true );
 		}
 	
-		if ( user.GetState() == SystemUsers.eUserStates.NotLoaded )
+		if ( user.GetState() == UserData.State.NotLoaded )
 			yield return Singleton<SystemSave>.Get.Load( user );
 		
 		MsgStart();

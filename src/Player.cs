@@ -34,7 +34,7 @@ public class Player : MonoBehaviour, IAttacksOwner, IPickupCollector
     [SerializeField] private bool m_delayGhostSpawnOnDeath = false;
 
     [SerializeField, Header("Attacks")] private Vector2 m_attackSpawnNode = Vector2.right;
-    [SerializeField] private Attacks.eAttackOrderType m_attackOrderType = Attacks.eAttackOrderType.Sequential;
+    [SerializeField] private Attacks.eAttackOrderType m_attackOrderType = Attacks.eAttackOrderType.InOrder;
     [SerializeField] private float m_comboResetTime = 10.0f;
     [SerializeField] private bool m_showDirectionIndicator = false;
     [SerializeField] private List<AttackData> m_attacks = new List<AttackData>(1);
@@ -916,7 +916,7 @@ public class Player : MonoBehaviour, IAttacksOwner, IPickupCollector
         }
     }
 
-    public void StartCutscene(bool playIdleAnim, bool collisionOff = false)
+    public void StartCutscene(bool playIdleAnim = false, bool collisionOff = false)
     {
         if (playIdleAnim || GetState() == ePlayerState.Run)
         {
@@ -1875,7 +1875,7 @@ public class Player : MonoBehaviour, IAttacksOwner, IPickupCollector
     /// Inside a prop, effects spawn at the character's origin. Otherwise the node follows the grab
     /// offset, so effects line up with the drawn sprite.
     /// </summary>
-    public Vector2 GetAttackSpawnNode(int forEffectId)
+    public Vector2 GetAttackSpawnNode(int forEffectId = -1)
     {
         if (m_state == ePlayerState.InProp)
         {
@@ -2013,7 +2013,7 @@ public class Player : MonoBehaviour, IAttacksOwner, IPickupCollector
         {
             if (m_playerData != null)
             {
-                PlayerModifier.eType type = m_isHero ? PlayerModifier.eType.HeroLowHealthRatio : PlayerModifier.eType.MonsterLowHealthRatio;
+                PlayerModifier.eType type = m_isHero ? PlayerModifier.eType.HeroBleedRatio : PlayerModifier.eType.MonsterBleedRatio;
                 return (m_health.GetHealthRatio() <= m_playerData.GameData.Modify(type, Constants.Get.m_bleedingHealthRatio));
             }
             else
@@ -2278,13 +2278,13 @@ public class Player : MonoBehaviour, IAttacksOwner, IPickupCollector
                 if (GetSpecialReady() == true && m_statusManager.GetPreventAttack() == false)
                 {
                     // The charge resets before the special fires, and powerups get OnSpecial even
-                    // when the attack itself is replaced by the global override effect.
+                    // when the attack itself is replaced by the debug override effect.
                     m_specialCharge = 0.0f;
                     result = true;
                     m_playerData.GameData.MessagePowerups("OnSpecial");
                     if (HasSpecialAttack() == true)
                     {
-                        if(Constants.Get.m_specialAttackOverride == null)
+                        if(Singleton<SystemDebug>.Get.m_specialAttackOverride == null)
                         {
                             QueueState(ePlayerState.AttackSpecial);
                         }
@@ -2302,7 +2302,7 @@ public class Player : MonoBehaviour, IAttacksOwner, IPickupCollector
                             // An override with its own DepthHandler is placed at the low effect
                             // depth outright. Otherwise that depth is added as an offset to the
                             // character's own z.
-                            if (Constants.Get.m_specialAttackOverride.GetComponent<DepthHandler>() == null)
+                            if (Singleton<SystemDebug>.Get.m_specialAttackOverride.GetComponent<DepthHandler>() == null)
                             {
                                 offset.z += Constants.EFFECT_DEPTH_LOW;
                             }
@@ -2313,7 +2313,7 @@ public class Player : MonoBehaviour, IAttacksOwner, IPickupCollector
 
                             pos += offset;
 
-                            GameObject effect = Constants.Get.m_specialAttackOverride.SpawnBegin(pos, GetFaceRotation(-1));
+                            GameObject effect = Singleton<SystemDebug>.Get.m_specialAttackOverride.SpawnBegin(pos, GetFaceRotation(-1));
 
                             //Done incase the attacks require the effects to need to know their owner...
                             effect.SendMessage(Constants.MSG_SETSPAWNER, new DamageSource(effect, GetAttackSpawner(-1), GetAttackSpawnerPlayer()), SendMessageOptions.DontRequireReceiver);

@@ -17,7 +17,7 @@ public class PlayerBotData
     BitMask m_inputUp = new BitMask(0);
     bool m_inputAfterTimeCalled;
     float m_inputAfterTimeTimer;
-    float[] m_timeSincePress = new float[(int)eInput.MAX];
+    float[] m_timeSincePress = new float[(int)eInput.Count];
     float m_goldSpentLastBossAttempt = 0;
     bool m_paused;
 
@@ -172,7 +172,7 @@ public class PlayerBotData
         m_inputDown.Clear ();
         m_inputUp.Clear ();
 
-        for (int input = 0; input < (int)eInput.MAX; ++input)
+        for (int input = 0; input < (int)eInput.Count; ++input)
         {
             if (m_input.IsSet (input))
             {

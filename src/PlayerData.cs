@@ -356,7 +356,7 @@ public class PlayerData
         m_gameData.OnHeroChange();
     }
 
-    public void OnGameObjectAssigned(GameObject obj, bool isHero, bool isAlive, bool inhabiting)
+    public void OnGameObjectAssigned(GameObject obj, bool isHero, bool isAlive, bool inhabiting = false)
     {
         m_playerObject = obj;
 
@@ -443,7 +443,7 @@ public class PlayerData
                 }
             }
 
-            GameData.Update(m_isHero, m_alive);
+            GameData.Update(m_alive, m_isHero);
 		}
 	}
 

@@ -19,7 +19,7 @@ public class PlayerGameData
 
     private int m_numPlayerMonsters = 3;
 
-    private ValueModifierStack[] m_modifiers = new ValueModifierStack[(int)PlayerModifier.eType.MAX];
+    private ValueModifierStack[] m_modifiers = new ValueModifierStack[(int)PlayerModifier.eType.Count];
 
     private List<Powerup> m_powerupPrefabs = new List<Powerup>();
     private List<Powerup> m_powerups = new List<Powerup>();
@@ -50,7 +50,7 @@ public class PlayerGameData
         m_numPlayerMonsters = numplayerMonsters;
 
         m_monsterData = new PlayerMonsterData[m_numPlayerMonsters];
-        for (int i = 0; i < (int)PlayerModifier.eType.MAX; i++)
+        for (int i = 0; i < (int)PlayerModifier.eType.Count; i++)
         {
             m_modifiers[i] = new ValueModifierStack();
         }
@@ -60,7 +60,7 @@ public class PlayerGameData
         // The game starts at level 1, and each hero stat starts at its configured starting value.
         m_statsGame.IncrementStat(PlayerStats.eStat.Level, 1);
 
-        for(int iStat=0; iStat<(int)eHeroStatTypes.NumStats; ++iStat) 
+        for(int iStat=0; iStat<(int)eHeroStatTypes.Count; ++iStat) 
         {
             var stat = Constants.Get.m_heroStats[iStat];
             m_statsGame.IncrementStat(stat.m_playerStat, stat.m_starting);
@@ -77,7 +77,7 @@ public class PlayerGameData
         // stats
         if (isAlive)
         {
-            var stat = isHero ? PlayerStats.eStat.TimeAsHero : PlayerStats.eStat.TimeAsMonster;
+            var stat = isHero ? PlayerStats.eStat.TimeHero : PlayerStats.eStat.TimeMonster;
             IncrementLifeStat(stat, Time.deltaTime);
         }
         IncrementLifeStat(PlayerStats.eStat.TimeTotal, Time.deltaTime);
@@ -807,7 +807,7 @@ public class PlayerGameData
         return m_modifiers[(int)modifier];
     }
 
-    public float Modify(PlayerModifier.eType modifier, float baseValue)
+    public float Modify(PlayerModifier.eType modifier, float baseValue = 1.0f)
     {
         return m_modifiers[(int)modifier].Modify(baseValue);
     }

@@ -89,7 +89,7 @@ public class PlayerStatusManager
         return m_unityRunAnim;
     }
 
-    public void Initialise(GameObject gameObject, PlayerData playerData, Attacks playerAttacks, PlayerMovement moveComponent, Health healthComponent, Action actionOnAnimSetChanged)
+    public void Initialise(GameObject gameObject, PlayerData playerData, Attacks playerAttacks, PlayerMovement moveComponent, Health healthComponent, Action actionOnAnimSetChanged = null)
     {
         m_gameObject = gameObject;
         m_player = gameObject.GetComponent<Player>();

@@ -68,12 +68,12 @@ public class Prop : MonoBehaviour
     // gets the mid point used to sort the closet person to this object
     // Open doors can return the centre of two exits for one player to blocking the "closest" test of a second player
     public virtual Vector2          GetActionCenterPoint()          { return transform.position; }
-    public virtual bool             GetCanAction(PlayerData actioner, bool altButton)               { return true; }
-    public virtual bool             OnPlayerCanAction(PlayerData actioner, bool altButton)          { return true; }
+    public virtual bool             GetCanAction(PlayerData actioner, bool altButton = false)               { return true; }
+    public virtual bool             OnPlayerCanAction(PlayerData actioner, bool altButton = false)          { return true; }
     /// <summary>
     /// Called when a player uses the prop. Subclasses override it.
     /// </summary>
-    public virtual bool		        OnAction(Player actioner, bool altButton)       { return true; }
+    public virtual bool		        OnAction(Player actioner, bool altButton = false)       { return true; }
     public virtual string           GetActionText()                               { return string.Empty; }
 
 	public virtual bool				GetPlayScaleBounceOnAction() 

@@ -107,7 +107,7 @@ public class PropActionable : Prop
         return m_actionText;
     }
 
-    public override bool GetCanAction(PlayerData actioner, bool altButton)
+    public override bool GetCanAction(PlayerData actioner, bool altButton = false)
     {
         if (altButton)
         {

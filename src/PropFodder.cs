@@ -66,7 +66,7 @@ public class PropFodder : Prop
         return false;
     }
 
-    public override bool GetCanAction(PlayerData actioner, bool altButton)
+    public override bool GetCanAction(PlayerData actioner, bool altButton = false)
     {
         if (altButton)
         {

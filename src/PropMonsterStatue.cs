@@ -23,7 +23,7 @@ public class PropMonsterStatue : Prop {
 	/// Only a player who is not alive, using the main button, in the current room, on an unused and
 	/// active statue can use it.
 	/// </summary>
-	public override bool GetCanAction( PlayerData actioner, bool altButton ) {
+	public override bool GetCanAction( PlayerData actioner, bool altButton = false ) {
 		if ( m_used ) {
 			return false;
 		}

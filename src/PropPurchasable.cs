@@ -244,7 +244,7 @@ public class PropPurchasable : Prop
 	public bool GetAlreadyOwned() {
 		var player = SystemLevel.GetHeroPlayerData();
 		// Only unique artifacts count as owned; more of a stackable artifact can always be bought.
-		return player != null && m_purchasableType == ePurchasableType.Artifact && m_powerup.GetStackType() == PowerupStackType.Unique && player.GameData.HasPowerup( m_powerup );
+		return player != null && m_purchasableType == ePurchasableType.Artifact && m_powerup.GetStackType() == Powerup.eStackType.NoStack && player.GameData.HasPowerup( m_powerup );
 	}
 
 	public bool GetForbidden( Deity deity ) {

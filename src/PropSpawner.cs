@@ -43,7 +43,7 @@ public class PropSpawner : Prop {
 	/// Only a dead player in the current room may use an unused spawner that is not already
 	/// mid-spawn.
 	/// </summary>
-	public override bool GetCanAction(PlayerData actioner, bool altButton) {
+	public override bool GetCanAction(PlayerData actioner, bool altButton = false) {
 		if (m_spawning) { return false; }
 		if (altButton) { return false; }
 		if (!gameObject.activeInHierarchy) { return false; }

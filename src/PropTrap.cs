@@ -247,7 +247,7 @@ public class PropTrap : Prop, IAttacksOwner
     /// <summary>
     /// Only dead players may enter, and the alt button never enters.
     /// </summary>
-    public override bool GetCanAction( PlayerData actioner, bool altButton )
+    public override bool GetCanAction( PlayerData actioner, bool altButton = false )
     {
         if (altButton)
             return false;

@@ -418,7 +418,7 @@ public class Room : MonoBehaviour
 		}
 	}
 
-	public Vector2 CalcRandomPointInRoom(float offsetFromWall)
+	public Vector2 CalcRandomPointInRoom(float offsetFromWall = 10f)
 	{
 		SpawnConstraints sc = gameObject.AddComponent<SpawnConstraints>();
 		sc.SetBounds(offsetFromWall);
@@ -526,7 +526,7 @@ public class Room : MonoBehaviour
 	/// room they came from. On a tree of rooms this finds the unique route; a loop between rooms
 	/// could recurse without end.
 	/// </summary>
-	public DoorData GetDoorToStairs(Room prevRoom)
+	public DoorData GetDoorToStairs(Room prevRoom = null)
 	{
 		foreach (DoorData door in m_doors)
 		{
@@ -571,7 +571,7 @@ public class Room : MonoBehaviour
 		return null;
 	}
 
-	public Room FindPowerupRoom(Room fromRoom)
+	public Room FindPowerupRoom(Room fromRoom = null)
 	{
 		foreach (DoorData door in m_doors)
 		{
@@ -592,7 +592,7 @@ public class Room : MonoBehaviour
 		return null;
 	}
 
-	public bool HasDoorToPowerupRoom(Room fromRoom)
+	public bool HasDoorToPowerupRoom(Room fromRoom = null)
 	{
 		foreach (DoorData door in m_doors)
 		{
@@ -628,7 +628,7 @@ public class Room : MonoBehaviour
 	}
 
 
-	public DoorData GetDoorToPowerupRoom(Room prevRoom)
+	public DoorData GetDoorToPowerupRoom(Room prevRoom = null)
 	{
 		foreach (DoorData door in m_doors)
 		{
@@ -686,7 +686,7 @@ public class Room : MonoBehaviour
 		return null;
 	}
 
-	public Room FindPortalRoom(Room fromRoom)
+	public Room FindPortalRoom(Room fromRoom = null)
 	{
 		foreach (DoorData door in m_doors)
 		{
@@ -707,7 +707,7 @@ public class Room : MonoBehaviour
 		return null;
 	}
 
-	public DoorData GetDoorToPortalRoom(Room prevRoom)
+	public DoorData GetDoorToPortalRoom(Room prevRoom = null)
 	{
 		foreach (DoorData door in m_doors)
 		{

@@ -78,7 +78,7 @@ public class SystemAchievements : Singleton<SystemAchievements>, ISaveable {
 		}
 
 		// Display popup if told to
-		if (SystemDebug.Enabled && Singleton<SystemDebug>.Get.m_achievementUnlockPopup != SystemDebug.eAchievementPopup.Off) {
+		if (SystemDebug.Enabled && Singleton<SystemDebug>.Get.m_achievementUnlockPopup != SystemDebug.eAchievementPopup.Disabled) {
 			if (Singleton<SystemDebug>.Get.m_achievementUnlockPopup == SystemDebug.eAchievementPopup.FirstTimeOnly) {
 				if (!wasAlreadyUnlocked) {
 					Singleton<SystemMenu>.Get.ShowPrompt("Achievement Unlocked", achievement.m_displayName + ": " + achievement.m_description + "\n\n(" + achievement.m_name + ")", "Ok", null, null, null);

@@ -140,7 +140,7 @@ public class SystemInput : Singleton<SystemInput>, ISaveable
 
     public static bool IsController(eController controllerType)
     {
-        return (controllerType >= eController.InControl1 && controllerType <= eController.InControl4);
+        return (controllerType >= eController.Controller1 && controllerType <= eController.Controller4);
     }
 	
 	public static bool GetMouseOver(Rect rect, int playerId)
@@ -1734,7 +1734,7 @@ public class SystemInput : Singleton<SystemInput>, ISaveable
     protected static int ToInControlDeviceId(eController id)
     {
         // For gamepads the eController value is itself the device index.
-        if (id < eController.InControl1 || id > eController.InControl4)
+        if (id < eController.Controller1 || id > eController.Controller4)
         {
             return INPUT_INVALID;
         }
@@ -1752,7 +1752,7 @@ public class SystemInput : Singleton<SystemInput>, ISaveable
 	
 	protected static int ToDeviceId(eController controllerType)
 	{
-		if (controllerType >= eController.InControl1 && controllerType <= eController.InControl4)
+		if (controllerType >= eController.Controller1 && controllerType <= eController.Controller4)
 		{
 			return (int)controllerType;
 		}

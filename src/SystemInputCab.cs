@@ -110,9 +110,9 @@ public class SystemInputCab : SystemInput
 		
 		m_sharedKeyboard = true;
 		
-		m_controllerInput = new ControllerInput[(int)eController.TotalControllers];
+		m_controllerInput = new ControllerInput[(int)eController.Count];
 		
-		for(int i = 0; i < (int)eController.TotalControllers; i++)
+		for(int i = 0; i < (int)eController.Count; i++)
 		{
 			m_controllerInput[i] = new ControllerInput();
 		}
@@ -495,7 +495,7 @@ public class SystemInputCab : SystemInput
 		
 		for (int playerid = 0; playerid < 4; ++playerid)
 		{
-			for (int input = 0; input < (int)eInput.TotalInputs; ++input)
+			for (int input = 0; input < (int)eInput.Count; ++input)
 			{			
 				InputBindingCab bind = m_cabBinding[playerid].m_binding[input];
 				
@@ -606,7 +606,7 @@ public class SystemInputCab : SystemInput
 		{
 			PlayerBindingCab bind = m_cabBinding[playerid];
 			
-			for (int i = 0; i < (int)eInput.TotalInputs; ++i)
+			for (int i = 0; i < (int)eInput.Count; ++i)
 			{
 				// Keys take the form "input.cab.<player>.<input>" followed by "c" or "i". Changing
 				// them or the eInput order breaks saved bindings.
@@ -636,11 +636,11 @@ public class SystemInputCab : SystemInput
 
 	private class PlayerBindingCab
 	{
-		public InputBindingCab[] m_binding = new InputBindingCab[(int)eInput.TotalInputs];
+		public InputBindingCab[] m_binding = new InputBindingCab[(int)eInput.Count];
 		
 		public PlayerBindingCab()
 		{
-			for (int i = 0; i < (int)eInput.TotalInputs; ++i)
+			for (int i = 0; i < (int)eInput.Count; ++i)
 			{
 				m_binding[i] = new InputBindingCab();
 			}

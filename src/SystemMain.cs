@@ -191,11 +191,11 @@ public class SystemMain : Singleton<SystemMain>, ISaveable
 
     public static void ResetNewGame()
     {
-        // The tutorial match uses Easy bots once the tutorial is done and Standard bots before
+        // The tutorial match uses Easy bots once the tutorial is done and Normal bots before
         // that. Other matches keep the current difficulty.
         if (SystemGame.GetIsTutorialMatch())
         {
-            Singleton<SystemBot>.Get.SetDifficulty(SystemTutorial.GetTutorialCompleted() ? SystemBot.eDifficulty.Easy : SystemBot.eDifficulty.Standard);
+            Singleton<SystemBot>.Get.SetDifficulty(SystemTutorial.GetTutorialCompleted() ? SystemBot.eDifficulty.Easy : SystemBot.eDifficulty.Normal);
         }
 
         Singleton<SystemGame>.Instance.Reset();
@@ -626,7 +626,7 @@ public class SystemMain : Singleton<SystemMain>, ISaveable
                 }
 
                 sb.Append("   Stats:\n");
-                for (int x = 0; x < (int)PlayerStats.eStat.NUM; ++x)
+                for (int x = 0; x < (int)PlayerStats.eStat.Count; ++x)
                 {
                     sb.AppendFormat("      {0}: {1}\n", ((PlayerStats.eStat)x).ToString(), playerData.StatsGame.GetStat((PlayerStats.eStat)x));
                 }

@@ -449,7 +449,7 @@ public class SystemMenu : Singleton<SystemMenu>, ISaveable
 		return ShowModalPopup(m_prefabMenuPause.CreateInstance(playerId, false, forceDropInHidden));
 	}
 
-	public GameObject ShowPauseIfPossible(int player, bool forceDropInHidden)
+	public GameObject ShowPauseIfPossible(int player, bool forceDropInHidden = false)
 	{
 		if (GetAttractMode() == false &&
 			SystemTime.Paused == false &&

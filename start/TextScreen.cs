@@ -1,0 +1,53 @@
+// The start: the renderer's stand-in: the active scene's name and its visible texts, top to bottom.
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class TextScreen
+{
+    struct Line
+    {
+        public float m_x;
+        public float m_y;
+        public string m_text;
+    }
+
+    public static string Render()
+    {
+        List<Line> lines = new List<Line>();
+        foreach (TextMesh mesh in Object.FindObjectsOfType<TextMesh>())
+        {
+            Add(lines, mesh, mesh.text);
+        }
+        foreach (exSpriteFont font in Object.FindObjectsOfType<exSpriteFont>())
+        {
+            Add(lines, font, font.text);
+        }
+        // Top to bottom, then left to right.
+        lines.Sort((a, b) => a.m_y != b.m_y ? b.m_y.CompareTo(a.m_y) : a.m_x.CompareTo(b.m_x));
+
+        StringBuilder sb = new StringBuilder();
+        sb.Append("-- screen ").Append(SceneManager.GetActiveScene().name).Append(" (frame ").Append(Time.frameCount).Append(") --\n");
+        foreach (Line line in lines)
+        {
+            sb.Append("  ").Append(line.m_text.Replace("\n", " / ")).Append('\n');
+        }
+        return sb.ToString();
+    }
+
+    static void Add(List<Line> lines, Component text, string value)
+    {
+        if (string.IsNullOrEmpty(value) || !text.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        Renderer renderer = text.GetComponent<Renderer>();
+        if (renderer != null && !renderer.enabled)
+        {
+            return;
+        }
+        Vector3 position = text.transform.position;
+        lines.Add(new Line { m_x = position.x, m_y = position.y, m_text = value });
+    }
+}
