@@ -21,7 +21,7 @@ public static class SceneSplash
         SystemMain systemMain = Build.Add<SystemMain>(main);
         Build.Set(systemMain, "m_gameSceneNames", new string[] { "SceneGame" });
         Build.Set(systemMain, "m_noMusicSceneNames", new string[] { NAME });
-        Build.Set(systemMain, "m_systemGame", Build.Add<SystemLevel>(Build.Prefab("SystemLevel")));
+        Build.Set(systemMain, "m_systemGame", MatchContent.SystemLevelPrefab());
         Build.Set(systemMain, "m_prefabSystemInput", Build.Add<SystemInput>(Build.Prefab("SystemInput")));
         Build.Set(systemMain, "m_prefabSystemInputCab", Build.Add<SystemInputCab>(Build.Prefab("SystemInputCab")));
         Build.Set(systemMain, "m_systems", Systems());
@@ -81,6 +81,7 @@ public static class SceneSplash
         constants.m_materialHeroPaletteClip = new Material();
         constants.m_materialPaletteClip = new Material();
         constants.m_materialTintedClip = new Material();
+        MatchContent.FillConstants(constants);
         return constants;
     }
 
