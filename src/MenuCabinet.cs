@@ -112,9 +112,8 @@ public class MenuCabinet : MonoBehaviour
 
 	private void OnKeysSelected( int i )
 	{
-		// The index is cast straight to eController, so the Keys rows map to the first four
-		// controller values.
-		m_menuInputBind.StartBinding( (eController)i, ActionOnBindingComplete );
+		// The Keys rows bind the cabinet's player slots 1 to 4.
+		m_menuInputBind.StartBinding( i, ActionOnBindingComplete );
 		m_state.QueueState( "Bind" );
 	}
 

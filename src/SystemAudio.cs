@@ -7,6 +7,7 @@ using UnityEngine;
 /// voice's fade, the volume of its type and that type's multiplier. Fades run on real time, so pause
 /// and slow motion do not stretch them. At most MAX_VOICES sounds play at once: when all are busy, a
 /// new sound takes the place of the least important one that is no more important than itself.
+/// The sound and music volumes are kept in the PlayerPrefs across runs.
 /// </summary>
 public class SystemAudio : SingletonAuto<SystemAudio>
 {
@@ -31,6 +32,7 @@ public class SystemAudio : SingletonAuto<SystemAudio>
     private Voice m_music = null;
     private float[] m_volumes = new float[] { 1f, 1f };
     private float[] m_volumeMultipliers = new float[] { 1f, 1f };
+    private static readonly string[] PLAYERPREFS_VOLUMES = { "VolumeSound", "VolumeMusic" };
 
     // Interface
     public static AudioSource Play(AudioCue cue)
@@ -194,6 +196,7 @@ public class SystemAudio : SingletonAuto<SystemAudio>
     public static void SetVolume(AudioCue.eAudioType type, float volume)
     {
         Get.m_volumes[(int)type] = volume;
+        PlayerPrefs.SetFloat(PLAYERPREFS_VOLUMES[(int)type], volume);
         m_instance.ApplyVolumes();
     }
 
@@ -209,6 +212,14 @@ public class SystemAudio : SingletonAuto<SystemAudio>
     }
 
     // Unity
+    private void Awake()
+    {
+        for (int i = 0; i < m_volumes.Length; ++i)
+        {
+            m_volumes[i] = PlayerPrefs.GetFloat(PLAYERPREFS_VOLUMES[i], 1f);
+        }
+    }
+
     private void Update()
     {
         float deltaTime = Time.unscaledDeltaTime;

@@ -1636,7 +1636,7 @@ public class SystemInput : Singleton<SystemInput>, ISaveable
             // intervals that shrink by 0.9 each time, down to 0.1s. That gives 0.2s, 0.18s, 0.162s
             // and so on. Between repeats the pressed bits are cleared.
             input.m_changeTimer -= Time.deltaTime;
-            if (input.m_changeTimer < 0.0f)
+            if (input.m_changeTimer <= 0.0f)
             {
                 input.m_changeTimer = input.m_changeTime;
                 input.m_changeTime *= DIRECTION_BUTTON_CHANGE_TIME_MULT;

@@ -241,7 +241,8 @@ public class SystemPlayers : Singleton<SystemPlayers>, ISaveable
 
     /// <summary>
     /// Puts controller in the first free slot, or returns the slot that already has it; -1 when
-    /// every slot is taken.
+    /// every slot is taken. In cabinet mode each station has its fixed slot: SystemInputCab reads
+    /// slot i from station i, which joins as Controller1 + i.
     /// </summary>
     public int AssignPlayer(eController controller)
     {
@@ -251,7 +252,7 @@ public class SystemPlayers : Singleton<SystemPlayers>, ISaveable
             return current.Id;
         }
 
-        PlayerData free = GetPlayerList().Find(player => !player.IsActive);
+        PlayerData free = GetPlayerList().Find(player => !player.IsActive && (!SystemInput.GetCabinetMode() || player.Id == (int)controller));
         if (free == null)
         {
             return -1;

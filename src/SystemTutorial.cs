@@ -419,6 +419,12 @@ public class SystemTutorial : Singleton<SystemTutorial>
 		// Counting up only after a sequence completes is what moves the tutorial to its next
 		// level.
 		m_tutorialLevel++;
+
+		// The second level's sequence is the tutorial's last.
+		if (sequence == m_sequenceSecondLevel)
+		{
+			OnTutorialComplete(true);
+		}
 	}
 
 	private void OnDestroy()

@@ -20,6 +20,9 @@ public static class GameStart
     {
         Engine.RegisterScene(SceneSplash.NAME, SceneSplash.Build_);
         Engine.RegisterScene(SceneMenuMain.NAME, SceneMenuMain.Build_);
+        Engine.RegisterScene(SceneMenuIntroAnimatic.NAME, SceneMenuIntroAnimatic.Build_);
+        SceneMenuEnd.Register();
+        MatchContent.RegisterScenes();
     }
 
     // Steps up to frames frames, stopping at Application.Quit; returns the frames run.

@@ -32,8 +32,9 @@ public static class Program
 
         Dictionary<int, List<KeyValuePair<KeyCode, int>>> presses = keys != null ? ReadKeys(keys) : new Dictionary<int, List<KeyValuePair<KeyCode, int>>>();
 
-        SceneManager.sceneLoaded += (scene, mode) => Engine.Out.WriteLine("== scene " + scene.name + " ==");
         GameStart.Boot(data, seed);
+        // After Boot: its engine reset clears the handlers; scene 0 loads on the first frame.
+        SceneManager.sceneLoaded += (scene, mode) => Engine.Out.WriteLine("== scene " + scene.name + " ==");
 
         // A press at frame F is handed to the engine at the end of frame F-1, so it is held from frame F.
         int frame = 0;

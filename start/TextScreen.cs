@@ -1,4 +1,4 @@
-// The start: the renderer's stand-in: the active scene's name and its visible texts, top to bottom.
+// The start: the renderer's stand-in: the active scene's name and its visible texts (in the main camera's view), top to bottom.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -47,7 +47,25 @@ public static class TextScreen
         {
             return;
         }
+        // Outside every camera's view (the main camera's, the GUI camera's) nothing is drawn.
         Vector3 position = text.transform.position;
+        Camera[] cameras = Object.FindObjectsOfType<Camera>();
+        if (cameras.Length > 0 && !System.Array.Exists(cameras, camera => InView(camera, position)))
+        {
+            return;
+        }
+        // The selected entry of a menu is drawn in its selected colour: marked here with "> ".
+        MenuTextMenuItem item = text.GetComponent<MenuTextMenuItem>();
+        if (item != null && Build.Get<bool>(item, "m_selected"))
+        {
+            value = "> " + value;
+        }
         lines.Add(new Line { m_x = position.x, m_y = position.y, m_text = value });
+    }
+
+    static bool InView(Camera camera, Vector3 position)
+    {
+        Vector3 view = camera.WorldToViewportPoint(position);
+        return camera.isActiveAndEnabled && view.x >= 0f && view.x <= 1f && view.y >= 0f && view.y <= 1f;
     }
 }

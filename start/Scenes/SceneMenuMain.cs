@@ -137,7 +137,7 @@ public static class SceneMenuMain
         Build.Set(library, "m_stringHeroChallenge", "Last score: {0}\nBest score: {1}");
         Build.Set(library, "m_stringHeroChallengeNotAttempted", "Challenge not attempted");
 
-        MenuItemLibrary categoryItem = (MenuItemLibrary)Build.ItemPrefab("MenuItemLibraryCategory", typeof(MenuItemLibrary));
+        MenuItemLibrary categoryItem = NewMarked("MenuItemLibraryCategory");
         GameObject categories = Build.Child(go, "Categories", -100, 60);
         MenuTextMenuItemData[] categoryData = new MenuTextMenuItemData[names.Length + 1];
         for (int i = 0; i < names.Length; ++i)
@@ -149,7 +149,7 @@ public static class SceneMenuMain
         Build.Set(library, "m_menuCategories", menuCategories);
 
         GameObject items = Build.Child(go, "Items", 20, 60);
-        MenuTextMenu menuItems = Build.Menu(items, go, (MenuTextMenuItem)Build.ItemPrefab("MenuItemLibraryEntry", typeof(MenuItemLibrary)), 10);
+        MenuTextMenu menuItems = Build.Menu(items, go, NewMarked("MenuItemLibraryEntry"), 10);
         Build.Set(library, "m_menuItems", menuItems);
         Build.Set(library, "m_prefabItemUndiscovered", Build.ItemPrefab("MenuItemLibraryUndiscovered", typeof(MenuItemLibrary)));
 
@@ -231,6 +231,16 @@ public static class SceneMenuMain
         return go;
     }
 
+    // A library entry with its "NEW" mark beside it.
+    static MenuItemLibrary NewMarked(string name)
+    {
+        MenuItemLibrary item = (MenuItemLibrary)Build.ItemPrefab(name, typeof(MenuItemLibrary));
+        GameObject mark = Build.Child(item.gameObject, "New", 40, 0, false);
+        Build.GuiText(mark, "NEW");
+        Build.Set(item, "m_new", mark);
+        return item;
+    }
+
     static GameObject MakeOptions(GameObject main)
     {
         GameObject go = Build.Child(main, "MenuOptions", 0, 0, false);
@@ -259,7 +269,8 @@ public static class SceneMenuMain
             HList("< SCREENSHAKE: 80 >", "MsgScreenshake"),
             Build.Item("Reduced Flicker: OFF", "MsgFlicker"),
             Build.Item("Easter Eggs: ON", "MsgEasterEggs"),
-            Build.Item("Run In Background: OFF", "MsgBackground"));
+            Build.Item("Run In Background: OFF", "MsgBackground"),
+            Build.Item("Vibration", "MsgVibration"));
         Build.Set(options, "m_prefabMenuOptions", menu);
         Build.Set(options, "m_prefabMenuKeyboard", MakeBindings("MenuKeyboards", typeof(MenuKeyboards),
             new string[] { "Back", "Reset", "- Bind -", "Keys1", "Keys2", "Keys3", "Keys4" }));
@@ -302,15 +313,9 @@ public static class SceneMenuMain
             data[i] = Build.Item(text, title ? string.Empty : "Msg" + items[i], !title);
         }
         MenuTextMenu menu = Build.Menu(list, go, s_item, 10, data);
-        GameObject binding = Build.Child(go, "Binding", 0, -20, false);
-        MenuInputBinding inputBinding = Build.Add<MenuInputBinding>(binding);
-        Build.Set(inputBinding, "m_textHold", Build.Text(Build.Child(binding, "Hold"), "Hold a key"));
-        GameObject bar = Build.Child(binding, "Bar", 0, -10);
-        GUIBar guiBar = Build.Add<GUIBar>(bar);
-        Build.Set(guiBar, "m_spriteFront", Build.Sprite(Build.Child(bar, "Front")));
-        Build.Set(inputBinding, "m_barHold", guiBar);
+        GameObject binding = MakeInputBinding(go);
         Build.Set(page, "m_menuOptions", menu);
-        Build.Set(page, "m_menuInputBind", inputBinding);
+        Build.Set(page, "m_menuInputBind", binding.GetComponent<MenuInputBinding>());
 
         MenuState s;
         s = Build.State(states, "Options");
@@ -323,6 +328,66 @@ public static class SceneMenuMain
         s.m_turnOff.Add(list);
         Build.State(states, "Back");
         return states;
+    }
+
+    // The binding widget (MenuInputBinding): the key or button to hold, and a bar that fills while it is held.
+    static GameObject MakeInputBinding(GameObject parent)
+    {
+        GameObject binding = Build.Child(parent, "Binding", 0, -20, false);
+        MenuInputBinding inputBinding = Build.Add<MenuInputBinding>(binding);
+        Build.Set(inputBinding, "m_textHold", Build.Text(Build.Child(binding, "Hold"), string.Empty));
+        GameObject bar = Build.Child(binding, "Bar", 0, -10);
+        GUIBar guiBar = Build.Add<GUIBar>(bar);
+        Build.Set(guiBar, "m_spriteFront", Build.Sprite(Build.Child(bar, "Front")));
+        Build.Set(inputBinding, "m_barHold", guiBar);
+        return binding;
+    }
+
+    // A join slot's own options (MenuJoinOptions): ready, bots, AI, controls (reset, redefine, aim) and back, and
+    // their states; Forward and Back hand over to the slot's states and return to Options for its next visit.
+    static MenuJoinOptions MakeJoinOptions(GameObject slot)
+    {
+        GameObject go = Build.Child(slot, "Options", 0, 0);
+        MenuStateMachine states = Build.Add<MenuStateMachine>(go);
+        MenuJoinOptions options = Build.Add<MenuJoinOptions>(go);
+        MenuTextMenuItem[] prefabs = { s_item, s_item, s_item, s_item };
+        MenuTextMenuItem[] prefabsHList = { s_itemHList, s_itemHList, s_itemHList, s_itemHList };
+        Build.Set(options, "m_menuItemPrefabs", prefabs);
+        Build.Set(options, "m_menuItemPrefabsHList", prefabsHList);
+        Build.Set(options, "m_menuItemPrefabsOk", prefabs);
+        GameObject menu = Build.Child(go, "Menu", 0, 0);
+        Build.Set(options, "m_menuOptions", Build.Menu(menu, go, s_item, 10,
+            Build.Item("Ready", "MsgReady"), Build.Item("Bots", "MsgBots"), Build.Item("AI", "MsgDifficulty"),
+            Build.Item("Controls", "MsgControls"), Build.Item("Back", "MsgBack")));
+        GameObject controls = Build.Child(go, "Controls", 0, 0, false);
+        Build.Set(options, "m_menuControls", Build.Menu(controls, go, s_item, 10,
+            Build.Item("Reset", "MsgControlsReset"), Build.Item("Redefine", "MsgControlsRedefine"),
+            Build.Item("Aim:Normal", "MsgAim"), Build.Item("Back", "MsgControlsBack")));
+        GameObject binding = MakeInputBinding(go);
+        Build.Set(options, "m_menuInputBinding", binding.GetComponent<MenuInputBinding>());
+
+        MenuState s;
+        s = Build.State(states, "Options");
+        s.m_turnOn.Add(menu);
+        s.m_turnOff.AddRange(new GameObject[] { controls, binding });
+        s.m_backTransitionOnInput = true;
+        s.m_backState = "Back";
+        s = Build.State(states, "Controls");
+        s.m_turnOn.Add(controls);
+        s.m_turnOff.AddRange(new GameObject[] { menu, binding });
+        s.m_backTransitionOnInput = true;
+        s.m_backState = "Options";
+        s = Build.State(states, "InputBinding");
+        s.m_turnOn.Add(binding);
+        s.m_turnOff.AddRange(new GameObject[] { menu, controls });
+        foreach (string name in new string[] { "Forward", "Back" })
+        {
+            s = Build.State(states, name);
+            s.m_actions.Add(Build.Action(slot, true, name == "Forward" ? "InputDiagram" : "NameSelect"));
+            s.m_transitionOnTime = 0.01f;
+            s.m_nextState = "Options";
+        }
+        return options;
     }
 
     static GameObject MakeCredits(GameObject main)
@@ -342,7 +407,8 @@ public static class SceneMenuMain
         Build.Set(credits, "m_prevMenu", main);
         Build.Set(credits, "m_scrollSpeed", 30f);
         Build.Set(credits, "m_scrollSpeedFast", 90f);
-        Build.Set(credits, "m_finalHeight", 90f + 12 * lines.Length + 10);
+        // They stop with the last line at the middle of the screen.
+        Build.Set(credits, "m_finalHeight", 12f * (lines.Length - 1));
         Build.Set(credits, "m_endWaitTime", 2f);
         return go;
     }
@@ -420,6 +486,7 @@ public static class SceneMenuMain
         OverlayText overlay = Build.Add<OverlayText>(textName);
         Build.SpriteFont(textName, string.Empty);
         Build.Add<MenuSpawnEffect>(textName);
+        Build.Add<Animation>(textName).clip = Build.AnimClip("NameChar");
         GameObject overlayFront = Build.Child(textName, "Overlay");
         Build.Set(overlay, "m_overlay", Build.SpriteFont(overlayFront, string.Empty));
         Build.Set(overlay, "m_colours", new OverlayText.OverlayColours[] { new OverlayText.OverlayColours() });
@@ -431,10 +498,17 @@ public static class SceneMenuMain
         GameObject deityPortrait = Build.Child(deity, "Portrait", 0, 10);
         Build.Sprite(deityPortrait);
         Build.Set(deitySelect, "m_portrait", Build.Add<exSpriteAnimation>(deityPortrait));
+        Build.Add<Glitch>(deityPortrait).enabled = false;
         Build.Set(deitySelect, "m_name", Build.Text(Build.Child(deity, "Name", 0, -10), string.Empty));
         Build.Set(deitySelect, "m_text", Build.GuiText(Build.Child(deity, "Text", 0, -20), string.Empty));
         Build.Set(deitySelect, "m_textFlavour", Build.GuiText(Build.Child(deity, "Flavour", 0, -30), string.Empty));
-        Build.Set(deitySelect, "m_monsters", new exSprite[] { Build.Sprite(Build.Child(deity, "Monster", 0, 30)) });
+        exSprite[] deityMonsters = new exSprite[3];
+        for (int i = 0; i < deityMonsters.Length; ++i)
+        {
+            deityMonsters[i] = Build.Sprite(Build.Child(deity, "Monster" + (i + 1), -12 + 12 * i, 30));
+            Build.Add<exClipping>(deityMonsters[i].gameObject);
+        }
+        Build.Set(deitySelect, "m_monsters", deityMonsters);
         MenuItemImage imageItem = MakeImageItem("MenuItemDeity");
         Build.Set(deitySelect, "m_prefabMenuItem", imageItem);
         Build.Set(deitySelect, "m_prefabMenuItemLocked", MakeImageItem("MenuItemDeityLocked"));
@@ -458,25 +532,8 @@ public static class SceneMenuMain
         Build.Set(deitySelect, "m_arrowR", arrowR);
         Build.Set(player, "m_deitySelect", deitySelect);
 
-        GameObject optionsGo = Build.Child(go, "Options", 0, 0);
-        MenuJoinOptions options = Build.Add<MenuJoinOptions>(optionsGo);
-        MenuTextMenuItem[] prefabs = { s_item, s_item, s_item, s_item };
-        MenuTextMenuItem[] prefabsHList = { s_itemHList, s_itemHList, s_itemHList, s_itemHList };
-        Build.Set(options, "m_menuItemPrefabs", prefabs);
-        Build.Set(options, "m_menuItemPrefabsHList", prefabsHList);
-        Build.Set(options, "m_menuItemPrefabsOk", prefabs);
-        GameObject optionsMenu = Build.Child(optionsGo, "Menu", 0, 0);
-        Build.Set(options, "m_menuOptions", Build.Menu(optionsMenu, optionsGo, s_item, 10));
-        GameObject controlsMenu = Build.Child(optionsGo, "Controls", 0, 0, false);
-        Build.Set(options, "m_menuControls", Build.Menu(controlsMenu, optionsGo, s_item, 10));
-        GameObject binding = Build.Child(optionsGo, "Binding", 0, -20, false);
-        MenuInputBinding inputBinding = Build.Add<MenuInputBinding>(binding);
-        Build.Set(inputBinding, "m_textHold", Build.Text(Build.Child(binding, "Hold"), string.Empty));
-        GameObject bar = Build.Child(binding, "Bar", 0, -10);
-        GUIBar guiBar = Build.Add<GUIBar>(bar);
-        Build.Set(guiBar, "m_spriteFront", Build.Sprite(Build.Child(bar, "Front")));
-        Build.Set(inputBinding, "m_barHold", guiBar);
-        Build.Set(options, "m_menuInputBinding", inputBinding);
+        MenuJoinOptions options = MakeJoinOptions(go);
+        GameObject optionsGo = options.gameObject;
         Build.Set(player, "m_options", options);
 
         GameObject diagram = Build.Child(go, "InputDiagram", 0, 0);
@@ -507,7 +564,7 @@ public static class SceneMenuMain
 
         // The slot's states; MenuJoinPlayer.Start turns every part off, and each state turns on its own.
         string[] names = { "Intro", "WaitForJoin", "SigningIn", "Loading", "JoinTransition", "NameSelect", "NewName1", "NewName2", "NewName3",
-                           "NewNameDone", "Options", "InputDiagram", "DeitySelect", "DeityTrialSelect", "Ready", "ReadyDeactivate", "Finished", "Unjoin" };
+                           "NewNameDone", "Options", "InputDiagram", "DeitySelect", "DeityTrialSelect", "DeitySelected", "Ready", "ReadyDeactivate", "Finished", "Unjoin" };
         Dictionary<string, MenuState> s = new Dictionary<string, MenuState>();
         foreach (string name in names)
         {
@@ -544,6 +601,11 @@ public static class SceneMenuMain
         s["DeitySelect"].m_backState = "Options";
         s["DeityTrialSelect"].m_turnOff.Remove(deity);
         s["DeityTrialSelect"].m_turnOn.Add(deity);
+        // MenuDeitySelectPlayer queues DeitySelected once a deity is chosen.
+        s["DeitySelected"].m_turnOff.Remove(deity);
+        s["DeitySelected"].m_turnOn.Add(deity);
+        s["DeitySelected"].m_transitionOnTime = 0.1f;
+        s["DeitySelected"].m_nextState = "Ready";
         s["Ready"].m_turnOff.Remove(ready);
         s["Ready"].m_turnOn.Add(ready);
         s["Ready"].m_backTransitionOnInput = true;

@@ -21,7 +21,8 @@ public static class SceneSplash
         SystemMain systemMain = Build.Add<SystemMain>(main);
         Build.Set(systemMain, "m_gameSceneNames", new string[] { "SceneGame" });
         Build.Set(systemMain, "m_noMusicSceneNames", new string[] { NAME });
-        Build.Set(systemMain, "m_systemGame", MatchContent.SystemLevelPrefab());
+        s_level = MatchContent.SystemLevelPrefab();
+        Build.Set(systemMain, "m_systemGame", s_level);
         Build.Set(systemMain, "m_prefabSystemInput", Build.Add<SystemInput>(Build.Prefab("SystemInput")));
         Build.Set(systemMain, "m_prefabSystemInputCab", Build.Add<SystemInputCab>(Build.Prefab("SystemInputCab")));
         Build.Set(systemMain, "m_systems", Systems());
@@ -71,9 +72,7 @@ public static class SceneSplash
     static Constants MakeConstants()
     {
         Constants constants = System<Constants>();
-        constants.m_environments = new Environment[] { Build.Add<Environment>(Build.Prefab("EnvironmentCrypt")) };
-        Build.Set(constants.m_environments[0], "m_displayName", "Crypt");
-        constants.m_bosses = new Boss[] { Build.Add<Boss>(Build.Prefab("Boss")) };
+        s_constants = constants;
         constants.m_textSpriteMaterial = new Material();
         GameObject pixel = Build.Prefab("PixelSprite");
         Build.Sprite(pixel);
@@ -81,6 +80,17 @@ public static class SceneSplash
         constants.m_materialHeroPaletteClip = new Material();
         constants.m_materialPaletteClip = new Material();
         constants.m_materialTintedClip = new Material();
+        // A hero stat for each eHeroStatTypes, in its order, on its PlayerStats stat.
+        constants.m_heroStats = new Constants.HeroStatData[(int)eHeroStatTypes.Count];
+        for (int i = 0; i < constants.m_heroStats.Length; ++i)
+        {
+            Constants.HeroStatData stat = Build.Fill(new Constants.HeroStatData());
+            stat.m_stat = (eHeroStatTypes)i;
+            stat.m_name = stat.m_stat.ToString();
+            stat.m_playerStat = (PlayerStats.eStat)Enum.Parse(typeof(PlayerStats.eStat), "Hero" + stat.m_name);
+            stat.m_icon = Build.Clip("HeroStat" + stat.m_name);
+            constants.m_heroStats[i] = stat;
+        }
         MatchContent.FillConstants(constants);
         return constants;
     }
@@ -157,6 +167,7 @@ public static class SceneSplash
                 field.SetValue(setup, new Material());
             }
         }
+        MatchPlayers.FillSetup((PlayerSetup)setup, slot);
         return (PlayerSetup)setup;
     }
 
@@ -165,15 +176,36 @@ public static class SceneSplash
         SystemDebug debug = System<SystemDebug>();
         GameObject menu = Build.Prefab("MenuDebug");
         MenuDebug menuDebug = Build.Add<MenuDebug>(menu);
-        Build.Menu(menu, menu, Build.ItemPrefab("MenuItemDebug"), 10);
+        // A pausing popup, like the prompt: its entries don't wait on game time.
+        MenuTextMenuItem item = Build.ItemPrefab("MenuItemDebug");
+        Build.Set(item, "m_useSpawnEffect", false);
+        Build.Set(item, "m_actionWaitTime", 0f);
+        Build.Menu(menu, menu, item, 10);
         Build.Set(debug, "m_prefabDebugMenu", menuDebug);
+        // What its keys spawn and swap, and the unlock popup as debug mode shows it.
+        debug.m_testBoss = s_constants.m_bosses[0];
+        debug.m_monsterList = new List<Player>();
+        foreach (GameObject monster in Monsters())
+        {
+            debug.m_monsterList.Add(monster.GetComponent<Player>());
+        }
+        debug.m_weaponList = new List<Weapon>();
+        foreach (GameObject weapon in MatchPlayers.s_weapons)
+        {
+            debug.m_weaponList.Add(weapon.GetComponent<Weapon>());
+        }
+        debug.m_powerupList = new List<Powerup>(MatchPlayers.s_powerups);
+        debug.m_achievementUnlockPopup = SystemDebug.eAchievementPopup.FirstTimeOnly;
         return debug;
     }
 
     static SystemMenu MakeMenu()
     {
         SystemMenu menu = System<SystemMenu>();
+        // Popups pause the game: their entries spawn and act without waiting on game time.
         MenuTextMenuItem item = Build.ItemPrefab("MenuItemPopup");
+        Build.Set(item, "m_useSpawnEffect", false);
+        Build.Set(item, "m_actionWaitTime", 0f);
 
         GameObject prompt = Build.Prefab("MenuPrompt");
         MenuPrompt menuPrompt = Build.Add<MenuPrompt>(prompt);
@@ -186,17 +218,35 @@ public static class SceneSplash
         Build.Set(menuPrompt, "m_background", background);
         Build.Set(menu, "m_prefabMenuPrompt", menuPrompt);
 
+        // The pause menu: its entries in MenuPause's order, and its states: the list, the options, the tips.
         GameObject pause = Build.Prefab("MenuPause");
         MenuPause menuPause = Build.Add<MenuPause>(pause);
+        MenuStateMachine pauseStates = Build.Add<MenuStateMachine>(pause);
         GameObject pauseMenu = Build.Child(pause, "Menu", 0, 20);
-        Build.Set(menuPause, "m_menu", Build.Menu(pauseMenu, pause, item, 10));
+        Build.Set(menuPause, "m_menu", Build.Menu(pauseMenu, pause, item, 10, Build.Item("Resume", "MsgResume"), Build.Item("Tips", "MsgTips"),
+            Build.Item("Options", "MsgOptions"), Build.Item("Drop In", "MsgDropIn"), Build.Item("Drop Out", "MsgDropOut"), Build.Item("Quit", "MsgQuit")));
         GameObject pauseOptions = Build.Child(pause, "Options", 0, 20, false);
         Build.Set(menuPause, "m_menuOptions", Build.Menu(pauseOptions, pause, item, 10));
         GameObject tips = Build.Child(pause, "Tips", 0, 0, false);
-        Build.Set(menuPause, "m_tips", Build.Add<MenuStateMachine>(tips));
+        MenuStateMachine tipStates = Build.Add<MenuStateMachine>(tips);
+        Build.GuiText(Build.Child(tips, "Tip", 0, 0), "Tip: a monster that dies comes back as a ghost.");
+        Build.State(tipStates, "Tip");
+        Build.Set(menuPause, "m_tips", tipStates);
         GameObject pauseBackground = Build.Child(pause, "Background");
         Build.Sprite(pauseBackground);
+        Build.Add<GUIContain>(pauseBackground);
         Build.Set(menuPause, "m_background", pauseBackground);
+        MenuState state = Build.State(pauseStates, "Pause");
+        state.m_turnOn.Add(pauseMenu);
+        state.m_turnOff.AddRange(new GameObject[] { pauseOptions, tips });
+        foreach (GameObject page in new GameObject[] { pauseOptions, tips })
+        {
+            state = Build.State(pauseStates, page.name);
+            state.m_turnOn.Add(page);
+            state.m_turnOff.Add(pauseMenu);
+            state.m_backTransitionOnInput = true;
+            state.m_backState = "Pause";
+        }
         Build.Set(menu, "m_prefabMenuPause", menuPause);
 
         Build.Set(menu, "m_prefabMenuControllerDisconnect", Build.Add<MenuControllerDisconnect>(Build.Prefab("MenuControllerDisconnect")));
@@ -249,78 +299,95 @@ public static class SceneSplash
 
     static SystemUnlocks MakeUnlocks()
     {
-        return System<SystemUnlocks>();
+        return StoreContent.FillUnlocks(System<SystemUnlocks>());
     }
 
-    static GameObject s_monster;
-    static GameObject s_monsterSecond;
+    static SystemLevel s_level;
+    static Constants s_constants;
 
-    // A monster in its plainest form: a sprite with the Player script.
-    static GameObject Monster(string name)
+    // The monsters a player can be: the two deities' starting monsters.
+    static List<GameObject> Monsters()
     {
-        GameObject monster = Build.Prefab(name);
-        Build.Sprite(monster);
-        Build.Add<Player>(monster);
-        return monster;
+        List<GameObject> monsters = new List<GameObject>(MatchPlayers.StartingMonsters("Deity One"));
+        monsters.AddRange(MatchPlayers.StartingMonsters("Deity Two"));
+        return monsters;
     }
 
     static SystemDeity MakeDeity()
     {
-        s_monster = Monster("MonsterGrunt");
-        s_monsterSecond = Monster("MonsterBrute");
-
         SystemDeity deity = System<SystemDeity>();
         Build.Set(deity, "m_prefab", Build.Prefab("Deity"));
         List<Deity> deities = new List<Deity>();
-        deities.Add(MakeDeityData("Deity One", false, s_monster));
-        deities.Add(MakeDeityData("Deity Two", false, s_monsterSecond));
-        deities.Add(MakeDeityData("Deity Trial", true, s_monster));
+        deities.Add(MakeDeityData("Deity One", false));
+        deities.Add(MakeDeityData("Deity Two", false));
+        deities.Add(MakeDeityData("Deity Trial", true));
         Build.Set(deity, "m_deities", deities);
         Build.Set(deity, "m_defaultDeity", deities[0]);
         return deity;
     }
 
-    static Deity MakeDeityData(string name, bool trial, GameObject monster)
+    static Deity MakeDeityData(string name, bool trial)
     {
         Deity deity = Build.Fill(new Deity());
         Build.Set(deity, "m_name", name);
         Build.Set(deity, "m_text", name);
         Build.Set(deity, "m_isTrial", trial);
         Build.Set(deity, "m_portrait", Build.Clip("Portrait" + name.Replace(" ", "")));
-        Build.Set(deity, "m_startingMonsters", new GameObject[] { monster });
+        Build.Set(deity, "m_startingMonsters", MatchPlayers.StartingMonsters(name));
         return deity;
     }
 
+    // The library's entries are the match's own prefabs, found by their names in play.
     static SystemLibrary MakeLibrary()
     {
         SystemLibrary library = System<SystemLibrary>();
 
         library.m_monsters = new List<SystemLibrary.LibraryEntryMonster>();
-        foreach (GameObject monster in new GameObject[] { s_monster, s_monsterSecond })
+        List<GameObject> monsters = Monsters();
+        for (int i = 0; i < monsters.Count; ++i)
         {
             SystemLibrary.LibraryEntryMonster entry = Build.Fill(new SystemLibrary.LibraryEntryMonster());
-            entry.m_prefab = monster;
-            entry.m_name = monster.name.Substring("Monster".Length);
+            entry.m_prefab = monsters[i];
+            entry.m_name = monsters[i].name;
             entry.m_description = "A monster.";
-            entry.m_startFound = monster == s_monster;
+            entry.m_startFound = i < 3;
             entry.m_targetScore = 10;
             library.m_monsters.Add(entry);
         }
 
-        GameObject weapon = Build.Prefab("WeaponSword");
-        Build.Sprite(weapon);
-        Build.Add<Weapon>(weapon);
-        library.m_weapons = new List<SystemLibrary.LibraryEntry> { Entry(weapon, "Sword", "A sword.", true) };
+        // A weapon is found under its own name or with any of its combos.
+        library.m_weapons = new List<SystemLibrary.LibraryEntry>();
+        foreach (GameObject weapon in MatchPlayers.s_weapons)
+        {
+            SystemLibrary.LibraryEntry entry = Entry(weapon, null, null, weapon == MatchPlayers.s_weapons[0]);
+            List<Combo> combos = weapon.GetComponent<Weapon>().m_combos;
+            entry.m_otherPrefabs = new SystemLibrary.LibraryEntryAdditional[combos.Count];
+            for (int i = 0; i < combos.Count; ++i)
+            {
+                entry.m_otherPrefabs[i] = new SystemLibrary.LibraryEntryAdditional();
+                entry.m_otherPrefabs[i].m_prefab = weapon;
+                entry.m_otherPrefabs[i].m_type = combos[i].m_name;
+            }
+            library.m_weapons.Add(entry);
+        }
 
-        GameObject item = Build.Prefab("PowerupPotion");
-        Build.Sprite(item);
-        Build.Add<Powerup>(item);
-        library.m_items = new List<SystemLibrary.LibraryEntry> { Entry(item, "Potion", "A potion.", false) };
+        library.m_items = new List<SystemLibrary.LibraryEntry>();
+        foreach (Powerup powerup in MatchPlayers.s_powerups)
+        {
+            library.m_items.Add(Entry(powerup.gameObject, null, null, false));
+        }
 
-        GameObject prop = Build.Prefab("PropBarrel");
-        Build.Sprite(prop);
-        Build.Add<exSpriteAnimation>(prop);
-        library.m_props = new List<SystemLibrary.LibraryEntry> { Entry(prop, "Barrel", "A barrel.", false) };
+        // Objects: each environment's traps and the monster statue.
+        library.m_props = new List<SystemLibrary.LibraryEntry>();
+        foreach (Environment environment in s_constants.m_environments)
+        {
+            foreach (SpawnItem trap in environment.GetTraps().m_items)
+            {
+                library.m_props.Add(Entry(trap.m_object, trap.m_object.name, "A trap.", false));
+            }
+        }
+        GameObject statue = Build.Get<SpawnGroup>(s_level, "m_prefabStatues").m_items[0].m_object;
+        library.m_props.Add(Entry(statue, "Monster Statue", "A statue that wakes a monster.", false));
         return library;
     }
 
@@ -328,8 +395,8 @@ public static class SceneSplash
     {
         SystemLibrary.LibraryEntry entry = Build.Fill(new SystemLibrary.LibraryEntry());
         entry.m_prefab = prefab;
-        entry.m_name = name;
-        entry.m_description = description;
+        entry.m_name = name ?? string.Empty;
+        entry.m_description = description ?? string.Empty;
         entry.m_startFound = startFound;
         return entry;
     }
@@ -357,9 +424,61 @@ public static class SceneSplash
             achievement.m_description = kind;
             achievement.m_iconLocked = Build.Clip("AchievementLocked");
             achievement.m_iconUnlocked = Build.Clip("AchievementUnlocked" + kind);
+            FillAchievement(achievement);
             data.Add(achievement);
         }
         Build.Set(achievements, "m_achievementData", data);
         return achievements;
+    }
+
+    // The match's monsters, weapons, powerups and boss where a kind names them.
+    static void FillAchievement(AchievementData achievement)
+    {
+        List<GameObject> monsters = Monsters();
+        Weapon sword = MatchPlayers.s_weapons[0].GetComponent<Weapon>();
+        Weapon axe = MatchPlayers.s_weapons[1].GetComponent<Weapon>();
+        // Those that count towards a goal show their progress in the library.
+        achievement.m_displayProgress = achievement is AchievementDataVault || achievement is AchievementDataVaultWeapons
+            || achievement is AchievementDataGoldSpent || achievement is AchievementDataMonsterKills;
+        switch (achievement)
+        {
+            case AchievementDataMonsterKills monsterKills:
+                monsterKills.m_displayProgressMax = monsterKills.m_totalMonsterKillsRequired;
+                break;
+            case AchievementDataChallenge challenge:
+                challenge.m_challengeCompletionRatioRequired = 1.0f;
+                challenge.m_challengeCompletionCountRequired = 1;
+                break;
+            case AchievementDataChallengeMonster challengeMonster:
+                challengeMonster.m_monsterToBeat = monsters[0];
+                break;
+            case AchievementDataMonsterWep monsterWep:
+                monsterWep.m_monsterToKill = new GameObject[] { monsters[0] };
+                monsterWep.m_withWeapon = new AchievementDataMonsterWep.WeaponDefinition[] { new AchievementDataMonsterWep.WeaponDefinition { m_weapon = sword } };
+                break;
+            case AchievementDataMonsterBow monsterBow:
+                monsterBow.m_monsterRequired = new GameObject[] { monsters[1] };
+                monsterBow.m_weaponRequired = new AchievementDataMonsterWep.WeaponDefinition[] { new AchievementDataMonsterWep.WeaponDefinition { m_weapon = axe } };
+                break;
+            case AchievementDataCrossbow crossbow:
+                crossbow.m_withDamageEffect = new DamageEffect[] { axe.m_attackDamageEffects[0].m_object.GetComponent<DamageEffect>() };
+                break;
+            case AchievementDataGnome gnome:
+                gnome.m_usingMonster = new GameObject[] { monsters[2] };
+                break;
+            case AchievementDataTombstone tombstone:
+                tombstone.m_tombstonePowerups = new Powerup[] { MatchPlayers.s_powerups[1], MatchPlayers.s_powerups[3] };
+                break;
+            case AchievementDataWinNausiated nausiated:
+                nausiated.m_requiredPowerupPrefab = MatchPlayers.s_powerups[2];
+                break;
+            case AchievementDataKillBoss killBoss:
+                killBoss.m_bossToKill = s_constants.m_bosses[0];
+                break;
+            case AchievementDataDeityWin deityWin:
+                deityWin.m_deityName = "Deity One";
+                deityWin.m_taunt = false;
+                break;
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the InControl plug-in: InputDevice, a pad with the controls it has (their values set by whoever attached it); vibrates nothing.
+// Stand-in for the InControl plug-in: InputDevice, a pad with the controls it has (their values set by whoever attached it); vibrating holds the motors' strengths.
 using System.Collections.Generic;
 
 namespace InControl
@@ -82,8 +82,14 @@ namespace InControl
             return m_controls.ContainsKey(target);
         }
 
+        // The motors' strengths last set; nothing shakes.
+        public float LeftMotor { get; private set; }
+        public float RightMotor { get; private set; }
+
         public void Vibrate(float leftMotor, float rightMotor)
         {
+            LeftMotor = leftMotor;
+            RightMotor = rightMotor;
         }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 // Runs the game the way the start does: boots scene 0 with a fresh data folder, steps frames, presses keys,
@@ -13,7 +15,48 @@ public static class GameRun
         DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid());
         Log = new StringWriter();
         Engine.Out = Log;
+        ResetStatics();
         GameStart.Boot(DataDir, seed);
+    }
+
+    // A boot starts as a new process would: the game's static fields as they were before the first boot.
+    private static System.Collections.Generic.List<(FieldInfo, object)> s_statics;
+
+    private static void ResetStatics()
+    {
+        if (s_statics == null)
+        {
+            s_statics = new System.Collections.Generic.List<(FieldInfo, object)>();
+            foreach (Type type in typeof(SystemMain).Assembly.GetTypes())
+            {
+                if (type.ContainsGenericParameters)
+                {
+                    continue;
+                }
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsLiteral && !field.IsInitOnly)
+                    {
+                        s_statics.Add((field, Copy(field.GetValue(null))));
+                    }
+                }
+            }
+            return;
+        }
+        foreach ((FieldInfo field, object value) in s_statics)
+        {
+            field.SetValue(null, Copy(value));
+        }
+    }
+
+    // Collections are copied, so what one run adds to them is not there in the next.
+    private static object Copy(object value)
+    {
+        if (value is System.Collections.ICollection && !(value is Array))
+        {
+            return Activator.CreateInstance(value.GetType(), value);
+        }
+        return value;
     }
 
     public static void Frames(int frames)

@@ -104,6 +104,7 @@ namespace UnityEngine
             Input.Reset();
             PlayerPrefs.Reset();
             Screen.Reset();
+            QualitySettings.Reset();
         }
 
         // Steps frames until Application.Quit or maxFrames; returns the frames run.

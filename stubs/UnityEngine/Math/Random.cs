@@ -26,9 +26,9 @@ namespace UnityEngine
         public static int Range(int min, int max)
         {
             if (max > min)
-                return min + s_rng.Next(max - min);
+                return (long)max - min <= int.MaxValue ? min + s_rng.Next(max - min) : (int)(min + s_rng.NextInt64((long)max - min));
             if (max < min)
-                return min - s_rng.Next(min - max);
+                return (long)min - max <= int.MaxValue ? min - s_rng.Next(min - max) : (int)(min - s_rng.NextInt64((long)min - max));
             return min;
         }
     }

@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+// The match's bodies and things to collect: hero, ghost, fodder, each deity's monsters, weapons, powerups, pickups.
+public static class MatchPlayers
+{
+    public static GameObject s_pickupGold, s_pickupXP, s_pickupHealth, s_pickupEcto;
+    public static GameObject[] s_weapons;
+    public static Powerup[] s_powerups;
+    static GameObject s_hero, s_ghost, s_fodder, s_fodderLarge;
+    static PlayerShadow s_shadow;
+    static Dictionary<string, GameObject[]> s_monsters = new Dictionary<string, GameObject[]>();
+
+    // Made once per boot, before the systems that name them.
+    public static void Make()
+    {
+        s_hero = null;
+        s_monsters.Clear();
+        MatchRooms.Reset();
+        s_pickupGold = Pickup("PickupGold", "MsgCollectGold", 5, false);
+        s_pickupXP = Pickup("PickupXP", "MsgCollectXP", 1, false);
+        s_pickupHealth = Pickup("PickupHealth", "MsgCollectHealth", 1, false);
+        s_pickupEcto = Pickup("PickupEctoplasm", "MsgCollectEctoplasm", 1, true);
+        s_weapons = new GameObject[] { Weapon("WeaponSword", 0), Weapon("WeaponAxe", 40) };
+        s_powerups = new Powerup[] { Powerup("PowerupSpark", 0, ePurchasableType.Spell), Powerup("PowerupSpell", 30, ePurchasableType.Spell),
+            Powerup("PowerupPotion", 20, ePurchasableType.Potion), Powerup("PowerupArtifact", 50, ePurchasableType.Artifact) };
+        s_shadow = Build.Add<PlayerShadow>(MatchContent.Effect("PlayerShadow"));
+        foreach (string anim in new string[] { "Default", "Cooldown", "Special", "CooldownSpecial" })
+        {
+            Build.Set(s_shadow, "m_anim" + anim, Build.Clip("PlayerShadow" + anim));
+        }
+        s_ghost = Body("Ghost", false, true, typeof(BotGhost), 1);
+        Build.Add<Ghost>(s_ghost);
+        s_fodder = Body("Fodder", false, false, null, 1);
+        s_fodderLarge = Body("FodderLarge", false, false, null, 2);
+    }
+
+    public static GameObject Hero()
+    {
+        if (s_hero == null)
+        {
+            s_hero = Body("Hero", true, false, typeof(BotHero), 6);
+        }
+        return s_hero;
+    }
+
+    // Each slot's parts: its ghost and fodder, indicators and effects.
+    public static void FillSetup(PlayerSetup setup, int slot)
+    {
+        setup.m_ghost = s_ghost;
+        setup.m_fodder = s_fodder;
+        setup.m_fodderLarge = s_fodderLarge;
+        setup.m_indicator = MatchContent.Effect("Indicator" + slot);
+        setup.m_ghostFodderIndicator = MatchContent.Effect("GhostFodderIndicator" + slot);
+        setup.m_ghostFodderIndicatorSpawnEffect = MatchContent.Effect("GhostFodderIndicatorSpawn" + slot);
+        setup.m_ghostInhabitingEffect = MatchContent.Effect("GhostInhabiting" + slot);
+        setup.m_propSpawnEffect = MatchContent.Effect("PropSpawnEffect" + slot);
+        setup.m_heroSpawnEffect = MatchContent.Effect("HeroSpawnEffect" + slot);
+        setup.m_ascendEffect = MatchContent.Effect("AscendEffect" + slot);
+        Color[] colours = { Color.red, Color.blue, Color.green, Color.yellow };
+        setup.m_colourGUI = setup.m_colourLevelResults = setup.m_colorSpecialShadowEffect = colours[slot % colours.Length];
+    }
+
+    // A deity's three starting monsters, each evolving into a stronger one.
+    public static GameObject[] StartingMonsters(string deity)
+    {
+        GameObject[] monsters;
+        if (!s_monsters.TryGetValue(deity, out monsters))
+        {
+            string prefix = deity.Replace(" ", "");
+            monsters = new GameObject[3];
+            string[] kinds = { "Grunt", "Archer", "Brute" };
+            for (int i = 0; i < monsters.Length; ++i)
+            {
+                GameObject evolved = Body(prefix + kinds[i] + "Elder", false, false, typeof(BotMonster), 4);
+                monsters[i] = Body(prefix + kinds[i], false, false, typeof(BotMonster), 2);
+                Build.Set(monsters[i].GetComponent<Player>(), "m_evolveTo", new Player[] { evolved.GetComponent<Player>() });
+            }
+            s_monsters[deity] = monsters;
+        }
+        return monsters;
+    }
+
+    // A body the Player script drives: sprite, animation, rigidbody, collider, health, movement, one attack.
+    static GameObject Body(string name, bool hero, bool ghost, Type bot, float health)
+    {
+        GameObject go = Build.Prefab(name);
+        go.layer = ghost ? (int)eLayers.ePlayerGhost : (int)eLayers.eDamagablePlayer;
+        Build.Sprite(go);
+        Build.Add<exSpriteAnimation>(go);
+        go.AddComponent<Animation>();
+        Rigidbody body = go.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        MatchContent.Box(go, 8, 8, false);
+        Build.Set(Build.Add<Health>(go), "m_healthMax", health);
+        Build.Add<PlayerMovement>(go);
+        if (!hero && !ghost)
+        {
+            Build.Add<PlayerAI>(go);
+        }
+        // The bot comes before Player: its presses are read by Player the same frame, before SystemPlayers clears them.
+        if (bot != null)
+        {
+            Build.Add(go, bot);
+            ((Behaviour)go.GetComponent(bot)).enabled = false;
+        }
+        Player player = Build.Add<Player>(go);
+        Build.Set(player, "m_isHero", hero);
+        Build.Set(player, "m_isGhost", ghost);
+        foreach (string anim in new string[] { "Spawn", "Idle", "Run", "Dead", "Knockback", "Statue" })
+        {
+            Build.Set(player, "m_animation" + anim, Build.Clip(name + anim, 2));
+        }
+        Build.Set(player, "m_portraitAnim", Build.Clip(name + "Portrait"));
+        if (!ghost)
+        {
+            Build.Set(player, "m_attacks", new List<AttackData> { Attack(name + "Attack") });
+            Build.Set(player, "m_attackDamageEffects", new List<DamageEffectData> { Damage(name + "Damage", 1) });
+            Build.Set(player, "m_shadowPrefab", s_shadow);
+            Build.Set(player, "m_hasSpecialAttack", true);
+            Build.Set(player, "m_specialAttack", Attack(name + "Special"));
+        }
+        return go;
+    }
+
+    // An attack whose clip calls AnimAttack(0) as it starts.
+    static AttackData Attack(string name)
+    {
+        AttackData attack = Build.Fill(new AttackData());
+        attack.m_animationFront = Build.Clip(name, 3);
+        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
+        hit.time = 0.05f;
+        hit.methodName = "AnimAttack";
+        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
+        hit.intParam = 0;
+        attack.m_animationFront.eventInfos.Add(hit);
+        attack.m_botData = Build.Fill(new BotAttackData());
+        attack.m_botData.m_rangeOuter = 16;
+        attack.m_botData.m_rangeInner = 4;
+        attack.m_cooldown = 0.4f;
+        return attack;
+    }
+
+    // A damage box in front of the attacker, gone when its clip ends.
+    static DamageEffectData Damage(string name, float damage)
+    {
+        GameObject go = Build.Prefab(name);
+        go.layer = (int)eLayers.eDamage;
+        Build.Sprite(go);
+        exSpriteAnimation anim = Build.Add<exSpriteAnimation>(go);
+        anim.defaultAnimation = Build.Clip(name, 2);
+        anim.playAutomatically = true;
+        MatchContent.Box(go, 12, 12, true);
+        Build.Add<Effect>(go);
+        DamageEffect effect = Build.Add<DamageEffect>(go);
+        Build.Set(effect, "m_damage", damage);
+        ContactData contact = Build.Fill(new ContactData());
+        contact.m_layerMask = 1 << (int)eLayers.eDamagablePlayer;
+        effect.m_contactData.Add(contact);
+        DamageEffectData data = Build.Fill(new DamageEffectData());
+        data.m_object = go;
+        data.m_offsetX = new MinMaxRange(6);
+        return data;
+    }
+
+    static GameObject Pickup(string name, string message, float value, bool ghostOnly)
+    {
+        GameObject go = Build.Prefab(name);
+        go.layer = (int)eLayers.eZone;
+        Build.Sprite(go);
+        Build.Add<exSpriteAnimation>(go);
+        MatchContent.Box(go, 6, 6, true);
+        Rigidbody body = go.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        body.isKinematic = true;
+        Pickup pickup = Build.Add<Pickup>(go);
+        Build.Set(pickup, "m_message", message);
+        MsgParams msg = new MsgParams();
+        msg.m_float = value;
+        Build.Set(pickup, "m_messageParams", msg);
+        Build.Set(pickup, "m_canHeroCollect", !ghostOnly);
+        Build.Set(pickup, "m_canMonsterCollect", !ghostOnly);
+        Build.Set(pickup, "m_canGhostCollect", ghostOnly);
+        Build.Add<SpawnConstraints>(go);
+        return go;
+    }
+
+    static GameObject Weapon(string name, int cost)
+    {
+        GameObject go = Build.Prefab(name);
+        Build.Sprite(go);
+        Weapon weapon = Build.Add<Weapon>(go);
+        weapon.m_weaponName = name.Substring("Weapon".Length);
+        weapon.m_weaponDescription = "A " + weapon.m_weaponName.ToLower() + ".";
+        weapon.m_cost = cost;
+        weapon.m_attackSpeed = 1;
+        weapon.m_comboResetTime = 1;
+        weapon.m_attackSpawnNode = Vector2.right * 6;
+        weapon.m_animationIdle = Build.Clip(name + "Idle", 2);
+        weapon.m_animationRun = Build.Clip(name + "Run", 2);
+        weapon.m_animationIdleMagic = weapon.m_animationIdle;
+        weapon.m_animationRunMagic = weapon.m_animationRun;
+        weapon.m_animationPurchasableBubble = Build.Clip(name + "Bubble");
+        weapon.m_attacks = new List<AttackData> { Attack(name + "Swing"), Attack(name + "Thrust") };
+        weapon.m_attackDamageEffects = new List<DamageEffectData> { Damage(name + "Damage", 2) };
+        foreach (string comboName in new string[] { "Slash", "Lunge" })
+        {
+            Combo combo = Build.Fill(new Combo());
+            combo.m_name = comboName;
+            combo.m_description = comboName + "es.";
+            combo.m_animationIdle = weapon.m_animationIdle;
+            combo.m_animationRun = weapon.m_animationRun;
+            weapon.m_combos.Add(combo);
+        }
+        SpecialAttackData special = Build.Fill(new SpecialAttackData());
+        special.m_name = "Whirl";
+        special.m_chargeTime = 3;
+        special.m_attackData = Attack(name + "Whirl");
+        weapon.m_specialAttacks.Add(special);
+        weapon.m_damageMultRange = new MinMaxRange(1);
+        weapon.m_speedMultRange = new MinMaxRange(1);
+        return go;
+    }
+
+    // Spells swap for one another; potions and artifacts stack.
+    static Powerup Powerup(string name, float cost, ePurchasableType type)
+    {
+        GameObject go = Build.Prefab(name);
+        Build.Sprite(go);
+        Build.Add<exSpriteAnimation>(go);
+        MatchContent.States(go, "Idle", "Ready", "Activate>Active", "Active>Idle");
+        Powerup powerup = Build.Add<Powerup>(go);
+        powerup.m_displayName = powerup.m_displayNameHud = name.Substring("Powerup".Length);
+        powerup.m_description = "A " + powerup.m_displayName.ToLower() + ".";
+        powerup.m_cost = cost;
+        powerup.m_powerupType = type;
+        Build.Set(powerup, "m_stackType", type == ePurchasableType.Spell ? global::Powerup.eStackType.Swap : global::Powerup.eStackType.Stack);
+        Build.Set(powerup, "m_guiIcon", Build.Clip(name + "Icon"));
+        Build.Set(powerup, "m_animPurchasableBubble", Build.Clip(name + "Bubble"));
+        return powerup;
+    }
+}

@@ -1,0 +1,36 @@
+// The start: what the store and the unlocks add to the match's content: an artifact that is locked until a game's end unlocks it.
+using UnityEngine;
+
+public static class StoreContent
+{
+    static Powerup s_amulet;
+
+    // Called from MatchContent.SystemLevelPrefab with the map's PowerupRoomManager: the store's artifacts gain the amulet.
+    public static void FillStore(PowerupRoomManager store)
+    {
+        GameObject go = Build.Prefab("PowerupAmulet");
+        Build.Sprite(go);
+        s_amulet = Build.Add<Powerup>(go);
+        s_amulet.m_displayName = s_amulet.m_displayNameHud = "Amulet";
+        s_amulet.m_description = "An amulet.";
+        s_amulet.m_powerupType = ePurchasableType.Artifact;
+        s_amulet.m_cost = 40;
+        Build.Set(s_amulet, "m_guiIcon", Build.Clip("PowerupAmuletIcon"));
+        SpawnItem item = Build.Fill(new SpawnItem());
+        item.m_object = go;
+        Build.Get<SpawnGroup>(store, "m_artifacts").m_items.Add(item);
+    }
+
+    // Called from the first scene's SystemUnlocks builder: what a game's end may unlock.
+    public static SystemUnlocks FillUnlocks(SystemUnlocks unlocks)
+    {
+        if (s_amulet != null)
+        {
+            SystemUnlocks.Unlock unlock = Build.Fill(new SystemUnlocks.Unlock());
+            unlock.m_prefab = s_amulet.gameObject;
+            unlock.m_description = "Amulet";
+            unlocks.m_unlockables.Add(unlock);
+        }
+        return unlocks;
+    }
+}

@@ -1,0 +1,281 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The front end of issue 12: the library, achievements, credits, the intro animatic and the debug mode, each from the start.
+public class FrontEndTests
+{
+    static readonly KeyCode[] DEBUG_CODE = { KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.LeftArrow,
+                                             KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.B, KeyCode.A, KeyCode.Return };
+
+    static MenuStateMachine MainStates()
+    {
+        return Object.FindObjectOfType<MenuMain>().GetComponent<MenuStateMachine>();
+    }
+
+    // A user who has had the tutorial (a new user's first press at the title starts it).
+    static string ReturningUser()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "front-test-" + System.Guid.NewGuid());
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "User0.saveData"), "tute.enabled\t0\n");
+        return dir;
+    }
+
+    static void ReachTitle(string dataDir)
+    {
+        GameRun.Boot(dataDir);
+        GameRun.Frames(40);
+        GameRun.Press(KeyCode.X, 60);
+        GameRun.Press(KeyCode.X, 40);
+    }
+
+    static void ReachMenu(string dataDir)
+    {
+        ReachTitle(dataDir);
+        GameRun.Press(KeyCode.X, 60);
+        Assert.Equal("MenuLoop", MainStates().GetStateName());
+    }
+
+    static void Keys(params KeyCode[] keys)
+    {
+        foreach (KeyCode key in keys)
+        {
+            GameRun.Press(key, 20);
+        }
+    }
+
+    // Tab held while the code is typed, one key every few frames.
+    static void EnterDebugCode()
+    {
+        GameStart.Press(KeyCode.Tab, 5 * DEBUG_CODE.Length + 5);
+        GameRun.Frames(2);
+        foreach (KeyCode key in DEBUG_CODE)
+        {
+            GameRun.Press(key, 5);
+        }
+        GameRun.Frames(10);
+    }
+
+    // Runs frames until the screen shows text, at most frames of them.
+    static void WaitFor(string text, int frames)
+    {
+        for (int i = 0; i < frames && !GameRun.Screen().Contains(text); i += 5)
+        {
+            GameRun.Frames(5);
+        }
+        Assert.Contains(text, GameRun.Screen());
+    }
+
+    static void TabWith(KeyCode key)
+    {
+        GameStart.Press(KeyCode.Tab, 6);
+        GameRun.Frames(2);
+        GameRun.Press(key, 20);
+    }
+
+    [Fact]
+    public void AnEntryFoundShowsAsFoundItsNewMarkClearsOnceSeenAndBothAreSaved()
+    {
+        string dir = ReturningUser();
+        ReachMenu(dir);
+        // A human player finds the axe, as Player does when a weapon is picked up.
+        Singleton<SystemPlayers>.Get.AssignPlayer(0, eController.Keyboard1);
+        SystemLibrary.LibraryEntry axe = SystemLibrary.GetWeapons()[1];
+        SystemLibrary.OnEntryFound(SystemPlayers.GetPlayer(0), MatchPlayers.s_weapons[1]);
+        Assert.True(axe.IsFound());
+        Assert.True(axe.IsNew());
+
+        // Library, Weapons: its category and the axe are marked new until the axe is seen.
+        Keys(KeyCode.DownArrow, KeyCode.X);
+        GameRun.Frames(20);
+        Keys(KeyCode.DownArrow);
+        Assert.Contains("Weapons found: 2/2", GameRun.Screen());
+        Keys(KeyCode.X);
+        Assert.Contains("NEW", GameRun.Screen());
+        Keys(KeyCode.DownArrow);
+        Assert.Contains("> 02 Axe", GameRun.Screen());
+        Assert.False(axe.IsNew());
+        // Back to the categories, back to the menu: leaving the library saves.
+        GameRun.Press(KeyCode.Z, 30);
+        GameRun.Press(KeyCode.Z, 40);
+        Assert.Equal("MenuLoop", MainStates().GetStateName());
+
+        ReachMenu(dir);
+        axe = SystemLibrary.GetWeapons()[1];
+        Assert.True(axe.IsFound());
+        Assert.False(axe.IsNew());
+        Assert.False(SystemLibrary.GetWeapons()[0].IsNew());
+    }
+
+    [Fact]
+    public void AnAchievementUnlockedIsKeptInTheSaveAndListedInTheLibraryAfterARestart()
+    {
+        string dir = ReturningUser();
+        ReachTitle(dir);
+        EnterDebugCode();
+        Assert.True(SystemDebug.Enabled);
+        // In the credits (where Action only speeds the scroll, so answering the popup does nothing else there):
+        // finding every weapon (SystemMain's Tab + Ctrl + V) completes the weapons vault achievement, with its popup.
+        GameRun.Frames(30);
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.X);
+        GameStart.Press(KeyCode.LeftControl, 8);
+        TabWith(KeyCode.V);
+        Assert.True(SystemAchievements.GetUnlocked("VaultWeapons"));
+        Assert.False(SystemAchievements.GetUnlocked("Vault"));
+        Assert.Contains("ACHIEVEMENT_UNLOCKED", GameRun.Screen());
+        Assert.Contains("VaultWeapons", GameRun.Screen());
+        GameRun.Press(KeyCode.X, 20);
+        Assert.DoesNotContain("ACHIEVEMENT_UNLOCKED", GameRun.Screen());
+        // Leave the credits; Library and back: the save.
+        GameRun.Press(KeyCode.Z, 30);
+        Keys(KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.X);
+        GameRun.Frames(20);
+        GameRun.Press(KeyCode.Z, 40);
+        Assert.Contains("Ach.ul[0]\tVaultWeapons", File.ReadAllText(Path.Combine(dir, "User0.saveData")));
+
+        ReachMenu(dir);
+        Assert.False(SystemDebug.Enabled);
+        Assert.True(SystemAchievements.GetUnlocked("VaultWeapons"));
+        Keys(KeyCode.DownArrow, KeyCode.X);
+        GameRun.Frames(20);
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow);
+        Assert.Contains("Achievements: 1/26", GameRun.Screen());
+        Keys(KeyCode.X);
+        Assert.Equal(26, Object.FindObjectsOfType<MenuItemLibraryAchievement>().Length);
+        // They are in name order, six a row: VaultWeapons is the 24th, the one found.
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow);
+        Keys(KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.RightArrow);
+        Assert.Contains("VaultWeapons", GameRun.Screen());
+        Assert.Contains("100%", GameRun.Screen());
+        var listed = Build.Get<System.Collections.Generic.List<SystemLibrary.LibraryEntry>>(Object.FindObjectOfType<MenuLibrary>(), "m_achievementList");
+        Assert.Equal("VaultWeapons", Assert.Single(listed, entry => entry.IsFound()).m_name);
+    }
+
+    [Fact]
+    public void CreditsScrollFasterWhileActionIsHeldAndEndBackAtTheMenu()
+    {
+        ReachMenu(ReturningUser());
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.X);
+        GameRun.Frames(10);
+        Transform scroll = Build.Get<GameObject>(Object.FindObjectOfType<MenuCredits>(), "m_scrollContainer").transform;
+        float y = scroll.position.y;
+        GameRun.Frames(30);
+        float slow = scroll.position.y - y;
+        y = scroll.position.y;
+        GameRun.Press(KeyCode.X, 30, 30);
+        float fast = scroll.position.y - y;
+        Assert.True(slow > 10f);
+        Assert.True(fast > 2.5f * slow);
+        Assert.Contains("CREDITS", GameRun.Screen());
+
+        // Held to the end, then their wait: back at the menu.
+        GameRun.Press(KeyCode.X, 330, 330);
+        Assert.Equal("MenuLoop", MainStates().GetStateName());
+        Assert.Contains("> Credits", GameRun.Screen());
+    }
+
+    [Fact]
+    public void TheDebugCodeEntersDebugModeAndTabBackQuoteShowsItsMenu()
+    {
+        ReachTitle(ReturningUser());
+        Assert.False(SystemDebug.Enabled);
+        EnterDebugCode();
+        Assert.True(SystemDebug.Enabled);
+        GameRun.Frames(30);
+        Assert.Equal("MenuLoop", MainStates().GetStateName());
+
+        TabWith(KeyCode.BackQuote);
+        Assert.NotNull(Object.FindObjectOfType<MenuDebug>());
+        Assert.Matches("> RESUME(.|\n)*Toggle Single Boss Attempt(.|\n)*Soak Test", GameRun.Screen());
+        Assert.True(SystemTime.Paused);
+        Keys(KeyCode.DownArrow);
+        Assert.Contains("> Toggle Single Boss Attempt", GameRun.Screen());
+        Keys(KeyCode.X);
+        Assert.Contains("Boss attempts allowed set to 1", GameRun.Log.ToString());
+        Assert.Null(Object.FindObjectOfType<MenuDebug>());
+        Assert.False(SystemTime.Paused);
+
+        // SystemMenu's and SystemBot's Tab keys.
+        TabWith(KeyCode.M);
+        Assert.Contains("This is a test prompt", GameRun.Screen());
+        GameRun.Press(KeyCode.X, 20);
+        Assert.DoesNotContain("This is a test prompt", GameRun.Screen());
+        TabWith(KeyCode.Period);
+        Assert.Contains("Bot Difficulty: Normal", GameRun.Log.ToString());
+    }
+
+    // SystemLevel's and SystemBot's Tab keys, in a match of four bots started as the join screen starts it.
+    [Fact]
+    public void InDebugModeTheMatchTakesSystemLevelsAndSystemBotsTabKeys()
+    {
+        ReachTitle(ReturningUser());
+        EnterDebugCode();
+        GameRun.Frames(30);
+        Singleton<SystemBot>.Get.SetDifficulty(SystemBot.eDifficulty.Easy);
+        for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
+        {
+            Singleton<SystemPlayers>.Get.AssignBot(i);
+        }
+        Singleton<SystemPlayers>.Get.OnPlayersConfirmed();
+        SystemMain.StartNewGame();
+        GameRun.Frames(300);
+        Assert.Equal("SceneGame", SceneManager.GetActiveScene().name);
+
+        float gold = SystemPlayers.GetPlayer(2).StatsLife.GetStat(PlayerStats.eStat.GoldEarned);
+        TabWith(KeyCode.G);
+        Assert.Equal(gold + 10, SystemPlayers.GetPlayer(2).StatsLife.GetStat(PlayerStats.eStat.GoldEarned));
+        TabWith(KeyCode.Period);
+        Assert.Equal(SystemBot.eDifficulty.Normal, Singleton<SystemBot>.Get.GetDifficulty());
+        Assert.Contains("Bot Difficulty: Normal", GameRun.Log.ToString());
+    }
+
+    // SystemDebug's rule: a wrong key while Tab is held keeps the code's progress; letting go of Tab starts it again.
+    [Fact]
+    public void LettingGoOfTabRestartsTheDebugCode()
+    {
+        ReachTitle(ReturningUser());
+        GameStart.Press(KeyCode.Tab, 40);
+        GameRun.Frames(2);
+        for (int i = 0; i < 5; ++i)
+        {
+            GameRun.Press(DEBUG_CODE[i], 5);
+        }
+        GameRun.Press(KeyCode.X, 5);
+        GameRun.Frames(20);
+        // Tab released: the rest of the code alone does nothing.
+        GameStart.Press(KeyCode.Tab, 40);
+        GameRun.Frames(2);
+        for (int i = 5; i < DEBUG_CODE.Length; ++i)
+        {
+            GameRun.Press(DEBUG_CODE[i], 3);
+        }
+        Assert.False(SystemDebug.Enabled);
+    }
+
+    // MenuJoin's rule: with game tips on and the tutorial not done, the animatic plays before the first match.
+    [Fact]
+    public void TheIntroAnimaticPlaysBetweenTheJoinScreenAndTheFirstMatch()
+    {
+        ReachMenu(ReturningUser());
+        Assert.True(SystemMenu.GetTuteTipsEnabled());
+        Assert.False(SystemTutorial.GetTutorialCompleted());
+        // Start; join with Action, a new name, the options' Ready, the controls, a random deity.
+        for (int i = 0; i < 10 && SceneManager.GetActiveScene().name == SceneMenuMain.NAME; ++i)
+        {
+            GameRun.Press(KeyCode.X, 60);
+        }
+        Assert.Equal(SceneMenuIntroAnimatic.NAME, SceneManager.GetActiveScene().name);
+        WaitFor("Long ago, the gods made a game of mortals.", 60);
+        // Action skips a slide; a slide left alone holds for its time.
+        GameRun.Press(KeyCode.X, 40);
+        Assert.Contains("Each sent its monsters into the dungeon.", GameRun.Screen());
+        WaitFor("One hero must slay the boss below.", 240);
+        for (int i = 0; i < 50 && SceneManager.GetActiveScene().name == SceneMenuIntroAnimatic.NAME; ++i)
+        {
+            GameRun.Frames(5);
+        }
+        Assert.Equal("SceneGame", SceneManager.GetActiveScene().name);
+    }
+}
