@@ -428,6 +428,11 @@ public class SystemPlayers : Singleton<SystemPlayers>, ISaveable
         players[playerId].Unassign();
         players[playerId].AssignController(controller);
         CallOnPlayerAssigned(playerId);
+        // Its body, if it has one, stops or starts its bot.
+        if (players[playerId].GameObject != null)
+        {
+            players[playerId].GameObject.SendMessage("OnBotControlledChange", SendMessageOptions.DontRequireReceiver);
+        }
         OnAssignmentChanged();
         return playerId;
     }
@@ -447,6 +452,10 @@ public class SystemPlayers : Singleton<SystemPlayers>, ISaveable
         player.Unassign();
         player.AssignBot();
         CallOnPlayerAssigned(playerId);
+        if (player.GameObject != null)
+        {
+            player.GameObject.SendMessage("OnBotControlledChange", SendMessageOptions.DontRequireReceiver);
+        }
         OnAssignmentChanged();
         return playerId;
     }

@@ -85,8 +85,13 @@ public class SystemPool : Singleton<SystemPool>
     public void Despawn(GameObject obj)
     {
         GameObject prefab;
-        if (!m_prefabOf.TryGetValue(obj, out prefab))
+        // Players' bodies, props and challenge notices are not kept: the game reads them as gone (null)
+        // once despawned. Nor are spawn groups: a group spawns its items in Start, which a kept one would
+        // not run again.
+        if (!m_prefabOf.TryGetValue(obj, out prefab) || obj.GetComponent<Player>() != null || obj.GetComponent<Prop>() != null
+            || obj.GetComponent<SpawnGroup>() != null || obj.GetComponent<GUIChallengeLevel>() != null)
         {
+            m_prefabOf.Remove(obj);
             Destroy(obj);
             return;
         }

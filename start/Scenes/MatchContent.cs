@@ -26,6 +26,12 @@ public static class MatchContent
         Physics.IgnoreLayerCollision((int)eLayers.ePlayerDodge, (int)eLayers.eDamage);
     }
 
+    // A balance's XP to reach each level: positive at every level (the XP bar divides by it).
+    public static void FillBalance(SystemBalance.BalanceData data)
+    {
+        data.m_xpCurve = AnimationCurve.Linear(1, 2, 20, 20);
+    }
+
     // Called by the first scene's Constants builder, after the front end's own fields are set.
     public static void FillConstants(Constants constants)
     {
@@ -262,7 +268,7 @@ public static class MatchParts
     static object Part(GameObject owner, string name, System.Type type, int depth, float y)
     {
         // A bar or a flashing container: a child holding it, its own parts filled in turn.
-        if ((type == typeof(GUIBar) || type == typeof(MenuFlashEffect)) && depth < 2)
+        if ((type == typeof(GUIBar) || type == typeof(MenuFlashEffect) || type == typeof(GUIStoreStatsDisplay)) && depth < 2)
         {
             GameObject go = Build.Child(owner, name, 0, y);
             if (typeof(GUIBar).IsAssignableFrom(type))
@@ -279,6 +285,16 @@ public static class MatchParts
         if (type == typeof(exSprite))
         {
             return Build.Sprite(Build.Child(owner, name, 0, y));
+        }
+        if (type == typeof(GUIText))
+        {
+            return Build.GuiText(Build.Child(owner, name, 0, y), string.Empty);
+        }
+        if (type == typeof(exSpriteAnimation))
+        {
+            GameObject go = Build.Child(owner, name, 0, y);
+            Build.Sprite(go);
+            return Build.Add<exSpriteAnimation>(go);
         }
         if (type == typeof(TextMesh))
         {

@@ -22,6 +22,8 @@ public static class MatchPlayers
         s_pickupXP = Pickup("PickupXP", "MsgCollectXP", 1, false);
         s_pickupHealth = Pickup("PickupHealth", "MsgCollectHealth", 1, false);
         s_pickupEcto = Pickup("PickupEctoplasm", "MsgCollectEctoplasm", 1, true);
+        // Placed: it stays where the ghost pickup manager puts it, among the ghosts' pickups.
+        Build.Set(s_pickupEcto.GetComponent<Pickup>(), "m_isPlaced", true);
         s_weapons = new GameObject[] { Weapon("WeaponSword", 0), Weapon("WeaponAxe", 40) };
         s_powerups = new Powerup[] { Powerup("PowerupSpark", 0, ePurchasableType.Spell), Powerup("PowerupSpell", 30, ePurchasableType.Spell),
             Powerup("PowerupPotion", 20, ePurchasableType.Potion), Powerup("PowerupArtifact", 50, ePurchasableType.Artifact) };
@@ -53,6 +55,7 @@ public static class MatchPlayers
         setup.m_fodderLarge = s_fodderLarge;
         setup.m_indicator = MatchContent.Effect("Indicator" + slot);
         setup.m_ghostFodderIndicator = MatchContent.Effect("GhostFodderIndicator" + slot);
+        Build.Fill(Build.Add<FamiliarMotion>(setup.m_ghostFodderIndicator));
         setup.m_ghostFodderIndicatorSpawnEffect = MatchContent.Effect("GhostFodderIndicatorSpawn" + slot);
         setup.m_ghostInhabitingEffect = MatchContent.Effect("GhostInhabiting" + slot);
         setup.m_propSpawnEffect = MatchContent.Effect("PropSpawnEffect" + slot);
@@ -93,6 +96,7 @@ public static class MatchPlayers
         Rigidbody body = go.AddComponent<Rigidbody>();
         body.useGravity = false;
         MatchContent.Box(go, 8, 8, false);
+        Build.Add<DepthHandler>(go);
         Build.Set(Build.Add<Health>(go), "m_healthMax", health);
         Build.Add<PlayerMovement>(go);
         if (!hero && !ghost)
@@ -143,7 +147,7 @@ public static class MatchPlayers
     }
 
     // A damage box in front of the attacker, gone when its clip ends.
-    static DamageEffectData Damage(string name, float damage)
+    public static DamageEffectData Damage(string name, float damage)
     {
         GameObject go = Build.Prefab(name);
         go.layer = (int)eLayers.eDamage;

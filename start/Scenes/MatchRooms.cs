@@ -173,13 +173,24 @@ public static class MatchRooms
         Build.Sprite(go);
         Build.Add<exSpriteAnimation>(go);
         MatchContent.Box(go, 12, 12, true, (int)eLayers.eProp, 400);
-        MatchContent.States(go, "Idle", "Activate>Active", "Active", "Deactivate>Idle", "Action", "Disabled");
+        // The bot comes first: its presses are read by the trap's states the same frame.
+        Build.Add<BotTrap>(go).enabled = false;
+        // Its states by the names PropTrap looks up; its action strikes once where it aims.
+        AnimStateMachine states = MatchContent.States(go, "Inactive", "Activate>Active", "Active", "Action>Active", "Deactivate>Inactive", "Despawn", "Disabled");
+        AttackData attack = Build.Fill(new AttackData());
+        attack.m_animationFront = states.m_states[3].m_animation;
+        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
+        hit.methodName = "AnimAttack";
+        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
+        attack.m_animationFront.eventInfos.Add(hit);
+        attack.m_cooldown = 1f;
         PropTrap trap = Build.Add<PropTrap>(go);
+        Build.Set(trap, "m_attacks", new List<AttackData> { attack });
+        Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData> { MatchPlayers.Damage(name + "Damage", 1) });
         PropTrapData data = Build.Add<PropTrapData>(go);
         data.m_actionableIndicator = MatchContent.Effect(name + "Indicator");
         data.m_directionIndicator = MatchContent.Effect(name + "Direction");
         Build.Set(trap, "m_sharedData", data);
-        Build.Add<BotTrap>(go).enabled = false;
         Build.Add<SpawnConstraints>(go);
         return go;
     }
@@ -223,7 +234,8 @@ public static class MatchRooms
         GameObject go = Build.Prefab("PropPurchasable");
         Build.Sprite(go);
         Build.Add<exSpriteAnimation>(go);
-        MatchContent.Box(go, 10, 10, true, (int)eLayers.eProp, 400);
+        // Its buying area reaches down to where a buyer stands, below the item.
+        MatchContent.Box(go, 16, 36, true, (int)eLayers.eProp, 400);
         Build.Add<ColorTinter>(go);
         PropPurchasable prop = Build.Add<PropPurchasable>(go);
         Build.Set(prop, "m_indicator", MatchContent.Effect("PurchasableIndicator"));

@@ -4,7 +4,6 @@ using UnityEngine;
 public static class SceneGame
 {
     public const string NAME = "SceneGame";
-    const float GUI_Y = 10000f;
 
     public static void Build_()
     {
@@ -13,15 +12,15 @@ public static class SceneGame
         Camera cam = camera.AddComponent<Camera>();
         cam.orthographicSize = 60;
         camera.transform.position = new Vector3(0, 0, -100);
-        Build.Add<CameraMain>(camera);
+        Build.Set(Build.Add<CameraMain>(camera), "m_curve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)));
 
         GameObject gui = Build.Root("CameraGUI");
         Camera guiCam = gui.AddComponent<Camera>();
         guiCam.orthographicSize = 90;
-        gui.transform.position = new Vector3(0, GUI_Y, -100);
+        gui.transform.position = new Vector3(0, 0, -100);
 
-        // The GUI sits away from the rooms, where only the GUI camera sees it.
-        GameObject game = Build.Root("GUIGame", 0, GUI_Y);
+        // What the GUI camera sees (the GUI, the pause menu) stays on screen wherever the main camera goes.
+        GameObject game = Build.Root("GUIGame");
         GUIGame guiGame = Build.Add<GUIGame>(game);
         ChallengeContent.FillGui(guiGame);
         Build.Set(guiGame, "m_bottomBorder", Border(game, "BottomBorder"));
@@ -32,7 +31,10 @@ public static class SceneGame
         Build.Set(guiGame, "m_plrOffset2", new float[] { 0.2f, 0.6f });
         Build.Set(guiGame, "m_plrOffset3", new float[] { 0.1f, 0.4f, 0.7f });
         Build.Set(guiGame, "m_plrOffset4", new float[] { 0.05f, 0.3f, 0.55f, 0.8f });
-        Build.Set(guiGame, "m_guiHeroStats", MatchParts.Fill(Build.Add<GUIHeroStats>(Build.Child(game, "HeroStats", 0, 40, false))));
+        GUIHeroStats stats = Build.Add<GUIHeroStats>(Build.Child(game, "HeroStats", 0, 40, false));
+        Build.Set(stats, "m_artifactIconPrefab", ArtifactIcon());
+        Build.Set(stats, "m_artifactClipper", Build.Add<exClipping>(Build.Child(stats.gameObject, "Artifacts")));
+        Build.Set(guiGame, "m_guiHeroStats", MatchParts.Fill(stats));
         Build.Set(guiGame, "m_guiStore", MatchParts.Fill(Build.Add<GUIStore>(Build.Child(game, "Store", 0, 40, false))));
         GameObject streak = Build.Child(game, "KillStreak", 0, 60, false);
         Build.Text(streak, string.Empty);
@@ -69,5 +71,18 @@ public static class SceneGame
         }
         Build.Add<exClipping>(Build.Get<exSprite>(player, "m_portrait").gameObject);
         return player;
+    }
+
+    // An artifact's icon in the hero's stats: its sprite planes and its name.
+    static GameObject ArtifactIcon()
+    {
+        GameObject go = Build.Prefab("GUIArtifactIcon");
+        GUIArtifactIcon icon = Build.Add<GUIArtifactIcon>(go);
+        icon.m_sprite = Build.Sprite(go);
+        icon.m_anim = Build.Add<exSpriteAnimation>(go);
+        icon.m_plane = icon.m_sprite;
+        icon.m_planeBack = Build.Sprite(Build.Child(go, "Back"));
+        icon.m_text = Build.Text(Build.Child(go, "Name", 6, 0), string.Empty);
+        return go;
     }
 }

@@ -248,30 +248,7 @@ public static class SceneMenuMain
         MenuOptions options = Build.Add<MenuOptions>(go);
         Build.Set(options, "m_menuOffset", new Vector2(0, 80));
 
-        GameObject list = Build.Prefab("MenuOptionsList");
-        MenuTextMenu menu = Build.Menu(list, null, s_item, 8,
-            Build.Item("Back", "MsgBack"),
-            HList("< SOUND: 100 >", "MsgSound"),
-            HList("< MUSIC: 100 >", "MsgMusic"),
-            Build.Item("Game Tips: ON", "MsgTutorial"),
-            Build.Item("Replay Tutorial: OFF", "MsgReplayTutorial"),
-            Build.Item("Reset Controls", "MsgResetControls"),
-            Build.Item("Keyboards", "MsgKeyboard"),
-            Build.Item("Cabinet", "MsgCabinet"),
-            Build.Item("- Display -", string.Empty, false),
-            HList("< Display: Primary >", "MsgMonitor"),
-            HList("< 1920 x 1080 >", "MsgRes"),
-            Build.Item("Fullscreen: ON", "MsgFullscreen"),
-            Build.Item("Apply", "MsgRes"),
-            Build.Item("- Advanced -", string.Empty, false),
-            Build.Item("VSync: ON", "MsgVSync"),
-            HList("< TV SAFE ZONE: 0 >", "MsgSafeZone"),
-            HList("< SCREENSHAKE: 80 >", "MsgScreenshake"),
-            Build.Item("Reduced Flicker: OFF", "MsgFlicker"),
-            Build.Item("Easter Eggs: ON", "MsgEasterEggs"),
-            Build.Item("Run In Background: OFF", "MsgBackground"),
-            Build.Item("Vibration", "MsgVibration"));
-        Build.Set(options, "m_prefabMenuOptions", menu);
+        Build.Set(options, "m_prefabMenuOptions", OptionsList("MenuOptionsList", s_item, s_itemHList));
         Build.Set(options, "m_prefabMenuKeyboard", MakeBindings("MenuKeyboards", typeof(MenuKeyboards),
             new string[] { "Back", "Reset", "- Bind -", "Keys1", "Keys2", "Keys3", "Keys4" }));
         Build.Set(options, "m_prefabMenuCabinet", MakeBindings("MenuCabinet", typeof(MenuCabinet),
@@ -291,10 +268,37 @@ public static class SceneMenuMain
         return go;
     }
 
-    static MenuTextMenuItemData HList(string text, string message)
+    // The options list that MenuOptions spawns, in eMenuItems' order; the pause menu's Options page spawns it too.
+    public static MenuTextMenu OptionsList(string name, MenuTextMenuItem item, MenuTextMenuItem itemHList)
+    {
+        return Build.Menu(Build.Prefab(name), null, item, 8,
+            Build.Item("Back", "MsgBack"),
+            HList(itemHList, "< SOUND: 100 >", "MsgSound"),
+            HList(itemHList, "< MUSIC: 100 >", "MsgMusic"),
+            Build.Item("Game Tips: ON", "MsgTutorial"),
+            Build.Item("Replay Tutorial: OFF", "MsgReplayTutorial"),
+            Build.Item("Reset Controls", "MsgResetControls"),
+            Build.Item("Keyboards", "MsgKeyboard"),
+            Build.Item("Cabinet", "MsgCabinet"),
+            Build.Item("- Display -", string.Empty, false),
+            HList(itemHList, "< Display: Primary >", "MsgMonitor"),
+            HList(itemHList, "< 1920 x 1080 >", "MsgRes"),
+            Build.Item("Fullscreen: ON", "MsgFullscreen"),
+            Build.Item("Apply", "MsgRes"),
+            Build.Item("- Advanced -", string.Empty, false),
+            Build.Item("VSync: ON", "MsgVSync"),
+            HList(itemHList, "< TV SAFE ZONE: 0 >", "MsgSafeZone"),
+            HList(itemHList, "< SCREENSHAKE: 80 >", "MsgScreenshake"),
+            Build.Item("Reduced Flicker: OFF", "MsgFlicker"),
+            Build.Item("Easter Eggs: ON", "MsgEasterEggs"),
+            Build.Item("Run In Background: OFF", "MsgBackground"),
+            Build.Item("Vibration", "MsgVibration"));
+    }
+
+    static MenuTextMenuItemData HList(MenuTextMenuItem itemHList, string text, string message)
     {
         MenuTextMenuItemData data = Build.Item(text, message);
-        data.m_prefabMenuItem = s_itemHList;
+        data.m_prefabMenuItem = itemHList;
         return data;
     }
 

@@ -23,8 +23,8 @@ public static class SceneSplash
         Build.Set(systemMain, "m_noMusicSceneNames", new string[] { NAME });
         s_level = MatchContent.SystemLevelPrefab();
         Build.Set(systemMain, "m_systemGame", s_level);
-        Build.Set(systemMain, "m_prefabSystemInput", Build.Add<SystemInput>(Build.Prefab("SystemInput")));
-        Build.Set(systemMain, "m_prefabSystemInputCab", Build.Add<SystemInputCab>(Build.Prefab("SystemInputCab")));
+        Build.Set(systemMain, "m_prefabSystemInput", Vibrations(Build.Add<SystemInput>(Build.Prefab("SystemInput"))));
+        Build.Set(systemMain, "m_prefabSystemInputCab", Vibrations(Build.Add<SystemInputCab>(Build.Prefab("SystemInputCab"))));
         Build.Set(systemMain, "m_systems", Systems());
 
         GameObject splash = Build.Root("MenuSplash");
@@ -37,6 +37,15 @@ public static class SceneSplash
         // SystemMain first: its Awake makes the systems, which the splash uses.
         Build.Activate(main);
         Build.Activate(splash);
+    }
+
+    // The vibrations the game asks for by name: a human hit, and a human hitting.
+    static SystemInput Vibrations(SystemInput input)
+    {
+        VibrationType takeDamage = new VibrationType { m_id = "TakeDamage", m_duration = 0.2f, m_largeMotorStrength = 0.8f, m_smallMotorStrength = 0.4f };
+        VibrationType dealDamage = new VibrationType { m_id = "DealDamage", m_duration = 0.1f, m_largeMotorStrength = 0.3f, m_smallMotorStrength = 0.6f };
+        Build.Set(input, "m_vibrationTypesData", new VibrationType[] { takeDamage, dealDamage });
+        return input;
     }
 
     // The systems in the order their Awake needs: Constants first, then those others register with.
@@ -225,8 +234,15 @@ public static class SceneSplash
         GameObject pauseMenu = Build.Child(pause, "Menu", 0, 20);
         Build.Set(menuPause, "m_menu", Build.Menu(pauseMenu, pause, item, 10, Build.Item("Resume", "MsgResume"), Build.Item("Tips", "MsgTips"),
             Build.Item("Options", "MsgOptions"), Build.Item("Drop In", "MsgDropIn"), Build.Item("Drop Out", "MsgDropOut"), Build.Item("Quit", "MsgQuit")));
-        GameObject pauseOptions = Build.Child(pause, "Options", 0, 20, false);
-        Build.Set(menuPause, "m_menuOptions", Build.Menu(pauseOptions, pause, item, 10));
+        // Its Options page: MenuOptions with the main menu's list, on popup entries (it leaves out the keyboard and cabinet pages in a match).
+        GameObject pauseOptions = Build.Child(pause, "Options", 0, 0, false);
+        MenuStateMachine optionStates = Build.Add<MenuStateMachine>(pauseOptions);
+        MenuOptions options = Build.Add<MenuOptions>(pauseOptions);
+        Build.Set(options, "m_menuOffset", new Vector2(0, 60));
+        MenuTextMenuItem itemHList = Build.ItemPrefab("MenuItemPopupHList", typeof(MenuItemHList));
+        Build.Set(itemHList, "m_useSpawnEffect", false);
+        Build.Set(itemHList, "m_actionWaitTime", 0f);
+        Build.Set(options, "m_prefabMenuOptions", SceneMenuMain.OptionsList("MenuPauseOptionsList", item, itemHList));
         GameObject tips = Build.Child(pause, "Tips", 0, 0, false);
         MenuStateMachine tipStates = Build.Add<MenuStateMachine>(tips);
         Build.GuiText(Build.Child(tips, "Tip", 0, 0), "Tip: a monster that dies comes back as a ghost.");
@@ -239,14 +255,21 @@ public static class SceneSplash
         MenuState state = Build.State(pauseStates, "Pause");
         state.m_turnOn.Add(pauseMenu);
         state.m_turnOff.AddRange(new GameObject[] { pauseOptions, tips });
-        foreach (GameObject page in new GameObject[] { pauseOptions, tips })
-        {
-            state = Build.State(pauseStates, page.name);
-            state.m_turnOn.Add(page);
-            state.m_turnOff.Add(pauseMenu);
-            state.m_backTransitionOnInput = true;
-            state.m_backState = "Pause";
-        }
+        state = Build.State(pauseStates, "Options");
+        state.m_turnOff.Add(pauseMenu);
+        state.m_actions.Add(Build.Action(pauseOptions, true, "Options"));
+        state = Build.State(pauseStates, "Tips");
+        state.m_turnOn.Add(tips);
+        state.m_turnOff.Add(pauseMenu);
+        state.m_backTransitionOnInput = true;
+        state.m_backState = "Pause";
+        state = Build.State(optionStates, "Options");
+        state.m_backTransitionOnInput = true;
+        state.m_backState = "Back";
+        Build.State(optionStates, "Keyboard");
+        Build.State(optionStates, "Cabinet");
+        state = Build.State(optionStates, "Back");
+        state.m_actions.Add(Build.Action(pause, true, "Pause"));
         Build.Set(menu, "m_prefabMenuPause", menuPause);
 
         Build.Set(menu, "m_prefabMenuControllerDisconnect", Build.Add<MenuControllerDisconnect>(Build.Prefab("MenuControllerDisconnect")));
@@ -292,6 +315,7 @@ public static class SceneSplash
         for (int i = 0; i < data.Length; ++i)
         {
             data[i] = Build.Fill(new SystemBalance.BalanceData());
+            MatchContent.FillBalance(data[i]);
         }
         Build.Set(balance, "m_balance", data);
         return balance;

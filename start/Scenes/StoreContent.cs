@@ -1,4 +1,5 @@
-// The start: what the store and the unlocks add to the match's content: an artifact that is locked until a game's end unlocks it.
+// The start: what the store and the unlocks add to the match's content: an artifact that is locked until a game's end unlocks it;
+// the hero stat each level's upgrade raises.
 using UnityEngine;
 
 public static class StoreContent
@@ -32,5 +33,18 @@ public static class StoreContent
             unlocks.m_unlockables.Add(unlock);
         }
         return unlocks;
+    }
+
+    // Called from BossContent.FillConstants, once the match's hero upgrade types exist: each level's upgrade raises its own hero
+    // stat by one (what GUIHeroStats shows).
+    public static void FillUpgrades(Constants constants)
+    {
+        foreach (Constants.HeroUpgradeType upgrade in constants.m_heroUpgradeTypes)
+        {
+            HeroStatModifier stat = new HeroStatModifier();
+            stat.m_type = (eHeroStatTypes)(int)upgrade.m_stat;
+            stat.m_amount = 1;
+            upgrade.m_heroStatUpgrades = new HeroStatModifier[] { stat };
+        }
     }
 }

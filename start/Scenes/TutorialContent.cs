@@ -11,6 +11,16 @@ public static class TutorialContent
     public static void FillConstants(Constants constants)
     {
         constants.m_prefabSystemTutorial = SystemTutorialPrefab(constants);
+        // A hero's weapon strikes in a combo, resting after its last hit: the red shadow the tutorial shows.
+        // Its strikes also smash scenery (the damagable props' layer).
+        foreach (GameObject weapon in MatchPlayers.s_weapons)
+        {
+            weapon.GetComponent<Weapon>().m_attackOrderType = Attacks.eAttackOrderType.Combo;
+            foreach (DamageEffectData damage in weapon.GetComponent<Weapon>().m_attackDamageEffects)
+            {
+                damage.m_object.GetComponent<DamageEffect>().m_contactData[0].m_layerMask |= 1 << (int)eLayers.eDamagableProp;
+            }
+        }
         constants.m_tutorialData.m_toolTipPrefabs = new GameObject[] { ToolTip("ToolTipSpecial", "Press [B] for SPECIAL MOVE") };
     }
 
@@ -90,7 +100,8 @@ public static class TutorialContent
         bounds.layer = (int)eLayers.eRoomBounds;
         CollisionShape2D shape = Build.Add<CollisionShape2D>(bounds);
         shape.m_points = new List<Vector2> { new Vector2(-w, -h), new Vector2(-w, h), new Vector2(w, h), new Vector2(w, -h) };
-        MatchContent.Box(bounds, w * 2, h * 2, true, -1, 400);
+        // The trigger that tells which room the hero is in stops short of the walls, so only a hero through the doorway is in the next room.
+        MatchContent.Box(bounds, w * 2 - 12, h * 2 - 12, true, -1, 400);
         Room room = Build.Add<Room>(go);
         room.m_cameraBounds = new Rect(-w, -h, w * 2, h * 2);
         room.m_maxLargeProps = new MinMaxRange(0);
@@ -158,8 +169,19 @@ public static class TutorialContent
         Build.Sprite(go);
         Build.Add<exSpriteAnimation>(go);
         MatchContent.Box(go, 12, 12, true, (int)eLayers.eProp, 400);
-        MatchContent.States(go, "Idle", "Activate>Active", "Active", "Deactivate>Idle", "Action", "Disabled");
+        // Its states by the names PropTrap looks up; its action strikes once, as the sword does.
+        AnimStateMachine states = MatchContent.States(go, "Inactive", "Activate>Active", "Active", "Action>Active", "Deactivate>Inactive", "Despawn", "Disabled");
+        AttackData attack = Build.Fill(new AttackData());
+        attack.m_animationFront = states.m_states[3].m_animation;
+        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
+        hit.time = 0;
+        hit.methodName = "AnimAttack";
+        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
+        attack.m_animationFront.eventInfos.Add(hit);
+        attack.m_cooldown = 0.4f;
         PropTrap trap = Build.Add<PropTrap>(go);
+        Build.Set(trap, "m_attacks", new List<AttackData> { attack });
+        Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData>(MatchPlayers.s_weapons[0].GetComponent<Weapon>().m_attackDamageEffects));
         PropTrapData data = Build.Add<PropTrapData>(go);
         data.m_actionableIndicator = MatchContent.Effect(name + "Indicator");
         data.m_directionIndicator = MatchContent.Effect(name + "Direction");
@@ -175,7 +197,10 @@ public static class TutorialContent
         GameObject go = Build.Child(room, name, x, y);
         Build.Sprite(go);
         Build.Add<exSpriteAnimation>(go);
-        MatchContent.Box(go, 8, 8, false, (int)eLayers.eProp, 400);
+        MatchContent.Box(go, 8, 8, false, (int)eLayers.eDamagableProp, 400);
+        Rigidbody urnBody = go.AddComponent<Rigidbody>();
+        urnBody.useGravity = false;
+        urnBody.isKinematic = true;
         MatchContent.States(go, "Idle", "Death>Dead", "Dead");
         Build.Set(Build.Add<Health>(go), "m_healthMax", 1f);
         PropHitable hitable = Build.Add<PropHitable>(go);
@@ -225,7 +250,12 @@ public static class TutorialContent
     {
         GameObject go = Build.Prefab("TutorialSequenceFirstLevel");
         TutorialSequence sequence = Build.Add<TutorialSequence>(go);
-        GameObject[] monsters = MatchPlayers.StartingMonsters("Deity One");
+        // The tutorial deity's own monsters: the archer rests after each shot (the red shadow a monster shows) and lasts a few blows,
+        // the brute's blows are light (each wins a fraction of gold, so the favour tally moves).
+        GameObject[] monsters = MatchPlayers.StartingMonsters("Deity Tutorial");
+        Build.Get<List<AttackData>>(monsters[1].GetComponent<Player>(), "m_attacks")[0].m_cooldown = 1.2f;
+        Build.Set(monsters[1].GetComponent<Health>(), "m_healthMax", 6f);
+        Build.Set(Build.Get<List<DamageEffectData>>(monsters[2].GetComponent<Player>(), "m_attackDamageEffects")[0].m_object.GetComponent<DamageEffect>(), "m_damage", 0.5f);
         GameObject[] others = MatchPlayers.StartingMonsters("Deity Two");
         Build.Set(sequence, "m_prefabBlob", monsters[0]);
         Build.Set(sequence, "m_prefabFinalBlob", monsters[0]);
@@ -233,8 +263,9 @@ public static class TutorialContent
         Build.Set(sequence, "m_prefabBigMonster1", others[0]);
         Build.Set(sequence, "m_prefabBigMonster2", others[1]);
         Build.Set(sequence, "m_prefabBigMonster3", others[2]);
-        Build.Set(sequence, "m_spell", MatchPlayers.s_powerups[1]);
-        Build.Set(sequence, "m_spellTutorialVersion", MatchPlayers.s_powerups[1]);
+        Powerup spell = Spell("PowerupSpellTutorial");
+        Build.Set(sequence, "m_spell", spell);
+        Build.Set(sequence, "m_spellTutorialVersion", spell);
         Build.Set(sequence, "m_pickupXPTut", MatchPlayers.s_pickupXP);
 
         Deity deity = Build.Fill(new Deity());
@@ -285,6 +316,34 @@ public static class TutorialContent
         return sequence;
     }
 
+    // The spell the hero is given: a special move that recharges (the swirl), hitting as the sword does.
+    static Powerup Spell(string name)
+    {
+        GameObject go = Build.Prefab(name);
+        Build.Sprite(go);
+        Build.Add<exSpriteAnimation>(go);
+        MatchContent.States(go, "Idle", "Ready", "Activate>Active", "Active>Idle");
+        Powerup powerup = Build.Add<Powerup>(go);
+        powerup.m_displayName = powerup.m_displayNameHud = "Spell";
+        powerup.m_powerupType = ePurchasableType.Spell;
+        Build.Set(powerup, "m_stackType", Powerup.eStackType.Swap);
+        Build.Set(powerup, "m_guiIcon", Build.Clip(name + "Icon"));
+        Build.Set(powerup, "m_animPurchasableBubble", Build.Clip(name + "Bubble"));
+        AttackData attack = Build.Fill(new AttackData());
+        attack.m_animationFront = Build.Clip(name + "Cast", 3);
+        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
+        hit.time = 0.05f;
+        hit.methodName = "AnimAttack";
+        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
+        attack.m_animationFront.eventInfos.Add(hit);
+        attack.m_botData = Build.Fill(new BotAttackData());
+        attack.m_cooldown = 0.4f;
+        Build.Set(powerup, "m_specialAttack", attack);
+        Build.Set(powerup, "m_specialAttackChargeTime", 3f);
+        Build.Set(powerup, "m_specialAttackDamageEffects", new List<DamageEffectData>(MatchPlayers.s_weapons[0].GetComponent<Weapon>().m_attackDamageEffects));
+        return powerup;
+    }
+
     static AudioCue Cue(string name, AudioCue.eAudioType type, float length)
     {
         AudioCue cue = Build.Fill(ScriptableObject.CreateInstance<AudioCue>());
@@ -309,7 +368,10 @@ public static class TutorialContent
         GameObject text = Build.Child(go, "Text", 0, 0);
         Build.Set(box, "m_textMessage", Build.GuiText(text, string.Empty));
         GameObject backdrop = Build.Child(go, "Box", 0, 0);
-        Build.Sprite(backdrop);
+        // A 1x1 backdrop that GUIContainAll stretches round the text.
+        exSprite backdropSprite = Build.Sprite(backdrop);
+        backdropSprite.width = 1;
+        backdropSprite.height = 1;
         GUIContainAll contain = Build.Add<GUIContainAll>(backdrop);
         Build.Set(contain, "m_containX", new GameObject[] { text });
         Build.Set(contain, "m_containY", new GameObject[] { text });

@@ -56,26 +56,24 @@ public class BossTests
         Assert.Equal("SceneMenuMain", Scene());
     }
 
-    [Fact]
-    public void BossAttemptsUsedUpShowBossThenLose()
+    // A four-bot match, then the encounter with the boss of type T picked as the debug test boss (SystemDebug.m_testBoss) and
+    // started by its key, Tab+B; runs until the hero stands in the entry room beside the boss room.
+    static Boss Fight<T>() where T : Boss
     {
-        PlayerData hero = EndOfGame();
-        hero.GameData.DebugIncrementLifeStat(PlayerStats.eStat.BossAttempts, SystemMenu.GetBossAttemptsAllowed());
-        SystemMain.OnGameCompleted(false);
-        SystemMain.LoadLevel("SceneMenuBoss");
-        GameRun.Frames(90);
-        Assert.Contains("THE BOSS IS UNLEASHED", GameRun.Screen());
-
-        GameRun.Press(KeyCode.Return, 60);
-        Assert.Equal("SceneMenuLose", Scene());
-        string lose = GameRun.Screen();
-        Assert.Contains("THE MONSTERS WIN", lose);
-        Assert.DoesNotContain("BOSS SLAYER", lose);
+        Match();
+        Singleton<SystemDebug>.Get.m_testBoss = System.Array.Find(Singleton<Constants>.Get.m_bosses, b => b is T);
+        TabWith(KeyCode.B);
+        for (int i = 0; i < 60 && SystemLevel.GetBossEncounter().GetBoss() == null; ++i)
+        {
+            GameRun.Frames(10);
+        }
+        GameRun.Frames(60);
+        Assert.IsType<T>(SystemLevel.GetBossEncounter().GetBoss());
+        return SystemLevel.GetBossEncounter().GetBoss();
     }
 
-    // What the portal does when the hero enters it: the encounter starts with the boss CalcNextBoss picks, in its rooms.
-    [Fact]
-    public void PortalStartsTheBossFightInItsRooms()
+    // Boots, enters the debug code at the title, starts a four-bot match and runs it past the level 1 hero battle.
+    static void Match()
     {
         GameRun.Boot();
         for (int i = 0; i < 60 && Scene() != "SceneMenuMain"; ++i)
@@ -83,23 +81,357 @@ public class BossTests
             GameRun.Frames(10);
         }
         GameRun.Frames(30);
+        GameStart.Press(KeyCode.Tab, 70);
+        GameRun.Frames(2);
+        foreach (KeyCode key in new KeyCode[] { KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.LeftArrow,
+            KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.B, KeyCode.A, KeyCode.Return })
+        {
+            GameRun.Press(key, 5);
+        }
+        GameRun.Frames(20);
+        Assert.True(SystemDebug.Enabled);
+        Singleton<SystemBot>.Get.SetDifficulty(SystemBot.eDifficulty.Easy);
         for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
         {
+            Singleton<SystemBot>.Get.IncrementNumBots();
             Singleton<SystemPlayers>.Get.AssignBot(i);
         }
         Singleton<SystemPlayers>.Get.OnPlayersConfirmed();
         SystemMain.StartNewGame();
-        for (int i = 0; i < 100 && SystemLevel.GetHeroObject() == null; ++i)
+        for (int i = 0; i < 30 && !SystemLevel.GetHeroBattleActive(); ++i)
         {
             GameRun.Frames(10);
         }
-        Assert.NotNull(SystemLevel.GetHeroObject());
+        for (int i = 0; i < 300 && SystemLevel.GetHeroBattleActive(); ++i)
+        {
+            GameRun.Frames(10);
+        }
+    }
 
-        SystemLevel.Get.OnEnterPortal(null);
+    // Tab held with a key, as the debug keys are pressed.
+    static void TabWith(KeyCode key)
+    {
+        GameStart.Press(KeyCode.Tab, 6);
+        GameRun.Frames(2);
+        GameRun.Press(key, 20);
+    }
+
+    static bool Hit(Health health, float amount)
+    {
+        GameObject hero = SystemLevel.GetHeroObject();
+        DamageInfo info = new DamageInfo(amount, 0f, 0f, Vector2.right, new DamageSource(hero, hero, SystemLevel.GetHeroPlayerData()));
+        info.m_victim = health.gameObject;
+        return health.Damage(info, true);
+    }
+
+    // Runs until the end scene loads (at most frames frames).
+    static void UntilScene(string name, int frames)
+    {
+        for (int i = 0; i < frames && Scene() != name; i += 10)
+        {
+            GameRun.Frames(10);
+        }
+    }
+
+    [Fact]
+    public void TentacleBlobsBrainKilledWinsTheGame()
+    {
+        Boss boss = Fight<BossTentacleBlob>();
+        // The entry room's door, bombs dropping before it.
+        BossDestructableDoor door = Object.FindObjectOfType<BossDestructableDoor>();
+        Assert.NotNull(door);
+        Assert.False(door.GetCanGoThrough());
+        for (int i = 0; i < 60 && Object.FindObjectOfType<BossTentacleBlobBomb>() == null; ++i)
+        {
+            GameRun.Frames(10);
+        }
+        Assert.NotNull(Object.FindObjectOfType<BossTentacleBlobBomb>());
+        Health brain = boss.transform.Find("BlobBrain").GetComponent<Health>();
+        Hit(brain, 1);
         GameRun.Frames(30);
-        BossEncounter encounter = SystemLevel.GetBossEncounter();
-        Assert.True(encounter.GetActive());
-        Assert.IsType<BossDecomposing>(encounter.GetBoss());
+        Assert.True(brain.GetHealthCurrent() < brain.GetHealthMax());
+        Hit(brain, 100);
+        UntilScene("SceneMenuWin", 1200);
+        Assert.Equal("SceneMenuWin", Scene());
+        Assert.DoesNotContain("at Boss", GameRun.Log.ToString());
+        // The win screen names the hero with its boss-killer title.
+        GameRun.Frames(60);
+        string win = GameRun.Screen();
+        Assert.Contains(SystemPlayers.GetHeroPlayerData().Name, win);
+        Assert.Contains("HAS SLAIN THE BOSS", win);
+        Assert.Contains("BOSS SLAYER", win);
+    }
+
+    [Fact]
+    public void InhabitableBodyIsPossessedDamagedAndLaidOpenBySwitches()
+    {
+        Boss boss = Fight<BossInhabitableBody>();
+        // A ghost possesses the body: its player now drives it.
+        PlayerData ghost = null;
+        for (int i = 0; i < Constants.MAX_PLAYERS && ghost == null; ++i)
+        {
+            PlayerData player = SystemPlayers.GetPlayer(i);
+            ghost = player.GameObject != null && player.GameObject.GetComponent<Ghost>() != null ? player : null;
+        }
+        Assert.NotNull(ghost);
+        Assert.True(boss.GetComponent<PropFodder>().OnAction(ghost.GameObject.GetComponent<Player>(), false));
+        Assert.Same(ghost, Build.Get<PlayerData>(boss, "m_playerData"));
+        Health health = boss.GetComponent<Health>();
+        Hit(health, 2);
+        GameRun.Frames(30);
+        Assert.True(health.GetHealthCurrent() < health.GetHealthMax());
+        // In its room switches spawn; three smashed lay the body open.
+        EnterBossRoom();
+        int smashed = 0;
+        for (int i = 0; i < 300 && smashed < 3; ++i)
+        {
+            foreach (BossHydraPropSmashable sw in Object.FindObjectsOfType<BossHydraPropSmashable>())
+            {
+                if (sw.GetComponent<Health>().IsAlive() && Hit(sw.GetComponent<Health>(), 10))
+                {
+                    ++smashed;
+                }
+            }
+            GameRun.Frames(10);
+        }
+        Assert.Equal(3, smashed);
+        Assert.True(Build.Get<bool>(health, "m_vulnerable"));
+        Assert.DoesNotContain("at Boss", GameRun.Log.ToString());
+    }
+
+    // The hero steps into the boss room, as the door from the entry room leads.
+    static void EnterBossRoom()
+    {
+        Room room = Build.Get<Room>(SystemLevel.GetBossEncounter(), "m_bossRoom");
+        SystemLevel.GetHeroObject().transform.position = room.transform.position;
+        SystemLevel.Get.OnTeleportToRoom(room);
+        GameRun.Frames(10);
+        Assert.True(SystemLevel.Get.GetInBossRoom(), SystemLevel.GetCurrentRoom().name + " / " + room.name + " active:" + SystemLevel.GetBossEncounter().GetActive() + " hero:" + SystemLevel.GetHeroObject().transform.position + " room:" + room.transform.position);
+    }
+
+    [Fact]
+    public void BuriedStatuesShamanThenWeakPointKilledWinsTheGame()
+    {
+        Boss boss = Fight<BossBuriedStatue>();
+        EnterBossRoom();
+        // The shaman shows (or hides first, then shows elsewhere); the hero's blows kill it.
+        BossBuriedStatue statue = (BossBuriedStatue)boss;
+        for (int i = 0; i < 120 && !statue.GetVulnerable(); ++i)
+        {
+            BossBuriedStatueShaman shaman = boss.GetComponentInChildren<BossBuriedStatueShaman>();
+            if (statue.GetBotHasTarget() && shaman != null)
+            {
+                Hit(shaman.GetComponent<Health>(), 100);
+            }
+            GameRun.Frames(10);
+        }
+        GameRun.Frames(30);
+        Assert.True(boss.GetVulnerable());
+        GameObject weak = boss.transform.Find("StatueWeakPoint").gameObject;
+        Assert.True(weak.activeSelf);
+        Hit(weak.GetComponent<Health>(), 100);
+        UntilScene("SceneMenuWin", 1200);
+        Assert.Equal("SceneMenuWin", Scene());
+        Assert.DoesNotContain("at Boss", GameRun.Log.ToString());
+    }
+
+    [Fact]
+    public void HydraLosesItsHeadsAndTheHeadMonstersKilledWinTheGame()
+    {
+        Boss boss = Fight<BossHydra>();
+        EnterBossRoom();
+        // Its bots, for ghosts that bots play: the body's and each head's.
+        Assert.Equal(4, SystemBot.GetBossBots().Length);
+        // A head breathes fire.
+        GameRun.Frames(120);
+        boss.GetComponentInChildren<BossHydraHead>().GetComponent<AnimStateMachine>().SetState("Action");
+        GameRun.Frames(10);
+        Assert.NotNull(Object.FindObjectOfType<BossHydraDFXProjectile>());
+        Health body = boss.GetComponent<Health>();
+        for (int i = 0; i < 200 && body.IsAlive(); ++i)
+        {
+            Hit(body, 5);
+            GameRun.Frames(10);
+        }
+        Assert.False(body.IsAlive());
+        GameRun.Frames(60);
+        Assert.Equal(3, Build.Get<int>(boss, "m_headMonstersCreated"));
+        foreach (BossHydraHeadMonster monster in Object.FindObjectsOfType<BossHydraHeadMonster>())
+        {
+            Hit(monster.GetComponent<Health>(), 100);
+        }
+        UntilScene("SceneMenuWin", 1200);
+        Assert.Equal("SceneMenuWin", Scene());
+        Assert.DoesNotContain("at Boss", GameRun.Log.ToString());
+    }
+
+    // Favour and gold come (Tab+F, Tab+G); Tab+S takes the hero to the store; a spell and an artifact there are bought with Action.
+    [Fact]
+    public void TheHeroBuysFromTheStoreWithGold()
+    {
+        Match();
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        // Tab+F: favour, turned to gold at once; Tab+G: gold.
+        float gold0 = hero.GameData.Gold;
+        TabWith(KeyCode.F);
+        Assert.Equal(gold0 + Mathf.FloorToInt(10 * SystemBalance.GoldPerFavour), hero.GameData.Gold);
+        for (int i = 0; i < 4; ++i)
+        {
+            TabWith(KeyCode.G);
+        }
+        Assert.True(hero.GameData.Gold >= 40);
+        TabWith(KeyCode.S);
+        Room store = SystemLevel.GetCurrentRoom();
+        Assert.NotNull(store.GetComponent<RoomPowerup>());
+        GameRun.Frames(30);
+        PropPurchasable[] items = store.GetComponentsInChildren<PropPurchasable>();
+        Assert.NotEmpty(items);
+        // A spell takes the place of the hero's own; an artifact is added to what the hero carries.
+        PropPurchasable spellItem = System.Array.Find(items, p => p.GetPurchasableType() == ePurchasableType.Spell && p.GetCanPurchase());
+        Powerup spell = spellItem.GetPowerup();
+        Assert.NotEqual(spell.m_displayName, hero.GameData.GetPowerupSwappablePrefab().m_displayName);
+        Buy(spellItem);
+        Assert.Equal(spell.m_displayName, hero.GameData.GetPowerupSwappablePrefab().m_displayName);
+        for (int i = 0; i < 5; ++i)
+        {
+            TabWith(KeyCode.G);
+        }
+        PropPurchasable artifactItem = System.Array.Find(items, p => p.GetPurchasableType() == ePurchasableType.Artifact && p.GetCanPurchase());
+        Powerup artifact = artifactItem.GetPowerup();
+        int count = hero.GameData.GetPowerupCount();
+        Buy(artifactItem);
+        Assert.Equal(count + 1, hero.GameData.GetPowerupCount());
+        Assert.Contains(hero.GameData.GetPowerups(), p => p.m_displayName == artifact.m_displayName);
+    }
+
+    // The hero steps up to a purchasable (its bubble and price show), then presses Action: its cost is paid in gold.
+    static void Buy(PropPurchasable item)
+    {
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        for (int i = 0; i < 60 && !Build.Get<bool>(item, "m_active"); ++i)
+        {
+            SystemLevel.GetHeroObject().transform.position = item.transform.position;
+            GameRun.Frames(1);
+        }
+        float gold = hero.GameData.Gold;
+        float cost = item.GetCost();
+        Assert.True(item.OnAction(SystemLevel.GetHeroObject().GetComponent<Player>(), false));
+        Assert.Equal(gold - cost, hero.GameData.Gold);
+    }
+
+    // Tab+X gives the hero XP until a level comes.
+    [Fact]
+    public void TheHeroLevelsUpOnXP()
+    {
+        Match();
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        float level = hero.GameData.Level;
+        for (int i = 0; i < 20 && hero.GameData.Level == level; ++i)
+        {
+            TabWith(KeyCode.X);
+        }
+        Assert.Equal(level + 1, hero.GameData.Level);
+    }
+
+    // On the last attempt the boss kills the hero: the boss is unleashed (SceneMenuBoss), then the lose screen.
+    [Fact]
+    public void HeroKilledOnTheLastAttemptLosesTheGame()
+    {
+        Boss boss = Fight<BossTentacleBlob>();
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        hero.GameData.DebugIncrementLifeStat(PlayerStats.eStat.BossAttempts, SystemMenu.GetBossAttemptsAllowed() - SystemPlayers.GetTotalBossAttempts());
+        EnterBossRoom();
+        for (int i = 0; i < 60 && SystemLevel.GetHeroObject() != null && SystemLevel.GetHeroObject().GetComponent<Health>().IsAlive(); ++i)
+        {
+            Health health = SystemLevel.GetHeroObject().GetComponent<Health>();
+            DamageInfo info = new DamageInfo(100, 0f, 0f, Vector2.right, new DamageSource(boss.gameObject, boss.gameObject, null));
+            info.m_victim = health.gameObject;
+            health.Damage(info, true);
+            GameRun.Frames(10);
+        }
+        UntilScene("SceneMenuBoss", 1800);
+        Assert.Equal("SceneMenuBoss", Scene());
+        GameRun.Frames(90);
+        Assert.Contains("THE BOSS IS UNLEASHED", GameRun.Screen());
+        GameRun.Press(KeyCode.Return, 60);
+        Assert.Equal("SceneMenuLose", Scene());
+        Assert.Contains("THE MONSTERS WIN", GameRun.Screen());
+    }
+
+    // At hero level 10 the portal room's portal opens; the hero's Action in it starts the encounter with the boss CalcNextBoss picks.
+    [Fact]
+    public void ThePortalOpensAtLevelTenAndStartsTheBossFight()
+    {
+        Match();
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        PropPortal portal = Object.FindObjectOfType<PropPortal>();
+        Assert.NotNull(portal);
+        AnimStateMachine states = portal.GetComponent<AnimStateMachine>();
+        for (int i = 0; i < 10; ++i)
+        {
+            GameRun.Frames(2);
+            SystemLevel.GetHeroObject().transform.position = portal.transform.position;
+        }
+        Assert.StartsWith("Inactive", states.GetStateName());
+        for (int i = 0; i < 200 && hero.Level < 10; ++i)
+        {
+            hero.OnCollectXP(1);
+        }
+        Assert.True(hero.Level >= 10);
+        for (int i = 0; i < 60 && states.GetStateName() != "ActiveInRange"; ++i)
+        {
+            SystemLevel.GetHeroObject().transform.position = portal.transform.position;
+            GameRun.Frames(1);
+        }
+        Assert.Equal("ActiveInRange", states.GetStateName());
+        // In range, the open portal shows its text and the hero's stats (GUIHeroStats).
+        for (int i = 0; i < 5; ++i)
+        {
+            SystemLevel.GetHeroObject().transform.position = portal.transform.position;
+            GameRun.Frames(1);
+        }
+        Assert.True(portal.transform.Find("TextActive").gameObject.activeSelf);
+        Assert.NotNull(Object.FindObjectOfType<GUIHeroStats>());
+        Assert.True(portal.OnAction(SystemLevel.GetHeroObject().GetComponent<Player>(), false));
+        for (int i = 0; i < 60 && SystemLevel.GetBossEncounter().GetBoss() == null; ++i)
+        {
+            GameRun.Frames(10);
+        }
+        Assert.True(SystemLevel.GetBossEncounterActive());
+        Assert.NotNull(SystemLevel.GetBossEncounter().GetBoss());
         Assert.Equal(1, SystemPlayers.GetTotalBossAttempts());
+    }
+
+    // Tab+W hands the hero each combo of each weapon in turn (SystemDebug's weapon list), named in the log; its special charges.
+    [Fact]
+    public void TheWeaponKeyGivesTheHeroEachWeaponComboAndItsSpecialCharges()
+    {
+        Match();
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        Weapon weapon = Singleton<SystemDebug>.Get.m_weaponList[0];
+        TabWith(KeyCode.W);
+        Assert.Same(weapon.m_combos[0], hero.GameData.GetWeaponData().m_combo);
+        TabWith(KeyCode.W);
+        Assert.Same(weapon.m_combos[1], hero.GameData.GetWeaponData().m_combo);
+        Assert.Contains("Weapon: ", GameRun.Log.ToString());
+        // Its special charges over the special's time.
+        Player player = SystemLevel.GetHeroObject().GetComponent<Player>();
+        Assert.Same(weapon.m_specialAttacks[0], hero.GameData.GetWeaponData().m_specialAttack);
+        Assert.Equal(weapon.m_specialAttacks[0].m_chargeTime, player.GetSpecialChargeTime());
+        float charge = player.GetSpecialChargeTimer();
+        GameRun.Frames(30);
+        Assert.True(player.GetSpecialChargeTimer() > charge);
+    }
+
+    // The hero's kills in quick succession show the kill-streak title.
+    [Fact]
+    public void HeroKillsInARowShowAKillStreak()
+    {
+        Match();
+        for (int i = 0; i < 400 && !GameRun.Screen().Contains("Streak"); ++i)
+        {
+            GameRun.Frames(10);
+        }
+        Assert.Matches("[0-9]+x Streak", GameRun.Screen());
     }
 }

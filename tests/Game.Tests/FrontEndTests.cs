@@ -206,29 +206,33 @@ public class FrontEndTests
         Assert.Contains("Bot Difficulty: Normal", GameRun.Log.ToString());
     }
 
-    // SystemLevel's and SystemBot's Tab keys, in a match of four bots started as the join screen starts it.
+    // SystemLevel's and SystemBot's Tab keys, in a match joined from the menu after the debug code at the title.
     [Fact]
     public void InDebugModeTheMatchTakesSystemLevelsAndSystemBotsTabKeys()
     {
-        ReachTitle(ReturningUser());
+        string dir = ReturningUser();
+        File.AppendAllText(Path.Combine(dir, "User0.saveData"), "menu.tute\t0\n");
+        ReachTitle(dir);
         EnterDebugCode();
-        GameRun.Frames(30);
-        Singleton<SystemBot>.Get.SetDifficulty(SystemBot.eDifficulty.Easy);
-        for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
+        for (int i = 0; i < 14 && SceneManager.GetActiveScene().name != "SceneGame"; ++i)
         {
-            Singleton<SystemPlayers>.Get.AssignBot(i);
+            GameRun.Press(KeyCode.X, 60);
         }
-        Singleton<SystemPlayers>.Get.OnPlayersConfirmed();
-        SystemMain.StartNewGame();
-        GameRun.Frames(300);
         Assert.Equal("SceneGame", SceneManager.GetActiveScene().name);
+        GameRun.Frames(200);
 
         float gold = SystemPlayers.GetPlayer(2).StatsLife.GetStat(PlayerStats.eStat.GoldEarned);
         TabWith(KeyCode.G);
         Assert.Equal(gold + 10, SystemPlayers.GetPlayer(2).StatsLife.GetStat(PlayerStats.eStat.GoldEarned));
+        Assert.Equal(SystemBot.eDifficulty.Easy, Singleton<SystemBot>.Get.GetDifficulty());
         TabWith(KeyCode.Period);
         Assert.Equal(SystemBot.eDifficulty.Normal, Singleton<SystemBot>.Get.GetDifficulty());
         Assert.Contains("Bot Difficulty: Normal", GameRun.Log.ToString());
+        // Tab + Shift + R ends the level: the results.
+        GameStart.Press(KeyCode.LeftShift, 10);
+        TabWith(KeyCode.R);
+        GameRun.Frames(120);
+        Assert.Equal("SceneMenuEvolve", SceneManager.GetActiveScene().name);
     }
 
     // SystemDebug's rule: a wrong key while Tab is held keeps the code's progress; letting go of Tab starts it again.
@@ -277,5 +281,174 @@ public class FrontEndTests
             GameRun.Frames(5);
         }
         Assert.Equal("SceneGame", SceneManager.GetActiveScene().name);
+    }
+
+    // The title left alone: after its delay bots play a match on Hard in attract mode; its time ends it, and any button ends the next one.
+    [Fact]
+    public void AttractModeStartsAfterTheTitlesDelayAndItsTimeOrAButtonEndsIt()
+    {
+        ReachTitle(ReturningUser());
+        Assert.Equal("TitleLoop", MainStates().GetStateName());
+        for (int i = 0; i < 80 && SceneManager.GetActiveScene().name != "SceneGame"; ++i)
+        {
+            GameRun.Frames(10);
+        }
+        Assert.Equal("SceneGame", SceneManager.GetActiveScene().name);
+        Assert.True(SystemMenu.GetAttractMode());
+        Assert.Equal(SystemBot.eDifficulty.Hard, Singleton<SystemBot>.Get.GetDifficulty());
+        Assert.Equal(Constants.MAX_PLAYERS, SystemPlayers.GetNumActivePlayers());
+        Assert.Equal(0, SystemPlayers.GetNumHumanPlayers());
+        Assert.Null(SystemMenu.Get.ShowPauseIfPossible(-1));
+        for (int i = 0; i < 100 && SceneManager.GetActiveScene().name == "SceneGame"; ++i)
+        {
+            GameRun.Frames(10);
+        }
+        Assert.Equal(SceneMenuMain.NAME, SceneManager.GetActiveScene().name);
+        Assert.False(SystemMenu.GetAttractMode());
+        Assert.NotEqual(SystemBot.eDifficulty.Hard, Singleton<SystemBot>.Get.GetDifficulty());
+        Assert.Equal(0, SystemPlayers.GetNumActivePlayers());
+
+        WaitFor("PRESS START", 200);
+        for (int i = 0; i < 80 && !SystemMenu.GetAttractMode(); ++i)
+        {
+            GameRun.Frames(10);
+        }
+        GameRun.Frames(60);
+        Assert.Equal("SceneGame", SceneManager.GetActiveScene().name);
+        GameRun.Press(KeyCode.X, 40);
+        Assert.Equal(SceneMenuMain.NAME, SceneManager.GetActiveScene().name);
+        Assert.False(SystemMenu.GetAttractMode());
+        WaitFor("PRESS START", 200);
+    }
+
+    // A returning user who has played a game (the bots hold back in a first game's hero battle) starts a match from the join screen.
+    static string JoinMatch(string extraSave = "")
+    {
+        string dir = ReturningUser();
+        File.AppendAllText(Path.Combine(dir, "User0.saveData"), "menu.tute\t0\n" + extraSave);
+        ReachMenu(dir);
+        for (int i = 0; i < 12 && SceneManager.GetActiveScene().name != "SceneGame"; ++i)
+        {
+            GameRun.Press(KeyCode.X, 60);
+        }
+        Assert.Equal("SceneGame", SceneManager.GetActiveScene().name);
+        GameRun.Frames(200);
+        return dir;
+    }
+
+    [Fact]
+    public void ThePauseMenuResumesShowsTipsAndOptionsAndQuitsAfterItsConfirmationWithASave()
+    {
+        string dir = JoinMatch();
+        GameRun.Press(KeyCode.Escape, 20);
+        Assert.True(SystemTime.Paused);
+        Assert.Matches("> Resume(.|\n)*Tips(.|\n)*Options(.|\n)*Drop Out(.|\n)*Quit", GameRun.Screen());
+        GameRun.Press(KeyCode.X, 20);
+        Assert.Null(Object.FindObjectOfType<MenuPause>());
+        Assert.False(SystemTime.Paused);
+
+        // Tips, back; Options: the sound one step down, back.
+        GameRun.Press(KeyCode.Escape, 20);
+        Keys(KeyCode.DownArrow, KeyCode.X);
+        Assert.Contains("Tip: a monster that dies", GameRun.Screen());
+        Keys(KeyCode.Z, KeyCode.DownArrow, KeyCode.X);
+        Assert.NotNull(Object.FindObjectOfType<MenuOptions>());
+        Assert.Contains("< SCREENSHAKE: 80 >", GameRun.Screen());
+        Assert.DoesNotContain("Keyboards", GameRun.Screen());
+        Keys(KeyCode.DownArrow, KeyCode.LeftArrow);
+        Assert.Equal(0.95f, SystemAudio.GetVolume(AudioCue.eAudioType.Sound), 3);
+        Keys(KeyCode.Z);
+        Assert.Matches("Options(.|\n)*Drop Out", GameRun.Screen());
+
+        // Quit asks first; Cancel comes back to the pause menu.
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.X);
+        Assert.Contains("_END_THE_GAME?_", GameRun.Screen());
+        Keys(KeyCode.DownArrow, KeyCode.X);
+        Assert.Contains("> Quit", GameRun.Screen());
+        Assert.DoesNotContain("_END_THE_GAME?_", GameRun.Screen());
+        // Quit, Quit: the autosave indicator while the users are saved, then the main menu.
+        Keys(KeyCode.X);
+        GameStart.Press(KeyCode.X);
+        GameRun.Frames(1);
+        Assert.NotNull(Object.FindObjectOfType<MenuAutoSave>());
+        for (int i = 0; i < 20 && SceneManager.GetActiveScene().name == "SceneGame"; ++i)
+        {
+            GameRun.Frames(5);
+        }
+        Assert.Equal(SceneMenuMain.NAME, SceneManager.GetActiveScene().name);
+        Assert.False(SystemTime.Paused);
+        string save = File.ReadAllText(Path.Combine(dir, "User0.saveData"));
+        Assert.Matches("players.p0.s.TimeTotal\t[1-9]", save);
+        WaitFor("PRESS START", 200);
+    }
+
+    [Fact]
+    public void APlayerDropsOutToABotAndDropsInAgainAfterTheHeroBattle()
+    {
+        JoinMatch("unlock.numGames\t1\n");
+        GameRun.Press(KeyCode.Escape, 20);
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.X);
+        Assert.Contains("_P1_'AAA'_DROPPED_OUT_", GameRun.Screen());
+        Assert.True(SystemPlayers.GetPlayer(0).IsBot);
+        // Its body, standing as it was left in the hero battle's pose, is the bot's now.
+        Assert.True(SystemPlayers.GetPlayer(0).GameObject.GetComponent<Bot>().enabled);
+        Assert.Null(SystemPlayers.GetPlayerWithController(eController.Keyboard1));
+        GameRun.Press(KeyCode.X, 20);
+        Assert.False(SystemTime.Paused);
+
+        // Drop In is offered once the hero battle is over; the keyboard takes back its slot.
+        for (int i = 0; i < 300 && SystemLevel.GetHeroBattleActive(); ++i)
+        {
+            GameRun.Frames(10);
+        }
+        Assert.False(SystemLevel.GetHeroBattleActive());
+        GameRun.Press(KeyCode.Escape, 20);
+        Assert.Matches("Options(.|\n)*Drop In(.|\n)*Quit", GameRun.Screen());
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.X);
+        Assert.Contains("_P1_'AAA'_DROPPED_IN_", GameRun.Screen());
+        Assert.Equal(0, SystemPlayers.GetPlayerWithController(eController.Keyboard1).Id);
+        Assert.True(SystemPlayers.GetPlayer(0).IsHuman);
+        Assert.False(SystemPlayers.GetPlayer(0).GameObject.GetComponent<Bot>().enabled);
+        GameRun.Press(KeyCode.X, 20);
+        Assert.False(SystemTime.Paused);
+    }
+
+    // Earned in play: a human who never leaves the hero battle's pose while the bots fell each other wins it (IntroNoMove);
+    // quitting saves it, and after a restart the library's achievements list it. (Seed 7: the two bots fall together.)
+    [Fact]
+    public void AnAchievementEarnedInPlayIsListedInTheLibraryAfterARestart()
+    {
+        string dir = ReturningUser();
+        File.AppendAllText(Path.Combine(dir, "User0.saveData"), "menu.tute\t0\nunlock.numGames\t1\n");
+        GameRun.Boot(dir, 7);
+        GameRun.Frames(40);
+        for (int i = 0; i < 14 && SceneManager.GetActiveScene().name != "SceneGame"; ++i)
+        {
+            GameRun.Press(KeyCode.X, 60);
+        }
+        for (int i = 0; i < 300 && SystemLevel.GetHeroBattleActive(); ++i)
+        {
+            GameRun.Frames(10);
+        }
+        Assert.Equal(0, SystemLevel.GetHeroPlayerData().Id);
+        Assert.True(SystemAchievements.GetUnlocked("IntroNoMove"));
+        Assert.Contains("Achievement Unlocked IntroNoMove", GameRun.Log.ToString());
+
+        // Pause, Quit, Quit: saved, the main menu.
+        GameRun.Press(KeyCode.Escape, 20);
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.X, KeyCode.X);
+        GameRun.Frames(60);
+        Assert.Equal(SceneMenuMain.NAME, SceneManager.GetActiveScene().name);
+        Assert.Contains("Ach.ul[0]\tIntroNoMove", File.ReadAllText(Path.Combine(dir, "User0.saveData")));
+
+        ReachMenu(dir);
+        Assert.True(SystemAchievements.GetUnlocked("IntroNoMove"));
+        Keys(KeyCode.DownArrow, KeyCode.X);
+        GameRun.Frames(20);
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow);
+        Assert.Contains("Achievements: 1/26", GameRun.Screen());
+        Keys(KeyCode.X);
+        var listed = Build.Get<System.Collections.Generic.List<SystemLibrary.LibraryEntry>>(Object.FindObjectOfType<MenuLibrary>(), "m_achievementList");
+        Assert.Equal("IntroNoMove", Assert.Single(listed, entry => entry.IsFound()).m_name);
     }
 }

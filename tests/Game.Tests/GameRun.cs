@@ -19,14 +19,15 @@ public static class GameRun
         GameStart.Boot(DataDir, seed);
     }
 
-    // A boot starts as a new process would: the game's static fields as they were before the first boot.
-    private static System.Collections.Generic.List<(FieldInfo, object)> s_statics;
+    // A boot starts as a new process would: the game's static fields as they were before the first boot, and what the arrays
+    // and the game's own objects they hold had in them then (readonly ones too, such as a bot's MinMaxRange timer that Randomise changes).
+    private static System.Collections.Generic.List<(FieldInfo, object, object)> s_statics;
 
     private static void ResetStatics()
     {
         if (s_statics == null)
         {
-            s_statics = new System.Collections.Generic.List<(FieldInfo, object)>();
+            s_statics = new System.Collections.Generic.List<(FieldInfo, object, object)>();
             foreach (Type type in typeof(SystemMain).Assembly.GetTypes())
             {
                 if (type.ContainsGenericParameters)
@@ -35,17 +36,54 @@ public static class GameRun
                 }
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!field.IsLiteral && !field.IsInitOnly)
+                    if (!field.IsLiteral)
                     {
-                        s_statics.Add((field, Copy(field.GetValue(null))));
+                        object value = field.GetValue(null);
+                        s_statics.Add((field, field.IsInitOnly ? value : Copy(value), Contents(value)));
                     }
                 }
             }
             return;
         }
-        foreach ((FieldInfo field, object value) in s_statics)
+        foreach ((FieldInfo field, object value, object contents) in s_statics)
         {
-            field.SetValue(null, Copy(value));
+            Restore(value, contents);
+            if (!field.IsInitOnly)
+            {
+                field.SetValue(null, Copy(value));
+            }
+        }
+    }
+
+    // What an array or an object of the game's own classes holds, kept aside (other values are restored by the field alone).
+    private static object Contents(object value)
+    {
+        if (value is Array array)
+        {
+            return array.Clone();
+        }
+        if (value != null && value.GetType().Assembly == typeof(SystemMain).Assembly && value.GetType().IsClass && !(value is UnityEngine.Object))
+        {
+            return typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+        }
+        return null;
+    }
+
+    private static void Restore(object value, object contents)
+    {
+        if (contents is Array array)
+        {
+            Array.Copy(array, (Array)value, array.Length);
+        }
+        else if (contents != null)
+        {
+            for (Type type = value.GetType(); type != typeof(object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    field.SetValue(value, field.GetValue(contents));
+                }
+            }
         }
     }
 

@@ -67,40 +67,121 @@ public class MatchTests
         Assert.DoesNotContain("Exception", GameRun.Log.ToString());
     }
 
+    // After the battle the hero bot goes through the doors to other rooms, and the camera follows it there.
     [Fact]
-    public void ProbeTmp()
+    public void TheHeroLeavesTheFirstRoomAndTheCameraFollows()
     {
-        string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "m2-" + System.Guid.NewGuid());
-        System.IO.Directory.CreateDirectory(dir);
-        System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "User0.saveData"), "tute.enabled\t0\n");
-        GameRun.Boot(dir);
-        var keys = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<string[]>>();
-        foreach (string l in System.IO.File.ReadAllLines("/tmp/match2-keys3.txt"))
+        StartMatch();
+        Until(() => SystemLevel.GetHeroBattleActive(), 300);
+        Until(() => !SystemLevel.GetHeroBattleActive(), 2400);
+        Vector2 start = SystemLevel.GetHeroObject().transform.position;
+        Vector2 camera = Camera.main.transform.position;
+        Until(() => ((Vector2)SystemLevel.GetHeroObject().transform.position - start).magnitude > 70f, 3000);
+        GameRun.Frames(120);
+        Vector2 hero = SystemLevel.GetHeroObject().transform.position;
+        Assert.True((hero - start).magnitude > 70f);
+        Assert.True((hero - (Vector2)Camera.main.transform.position).magnitude < 90f);
+        Assert.True(((Vector2)Camera.main.transform.position - camera).magnitude > 40f);
+    }
+
+    // In level play the ghosts go through spawners and come back as their deity's monsters, and the hero collects gold.
+    [Fact]
+    public void GhostsSpawnAsMonstersThroughSpawnersAndTheHeroCollectsGold()
+    {
+        StartMatch();
+        GameRun.Frames(20);
+        GameObject monster = null;
+        for (int i = 0; i < 4000 && monster == null; i += 10)
         {
-            string[] p = l.Split(' ');
-            int f0 = int.Parse(p[0]);
-            if (!keys.ContainsKey(f0)) keys[f0] = new System.Collections.Generic.List<string[]>();
-            keys[f0].Add(p);
+            GameRun.Frames(10);
+            for (int id = 0; id < Constants.MAX_PLAYERS; ++id)
+            {
+                PlayerData player = SystemPlayers.GetPlayer(id);
+                if (!player.IsHero && player.IsAlive && player.GameObject != null && player.GameObject.GetComponent<Ghost>() == null)
+                {
+                    monster = player.GameObject;
+                }
+            }
         }
-        string o = "";
-        for (int f = 0; f < 3600; ++f)
+        Assert.NotNull(monster);
+        Assert.StartsWith("Deity", monster.name);
+        Assert.True(SystemPlayers.GetHeroPlayerData().GameData.Gold > 0);
+        Assert.DoesNotContain("Exception", GameRun.Log.ToString());
+    }
+
+    // The bots play level 1 out: the hero reaching the stairs loads the evolve screen.
+    [Fact]
+    public void TheHeroReachingTheStairsLoadsTheEvolveScreen()
+    {
+        StartMatch();
+        GameRun.Frames(20);
+        for (int i = 0; i < 7000 && SceneManager.GetActiveScene().name == SceneGame.NAME; i += 10)
         {
-            if (keys.ContainsKey(f + 1)) foreach (string[] p in keys[f + 1]) GameStart.Press((KeyCode)System.Enum.Parse(typeof(KeyCode), p[1]), p.Length > 2 ? int.Parse(p[2]) : 1);
-            GameRun.Frames(1);
-            if (f > 1812 && f < 1840 && SystemPlayers.GetPlayer(0).GameObject != null)
+            GameRun.Frames(10);
+        }
+        Assert.Equal(SceneMenuEvolve.NAME, SceneManager.GetActiveScene().name);
+        Assert.DoesNotContain("Exception", GameRun.Log.ToString());
+    }
+
+    // The evolve screen tallies the results, each bot evolves a monster it can afford and readies, and the next level starts.
+    [Fact]
+    public void OnTheEvolveScreenBotsEvolveAMonsterAndTheNextLevelStarts()
+    {
+        StartMatch();
+        GameRun.Frames(20);
+        PlayerMonsterData monster = SystemPlayers.GetPlayer(0).GameData.GetMonsterData()[0];
+        GameObject before = monster.GetPrefab();
+        for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
+        {
+            SystemPlayers.GetPlayer(i).OnVitaeCollected(500);
+        }
+        Singleton<SystemPlayers>.Get.OnLevelComplete();
+        SystemMain.LoadLevel(SceneMenuEvolve.NAME);
+        GameRun.Frames(5);
+        Assert.Equal(SceneMenuEvolve.NAME, SceneManager.GetActiveScene().name);
+        Until(() => SceneManager.GetActiveScene().name != SceneMenuEvolve.NAME, 3000);
+        Assert.NotEqual(before, monster.GetPrefab());
+        Assert.Equal(SceneGame.NAME, SceneManager.GetActiveScene().name);
+        GameRun.Frames(20);
+        Assert.Contains("Level 2", GameRun.Screen());
+        Assert.DoesNotContain("Exception", GameRun.Log.ToString());
+        Assert.DoesNotContain("no receiver", GameRun.Log.ToString());
+    }
+
+    // A room the hero enters with monsters alive shuts its doors; when they are dead the doors open again.
+    [Fact]
+    public void DoorsShutWhileTheRoomsMonstersLiveAndOpenWhenTheyDie()
+    {
+        StartMatch();
+        Until(() => !SystemLevel.GetHeroBattleActive() && SystemLevel.GetHeroObject() != null, 2600);
+        Door shut = null;
+        Until(() => (shut = System.Array.Find(Object.FindObjectsOfType<Door>(), d => !d.GetOpen())) != null && SystemLevel.GetEnemiesAlive() > 0, 3000);
+        Assert.NotNull(shut);
+        Assert.False(shut.GetOpen());
+        Until(() => shut.GetOpen(), 2000);
+        Assert.True(shut.GetOpen());
+        Assert.Equal(0, SystemLevel.GetEnemiesAlive());
+    }
+
+    // Ghosts collect ectoplasm, and a ghost bot possesses one of the room's traps and fires it at the hero.
+    [Fact]
+    public void AGhostCollectsEctoplasmAndPossessesATrapAndFiresIt()
+    {
+        StartMatch();
+        GameRun.Frames(20);
+        PropTrap fired = null;
+        float ectoplasm = 0;
+        for (int i = 0; i < 4300 && (fired == null || ectoplasm == 0) && SceneManager.GetActiveScene().name == SceneGame.NAME; i += 2)
+        {
+            GameRun.Frames(2);
+            fired = fired ?? System.Array.Find(Object.FindObjectsOfType<PropTrap>(), t => t.GetInhabited() && t.GetAttacking());
+            ectoplasm = 0;
+            for (int id = 0; id < Constants.MAX_PLAYERS; ++id)
             {
-                o += f + " dmg:";
-                foreach (DamageEffect d in Object.FindObjectsOfType<DamageEffect>()) o += d.name + d.transform.position + " scale" + d.transform.lossyScale + " layer" + d.gameObject.layer + " col" + d.GetComponent<Collider>().enabled + ";";
-                PlayerData h = SystemPlayers.GetPlayer(0);
-                o += " hero:" + h.GameObject.transform.position + " st:" + h.GameObject.GetComponent<Player>().GetState() + " scale" + h.GameObject.transform.localScale + "\n";
-            }
-            if (f % 60 == 0 && SceneManager.GetActiveScene().name == "SceneGame")
-            {
-                o += f;
-                for (int i = 0; i < 4; ++i) { PlayerData pd = SystemPlayers.GetPlayer(i); o += " | " + i + (pd.IsHero ? "H" : "") + (pd.GameObject == null ? "-" : pd.GameObject.name + pd.GameObject.transform.position + pd.GameObject.GetComponent<Player>().GetState() + " hp" + pd.GameObject.GetComponent<Health>().GetHealthCurrent()); }
-                o += "\n";
+                ectoplasm += SystemPlayers.GetPlayer(id).GameData.StatsGame.GetStat(PlayerStats.eStat.EctoplasmEarned);
             }
         }
-        System.IO.File.WriteAllText("/tmp/match2-texts.txt", o + GameRun.Log.ToString());
+        Assert.NotNull(fired);
+        Assert.True(ectoplasm > 0);
     }
 }

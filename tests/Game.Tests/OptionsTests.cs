@@ -166,5 +166,171 @@ public class OptionsTests
         Assert.Equal("Idle", States<MenuJoin>().GetStateName());
         GameRun.Press(KeyCode.X, 30);
         Assert.Equal(0, SystemPlayers.GetPlayerWithController(eController.Controller1).Id);
+        // The second station's keys were loaded with the save: its action key joins the second slot.
+        GameRun.Press(KeyCode.F, 30);
+        Assert.Equal(1, SystemPlayers.GetPlayerWithController(eController.Controller2).Id);
+    }
+
+    // Title, menu, Start; keyboard 1 (or cabinet station 1) joins with Action and takes the first name; the slot's options.
+    static void JoinSlot(string saved)
+    {
+        string dir = ReturningUser();
+        File.AppendAllText(Path.Combine(dir, "User0.saveData"), "menu.tute\t0\n" + saved);
+        GameRun.Boot(dir);
+        GameRun.Frames(40);
+        for (int i = 0; i < 8; ++i)
+        {
+            GameRun.Press(KeyCode.X, 60);
+        }
+        Assert.Contains("> Ready", GameRun.Screen());
+    }
+
+    static void StartMatch()
+    {
+        for (int i = 0; i < 6 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "SceneGame"; ++i)
+        {
+            GameRun.Press(KeyCode.X, 60);
+        }
+        Assert.Equal("SceneGame", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        GameRun.Frames(200);
+    }
+
+    // The join slot's Controls: Redefine takes new keys for the slot's keyboard; Reset puts back its defaults.
+    [Fact]
+    public void TheJoinSlotsControlsRedefineAndResetItsKeyboard()
+    {
+        JoinSlot(string.Empty);
+        Down(3);
+        Keys(KeyCode.X, KeyCode.DownArrow, KeyCode.X);
+        Assert.Contains("left", GameRun.Screen());
+        Hold(KeyCode.A, KeyCode.D, KeyCode.W, KeyCode.S, KeyCode.F, KeyCode.G);
+        Assert.Contains("> Controls", GameRun.Screen());
+        Assert.True(Singleton<SystemInput>.Get.GetControllerHasBinding(eController.Keyboard1));
+        // The new keys move and act; the old action key does nothing.
+        Keys(KeyCode.S);
+        Assert.Contains("> Back", GameRun.Screen());
+        Keys(KeyCode.W, KeyCode.X);
+        Assert.Contains("> Controls", GameRun.Screen());
+        Keys(KeyCode.F, KeyCode.W, KeyCode.F);
+        Assert.False(Singleton<SystemInput>.Get.GetControllerHasBinding(eController.Keyboard1));
+        Keys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.X);
+        GameRun.Frames(20);
+        Assert.Contains("> Controls", GameRun.Screen());
+        Assert.Contains("AI: Easy", GameRun.Screen());
+    }
+
+    // Cabinet mode kept in the save: station 1 joins the first slot, and Escape pauses the match.
+    [Fact]
+    public void InCabinetModeEscapePausesTheMatch()
+    {
+        JoinSlot("main.cab\t1\n");
+        Assert.True(SystemInput.GetCabinetMode());
+        Assert.Equal(0, SystemPlayers.GetPlayerWithController(eController.Controller1).Id);
+        StartMatch();
+        GameRun.Press(KeyCode.Escape, 20);
+        Assert.NotNull(Object.FindObjectOfType<MenuPause>());
+        Assert.True(SystemTime.Paused);
+        Assert.Matches("> Resume(.|\n)*Drop Out(.|\n)*Quit", GameRun.Screen());
+        GameRun.Press(KeyCode.X, 20);
+        Assert.False(SystemTime.Paused);
+    }
+
+    // A pad's control pressed for a frame (InControl updates each control once a frame), then the frames after it.
+    static void PadPress(InControl.InputControl control, int framesAfter = 20)
+    {
+        control.UpdateWithValue(1f);
+        GameRun.Frames(1);
+        control.UpdateWithValue(0f);
+        GameRun.Frames(framesAfter);
+    }
+
+    // A pad plugged in (InControl's first device: Controller1): its action, start, alt and stick controls.
+    static InControl.InputDevice Pad()
+    {
+        InControl.InputDevice pad = new InControl.InputDevice("Pad");
+        foreach (InControl.InputControlType type in new InControl.InputControlType[] { InControl.InputControlType.Action1, InControl.InputControlType.Action2,
+            InControl.InputControlType.Command, InControl.InputControlType.LeftStickUp, InControl.InputControlType.LeftStickDown,
+            InControl.InputControlType.LeftStickLeft, InControl.InputControlType.LeftStickRight })
+        {
+            pad.AddControl(type, type.ToString());
+        }
+        InControl.InputManager.AttachDevice(pad);
+        return pad;
+    }
+
+    // The splash skipped with the keyboard; the pad claims the title (its user is the primary one), opens Start, joins and takes the first name.
+    static void PadJoin(string saved, InControl.InputDevice pad)
+    {
+        string dir = ReturningUser();
+        File.AppendAllText(Path.Combine(dir, "User0.saveData"), "menu.tute\t0\n" + saved);
+        GameRun.Boot(dir);
+        GameRun.Frames(40);
+        GameRun.Press(KeyCode.X, 60);
+        GameRun.Press(KeyCode.X, 40);
+        for (int i = 0; i < 6; ++i)
+        {
+            PadPress(pad.Action1, 60);
+        }
+        Assert.Equal(0, SystemPlayers.GetPlayerWithController(eController.Controller1).Id);
+        Assert.Contains("> Ready", GameRun.Screen());
+    }
+
+    // The join slot's Controls offer a pad Aim, which turns its aim smoothing on.
+    [Fact]
+    public void APadsJoinSlotTurnsOnAimSmoothing()
+    {
+        InControl.InputDevice pad = Pad();
+        try
+        {
+            PadJoin(string.Empty, pad);
+            InControl.InputControl down = pad.GetControl(InControl.InputControlType.LeftStickDown);
+            for (int i = 0; i < 3; ++i)
+            {
+                PadPress(down);
+            }
+            PadPress(pad.Action1, 60);
+            Assert.Matches("Reset(.|\n)*Redefine(.|\n)*Aim:Normal", GameRun.Screen());
+            PadPress(down);
+            PadPress(down);
+            PadPress(pad.Action1);
+            Assert.Contains("> Aim:Smooth", GameRun.Screen());
+            Assert.True(SystemInput.GetAngleSmoothingEnabled(eController.Controller1));
+        }
+        finally
+        {
+            InControl.InputManager.DetachDevice(pad);
+        }
+    }
+
+    // A pad's human who plays (walking mostly right, into the fight, swinging) is hit or hits: SystemInput's TakeDamage or DealDamage
+    // vibration reaches the pad's motors.
+    [Fact]
+    public void APadsHumanInAMatchFeelsTheHitsThroughThePadsMotors()
+    {
+        InControl.InputDevice pad = Pad();
+        try
+        {
+            PadJoin("unlock.numGames\t1\n", pad);
+            for (int i = 0; i < 8 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "SceneGame"; ++i)
+            {
+                PadPress(pad.Action1, 60);
+            }
+            Assert.Equal("SceneGame", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            InControl.InputControl right = pad.GetControl(InControl.InputControlType.LeftStickRight);
+            InControl.InputControl left = pad.GetControl(InControl.InputControlType.LeftStickLeft);
+            for (int i = 0; i < 2400 && pad.RightMotor == 0f; ++i)
+            {
+                right.UpdateWithValue(i % 120 < 90 ? 1f : 0f);
+                left.UpdateWithValue(i % 120 < 90 ? 0f : 1f);
+                pad.Action1.UpdateWithValue(i % 20 == 0 ? 1f : 0f);
+                GameRun.Frames(1);
+            }
+            Assert.True(pad.RightMotor == 0.8f && pad.LeftMotor == 0.4f || pad.RightMotor == 0.3f && pad.LeftMotor == 0.6f);
+            Assert.DoesNotContain("Exception", GameRun.Log.ToString());
+        }
+        finally
+        {
+            InControl.InputManager.DetachDevice(pad);
+        }
     }
 }

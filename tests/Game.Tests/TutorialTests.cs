@@ -1,3 +1,5 @@
+using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -28,16 +30,17 @@ public class TutorialTests
         Assert.Equal("QuestionMark1", Singleton<SystemTutorial>.Get.GetCurrentRoomNodeName());
     }
 
-    // Escape, then the pause menu's last entry, Quit, and the prompt's Quit: saves and loads the main menu.
+    // Escape, then the pause menu's third entry, Quit, and the prompt's Quit: saves and loads the main menu.
     static void QuitFromPause()
     {
         GameRun.Press(KeyCode.Escape, 30);
-        GameRun.Press(KeyCode.UpArrow, 10);
+        GameRun.Press(KeyCode.DownArrow, 10);
+        GameRun.Press(KeyCode.DownArrow, 10);
         GameRun.Press(KeyCode.X, 30);
         GameRun.Press(KeyCode.X, 120);
     }
 
-    [Fact(Skip = "being finished")]
+    [Fact]
     public void TutorialLeftFromPauseIsSavedSoTheNextRunStartsAtTheJoinScreen()
     {
         PressStartAtTitle();
@@ -53,13 +56,14 @@ public class TutorialTests
         Assert.NotNull(Object.FindObjectOfType<MenuJoin>());
     }
 
-    [Fact(Skip = "being finished")]
+    [Fact]
     public void ChallengeScoreIsKeptInTheLibrary()
     {
         PressStartAtTitle();
         string dataDir = GameRun.DataDir;
         QuitFromPause();
-        // Main menu: Library, its Monsters, the first monster's challenge.
+        // Title, then the main menu: Library, its Monsters, the first monster's challenge.
+        GameRun.Press(KeyCode.X, 100);
         GameRun.Press(KeyCode.DownArrow, 20);
         GameRun.Press(KeyCode.X, 60);
         GameRun.Press(KeyCode.X, 60);
@@ -68,14 +72,56 @@ public class TutorialTests
         Assert.True(SystemMenu.GetChallengeMode());
         for (int i = 0; i < 20 && Scene() == "SceneGame"; ++i)
         {
-            GameRun.Frames(600);
+            GameRun.Frames(100);
         }
+        GameRun.Frames(60);
+        Assert.Contains("Best score: ", GameRun.Screen());
         Assert.Equal("SceneMenuMain", Scene());
         GameObject monster = SystemLibrary.GetMonsters()[0].m_prefab;
         int score = SystemLibrary.GetMonsterEntry(monster).GetHighScore();
         Assert.True(score > 0);
 
+        // After a restart: the library's first monster shows it.
         PressStartAtTitle(dataDir);
+        monster = SystemLibrary.GetMonsters()[0].m_prefab;
         Assert.Equal(score, SystemLibrary.GetMonsterEntry(monster).GetHighScore());
+        GameRun.Press(KeyCode.DownArrow, 20);
+        GameRun.Press(KeyCode.X, 60);
+        GameRun.Press(KeyCode.X, 60);
+        Assert.Contains("Best score: " + score, GameRun.Screen());
+    }
+
+    static string KeysFile([CallerFilePath] string source = "")
+    {
+        return Path.Combine(Path.GetDirectoryName(source), "TutorialKeys.txt");
+    }
+
+    // The key script plays the tutorial from a new data folder to its end: Start, the first level (hero, ghost,
+    // hero again), the evolve menu, the second level; then the game is back at the main menu and the save says completed.
+    // It is run by the start itself in a process of its own, so its frames replay exactly; the next run reads the save.
+    [Fact]
+    public void PlayingTheTutorialToItsEndSavesItCompleted()
+    {
+        string dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid());
+        System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("dotnet");
+        foreach (string arg in new string[] { typeof(GameStart).Assembly.Location, "--keys", KeysFile(), "--frames", "18300", "--data", dataDir })
+        {
+            start.ArgumentList.Add(arg);
+        }
+        start.RedirectStandardOutput = true;
+        string output;
+        using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(start))
+        {
+            output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+        }
+        Assert.Contains("== scene SceneMenuEvolve ==\n== scene SceneGame ==\n== scene SceneMenuMain ==", output.Replace("\r", ""));
+
+        PressStartAtTitle(dataDir);
+        Assert.True(SystemTutorial.GetTutorialCompleted());
+        GameRun.Press(KeyCode.X, 120);
+        Assert.Equal("SceneMenuMain", Scene());
+        Assert.False(SystemTutorial.GetActive());
+        Assert.NotNull(Object.FindObjectOfType<MenuJoin>());
     }
 }

@@ -105,6 +105,7 @@ namespace UnityEngine
             PlayerPrefs.Reset();
             Screen.Reset();
             QualitySettings.Reset();
+            Physics.Reset();
         }
 
         // Steps frames until Application.Quit or maxFrames; returns the frames run.
@@ -144,6 +145,9 @@ namespace UnityEngine
             Time.s_time += scaled;
             Input.BeginFrame();
 
+            // Start runs before a behaviour's first FixedUpdate, Update or LateUpdate, whichever comes first:
+            // those made late in the last frame start here, those made during Update or its coroutines before LateUpdate.
+            RunStarts();
             s_fixedAccumulator += scaled;
             while (Time.s_fixedDeltaTime > 0f && s_fixedAccumulator + 1e-7 >= Time.s_fixedDeltaTime)
             {
@@ -167,6 +171,7 @@ namespace UnityEngine
             CallAll(m => m.Update, true);
             RunCoroutines(WaitNextFrame);
             RunInvokes();
+            RunStarts();
             CallAll(m => m.LateUpdate, true);
             RunCoroutines(WaitEndOfFrame);
             RunPendingDestroys();

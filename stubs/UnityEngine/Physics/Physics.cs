@@ -15,6 +15,14 @@ namespace UnityEngine
 
         public static bool queriesHitTriggers = true;
 
+        // For Engine.Reset: no layer ignored, no pair touching.
+        internal static void Reset()
+        {
+            Array.Clear(s_ignoreLayers, 0, s_ignoreLayers.Length);
+            s_pairs.Clear();
+            queriesHitTriggers = true;
+        }
+
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
             if (ignore)
