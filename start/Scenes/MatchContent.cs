@@ -30,6 +30,12 @@ public static class MatchContent
     public static void FillBalance(SystemBalance.BalanceData data)
     {
         data.m_xpCurve = AnimationCurve.Linear(1, 2, 20, 20);
+        // Each level up grants the next upgrade in turn.
+        data.m_heroLevelUpgrades = new eHeroUpgradeType[20];
+        for (int i = 0; i < data.m_heroLevelUpgrades.Length; ++i)
+        {
+            data.m_heroLevelUpgrades[i] = (eHeroUpgradeType)(i % 5);
+        }
     }
 
     // Called by the first scene's Constants builder, after the front end's own fields are set.

@@ -319,18 +319,21 @@ public class BossTests
         Assert.Equal(gold - cost, hero.GameData.Gold);
     }
 
-    // Tab+X gives the hero XP until a level comes.
+    // Tab+X gives the hero XP until a level comes, and the level's upgrade raises a hero stat.
     [Fact]
     public void TheHeroLevelsUpOnXP()
     {
         Match();
         PlayerData hero = SystemLevel.GetHeroPlayerData();
         float level = hero.GameData.Level;
+        bool statRaised = false;
+        hero.GameData.CallbackOnHeroStatChange += (player, stat, value) => statRaised = true;
         for (int i = 0; i < 20 && hero.GameData.Level == level; ++i)
         {
             TabWith(KeyCode.X);
         }
         Assert.Equal(level + 1, hero.GameData.Level);
+        Assert.True(statRaised);
     }
 
     // On the last attempt the boss kills the hero: the boss is unleashed (SceneMenuBoss), then the lose screen.
