@@ -225,7 +225,7 @@ public static class BossContent
         BossDestructableDoor destructable = Build.Add<BossDestructableDoor>(door);
         Build.Set(destructable, "m_prefabBomber", bomb);
         Build.Set(destructable, "m_spawnBombTime", new MinMaxRange(3, 5));
-        Build.Set(destructable, "m_spawnBombZone", new Rect(-30, -30, 60, 20));
+        Build.Set(destructable, "m_spawnBombZone", new Rect(-30, 10, 60, 20));
         Build.Set(destructable, "m_headCollision", doorHead);
         Build.Add<SpawnConstraints>(door);
         Build.Set(boss, "m_entryRoomProps", MatchContent.Group("BlobEntryRoomProps", door));

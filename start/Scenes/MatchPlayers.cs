@@ -25,6 +25,8 @@ public static class MatchPlayers
         // Placed: it stays where the ghost pickup manager puts it, among the ghosts' pickups.
         Build.Set(s_pickupEcto.GetComponent<Pickup>(), "m_isPlaced", true);
         s_weapons = new GameObject[] { Weapon("WeaponSword", 0), Weapon("WeaponAxe", 40) };
+        s_weapons[1].GetComponent<Weapon>().m_status.Add(StatusContent.Poison());
+        s_weapons[1].GetComponent<Weapon>().m_chanceOfStatus = 1;
         s_powerups = new Powerup[] { Powerup("PowerupSpark", 0, ePurchasableType.Spell), Powerup("PowerupSpell", 30, ePurchasableType.Spell),
             Powerup("PowerupPotion", 20, ePurchasableType.Potion), Powerup("PowerupArtifact", 50, ePurchasableType.Artifact) };
         s_shadow = Build.Add<PlayerShadow>(MatchContent.Effect("PlayerShadow"));

@@ -141,9 +141,11 @@ public class BossTests
         BossDestructableDoor door = Object.FindObjectOfType<BossDestructableDoor>();
         Assert.NotNull(door);
         Assert.False(door.GetCanGoThrough());
-        for (int i = 0; i < 60 && Object.FindObjectOfType<BossTentacleBlobBomb>() == null; ++i)
+        // The first bomb drops after the door's initial delay (m_initialBombDelay, 4 s); it may be gone a few frames later (shot by
+        // the hero, or despawned once the hero has left the room), so each frame is looked at.
+        for (int i = 0; i < 600 && Object.FindObjectOfType<BossTentacleBlobBomb>() == null; ++i)
         {
-            GameRun.Frames(10);
+            GameRun.Frames(1);
         }
         Assert.NotNull(Object.FindObjectOfType<BossTentacleBlobBomb>());
         Health brain = boss.transform.Find("BlobBrain").GetComponent<Health>();
@@ -436,5 +438,47 @@ public class BossTests
             GameRun.Frames(10);
         }
         Assert.Matches("[0-9]+x Streak", GameRun.Screen());
+    }
+
+    // Tab+W steps the hero through the debug weapons to the Axe; its blows carry its status: the monster hit is poisoned and
+    // loses health as the poison ticks.
+    [Fact]
+    public void TheHerosWeaponPoisonsTheMonsterItHits()
+    {
+        Match();
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        for (int i = 0; i < 6 && hero.GameData.GetWeaponData().m_weapon.m_weaponName != "Axe"; ++i)
+        {
+            TabWith(KeyCode.W);
+        }
+        WeaponData axe = hero.GameData.GetWeaponData();
+        Assert.Equal("Axe", axe.m_weapon.m_weaponName);
+        Assert.NotNull(axe.m_status);
+        Assert.Equal("Poisoned", axe.m_status.m_class);
+        // Tab+M turns the first player who is not the hero into the next debug monster, until it is the brute (the same keys
+        // show the menu's test prompt, closed with Return).
+        GameObject monster = null;
+        for (int i = 0; i < 6 && monster == null; ++i)
+        {
+            TabWith(KeyCode.M);
+            for (int j = 0; j < 5 && SystemTime.Paused; ++j)
+            {
+                GameRun.Press(KeyCode.Return, 10);
+            }
+            monster = System.Array.Find(Object.FindObjectsOfType<Player>(), p => p.name.StartsWith("DeityOneBrute") && p.GetComponent<Health>().IsAlive())?.gameObject;
+        }
+        Assert.NotNull(monster);
+        GameRun.Frames(40);
+        Health health = monster.GetComponent<Health>();
+        GameObject heroObject = SystemLevel.GetHeroObject();
+        DamageInfo info = new DamageInfo(0.5f, 0f, 0f, Vector2.right, new DamageSource(heroObject, heroObject, hero));
+        info.m_victim = monster;
+        info.m_status = axe.m_status;
+        Assert.True(health.Damage(info, true));
+        GameRun.Frames(2);
+        Assert.True(monster.GetComponent<Player>().GetStatusManager().GetHasStatusWithClass("Poisoned"));
+        float before = health.GetHealthCurrent();
+        GameRun.Frames(150);
+        Assert.True(health.GetHealthCurrent() < before);
     }
 }
