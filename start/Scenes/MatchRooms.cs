@@ -61,6 +61,13 @@ public static class MatchRooms
         Room room = Build.Add<Room>(go);
         room.m_cameraBounds = new Rect(-w, -h, w * 2, h * 2);
         room.m_corridor = corridor;
+        DoorsAndWalls(room, go, w, h);
+        return go;
+    }
+
+    // A door in the middle of each side, and the walls beside the doorways.
+    public static void DoorsAndWalls(Room room, GameObject go, float w, float h)
+    {
         room.m_doors = new List<DoorData>();
         AddDoor(room, DoorData.eDirection.Left, new Vector2(-w, 0));
         AddDoor(room, DoorData.eDirection.Right, new Vector2(w, 0));
@@ -78,7 +85,6 @@ public static class MatchRooms
         Wall(room.m_wallContainer, w - top / 2, h + t / 2, top, t, 24);
         Wall(room.m_wallContainer, -w + top / 2, -h - t / 2, top, t, 9);
         Wall(room.m_wallContainer, w - top / 2, -h - t / 2, top, t, 9);
-        return go;
     }
 
     static void AddDoor(Room room, DoorData.eDirection direction, Vector2 position)

@@ -107,27 +107,7 @@ public static class TutorialContent
         room.m_maxLargeProps = new MinMaxRange(0);
         room.m_maxSmallProps = new MinMaxRange(0);
         room.m_maxDecalProps = new MinMaxRange(0);
-        room.m_doors = new List<DoorData>();
-        Vector2[] doors = { new Vector2(-w, 0), new Vector2(w, 0), new Vector2(0, h), new Vector2(0, -h) };
-        for (int i = 0; i < doors.Length; ++i)
-        {
-            DoorData door = Build.Fill(new DoorData());
-            door.m_direction = (DoorData.eDirection)i;
-            door.m_position = doors[i];
-            room.m_doors.Add(door);
-        }
-        room.m_wallContainer = Build.Child(go, "Walls");
-        room.m_topWallContainer = Build.Child(go, "TopWalls");
-        float gapSide = 20, gapTop = 16, t = 6;
-        float side = (h * 2 - gapSide) / 2, top = (w * 2 - gapTop) / 2;
-        Wall(room.m_wallContainer, -w - t / 2, h - side / 2, t, side, 9);
-        Wall(room.m_wallContainer, -w - t / 2, -h + side / 2, t, side, 9);
-        Wall(room.m_wallContainer, w + t / 2, h - side / 2, t, side, 9);
-        Wall(room.m_wallContainer, w + t / 2, -h + side / 2, t, side, 9);
-        Wall(room.m_wallContainer, -w + top / 2, h + t / 2, top, t, 24);
-        Wall(room.m_wallContainer, w - top / 2, h + t / 2, top, t, 24);
-        Wall(room.m_wallContainer, -w + top / 2, -h - t / 2, top, t, 9);
-        Wall(room.m_wallContainer, w - top / 2, -h - t / 2, top, t, 9);
+        MatchRooms.DoorsAndWalls(room, go, w, h);
 
         switch (name)
         {
@@ -155,11 +135,6 @@ public static class TutorialContent
                 break;
         }
         return room;
-    }
-
-    static void Wall(GameObject parent, float x, float y, float w, float h, int layer)
-    {
-        MatchContent.Box(Build.Child(parent, "Wall", x, y), w, h, false, layer, 400);
     }
 
     // The trap a spirit possesses, as the environment's traps are made.
