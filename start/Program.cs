@@ -1,4 +1,4 @@
-// The start: `dotnet run --project start -- [--keys FILE] [--frames N] [--seed N] [--data DIR] [--screen N]`.
+// The start: `dotnet run --project start -- [--keys FILE] [--frames N] [--seed N] [--data DIR] [--screen N] [--development]`.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +14,7 @@ public static class Program
         int seed = 1;
         string data = Path.Combine(Directory.GetCurrentDirectory(), "data");
         int screen = 0;
+        bool development = false;
         for (int i = 0; i < args.Length; ++i)
         {
             string value = i + 1 < args.Length ? args[i + 1] : null;
@@ -24,8 +25,9 @@ public static class Program
                 case "--seed": seed = int.Parse(value); ++i; break;
                 case "--data": data = value; ++i; break;
                 case "--screen": screen = int.Parse(value); ++i; break;
+                case "--development": development = true; break;
                 default:
-                    Console.Error.WriteLine("usage: start [--keys FILE] [--frames N] [--seed N] [--data DIR] [--screen N]");
+                    Console.Error.WriteLine("usage: start [--keys FILE] [--frames N] [--seed N] [--data DIR] [--screen N] [--development]");
                     return 2;
             }
         }
@@ -33,6 +35,7 @@ public static class Program
         Dictionary<int, List<KeyValuePair<KeyCode, int>>> presses = keys != null ? ReadKeys(keys) : new Dictionary<int, List<KeyValuePair<KeyCode, int>>>();
 
         GameStart.Boot(data, seed);
+        Engine.DevelopmentBuild = development;
         // After Boot: its engine reset clears the handlers; scene 0 loads on the first frame.
         SceneManager.sceneLoaded += (scene, mode) => Engine.Out.WriteLine("== scene " + scene.name + " ==");
 

@@ -30,10 +30,10 @@ public static class BossContent
         Build.Set(encounter, "m_playerDeathAnims", new exSpriteAnimClip[] { Build.Clip("PlayerBossDeath1", 4), Build.Clip("PlayerBossDeath2", 4), Build.Clip("PlayerBossDeath3", 4) });
         Build.Set(encounter, "m_playerEnterPortalOffset", new Vector2(0, -8));
         Build.Set(encounter, "m_playerExitPortalOffset", new Vector2(0, -16));
-        // The boss texts stand where the GUI camera looks (SceneGame's GUI, y 10000).
-        Build.Set(encounter, "m_bossTextPrefab", BossText("BossNameText", string.Empty, 10030));
-        Build.Set(encounter, "m_bossAttemptTextPrefab", BossText("BossLastAttemptText", "LAST ATTEMPT", 10020));
-        Build.Set(encounter, "m_bossTextOffset", new Vector2(0, 10030));
+        // The boss texts stand where the GUI camera looks (SceneGame's CameraGUI, around 0, 0).
+        Build.Set(encounter, "m_bossTextPrefab", BossText("BossNameText", string.Empty, 30));
+        Build.Set(encounter, "m_bossAttemptTextPrefab", BossText("BossLastAttemptText", "LAST ATTEMPT", 20));
+        Build.Set(encounter, "m_bossTextOffset", new Vector2(0, 30));
         GameObject victory = MatchContent.Effect("EffectBossKilled");
         Build.Text(Build.Child(victory, "Text"), "VICTORY");
         Build.Set(encounter, "m_bossKilledEffectPrefab", Build.Add<Effect>(victory));
@@ -76,10 +76,15 @@ public static class BossContent
         if (s_doorSeal == null)
         {
             s_doorSeal = Build.Prefab("BossDoorSeal");
-            GameObject door = Build.Child(s_doorSeal, "Door", 0, -40);
-            Build.Sprite(door);
-            MatchContent.Box(door, 16, 8, false, 9, 400);
-            Build.Add<BossDoor>(door);
+            // A door at each side's doorway: the hero may have come in by any of them.
+            float[][] doors = { new float[] { 0, -40, 16, 8 }, new float[] { 0, 40, 16, 8 }, new float[] { -64, 0, 8, 20 }, new float[] { 64, 0, 8, 20 } };
+            foreach (float[] at in doors)
+            {
+                GameObject door = Build.Child(s_doorSeal, "Door", at[0], at[1]);
+                Build.Sprite(door);
+                MatchContent.Box(door, at[2], at[3], false, 9, 400);
+                Build.Add<BossDoor>(door);
+            }
         }
         return s_doorSeal;
     }
@@ -132,16 +137,23 @@ public static class BossContent
     static PropTrap Trap(GameObject parent, string name, float x, float y, System.Type bot, params string[] extra)
     {
         GameObject go = Part(parent, name, x, y);
+        // The bot comes first, enabled as a prefab's is: it starts, then waits disabled until a bot's ghost is inside;
+        // its presses are read by the trap's states the same frame.
+        Build.Add(go, bot);
         MatchContent.Box(go, 12, 12, true, (int)eLayers.eProp, 400);
-        MatchContent.States(go, "Spawn>Inactive", "Inactive", "Activate>Active", "Active", "Action>Active", "Deactivate>Inactive", "Despawn", "Disabled");
+        AnimStateMachine states = MatchContent.States(go, "Spawn>Inactive", "Inactive", "Activate>Active", "Active", "Action>Active", "Deactivate>Inactive", "Despawn", "Disabled");
         MatchContent.States(go, extra);
         Build.Add<ColorTinter>(go);
         PropTrap trap = Build.Add<PropTrap>(go);
+        // Its action strikes once where it aims, as a level trap's does.
+        AttackData strike = HeadAttack(name + "Strike");
+        states.m_states.Find(a => a.m_name == "Action").m_animation = strike.m_animationFront;
+        Build.Set(trap, "m_attacks", new List<AttackData> { strike });
+        Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData> { MatchPlayers.Damage(name + "Damage", 1) });
         PropTrapData data = Build.Add<PropTrapData>(go);
         data.m_actionableIndicator = MatchContent.Effect(name + "Indicator");
         data.m_directionIndicator = MatchContent.Effect(name + "Direction");
         Build.Set(trap, "m_sharedData", data);
-        ((Behaviour)Build.Add(go, bot)).enabled = false;
         return trap;
     }
 
@@ -208,6 +220,8 @@ public static class BossContent
         MatchContent.Box(head, 40, 20, false, (int)eLayers.eProp, 400);
         Build.Set(boss, "m_headCollision", head);
         Build.Set(boss, "m_spawnBombTime", new MinMaxRange(3, 5));
+        // Bombs drop in the room below the blob, where the hero can reach them.
+        Build.Set(boss, "m_spawnBombZone", new Rect(-40, -30, 80, 20));
         GameObject bomb = Bomb();
         Build.Set(boss, "m_prefabBomber", bomb);
 
@@ -238,6 +252,7 @@ public static class BossContent
     {
         BossInhabitableBody boss = Boss<BossInhabitableBody>("BossInhabitableBody", "- The Inhabitable Body -");
         GameObject go = boss.gameObject;
+        Build.Add<BotBossInhabitableBody>(go);
         go.layer = (int)eLayers.eDamagablePlayer;
         go.AddComponent<Animation>();
         Rigidbody body = go.AddComponent<Rigidbody>();
@@ -251,7 +266,6 @@ public static class BossContent
         data.m_actionableIndicator = MatchContent.Effect("BodyIndicator");
         data.m_directionIndicator = MatchContent.Effect("BodyDirection");
         Build.Set(Build.Add<PropFodder>(go), "m_sharedData", data);
-        Build.Add<BotBossInhabitableBody>(go).enabled = false;
         Build.Set(boss, "m_parts", new List<PropTrap> { Trap(go, "BodyArmL", -16, 0), Trap(go, "BodyArmR", 16, 0) });
         Build.Set(boss, "m_switchPrefab", Switch("BossBodySwitch"));
         Build.Set(boss, "m_bossPosition", new Vector2(0, 10));
@@ -338,6 +352,8 @@ public static class BossContent
     {
         BossHydra boss = Boss<BossHydra>("BossHydra", "- The Hydra -");
         GameObject go = boss.gameObject;
+        // Its bots come before what reads their presses (see Trap).
+        Build.Add<BotBossHydra>(go);
         go.layer = (int)eLayers.eDamagablePlayer;
         go.AddComponent<Animation>();
         Rigidbody body = go.AddComponent<Rigidbody>();
@@ -351,6 +367,8 @@ public static class BossContent
         AnimStateMachine bodyStates = MatchContent.States(go, "Wait", "Spawn>Idle", "Idle", "Run", "RunBack", "Cutscene", "LoseHead>Idle", "Death>Dead", "Dead", "Win");
         // The body falls for longer than a head takes to come off.
         Event(bodyStates, "Death", null, 10);
+        // It rises for longer than the hero takes to stop at the door (CoroutineHeroEnterSequence's quarter second).
+        Event(bodyStates, "Spawn", null, 10);
         Build.Set(boss, "m_loseHeadHealthRatio1", 0.66f);
         Build.Set(boss, "m_loseHeadHealthRatio2", 0.33f);
         s_hydraFire = HydraFire();
@@ -359,6 +377,7 @@ public static class BossContent
         {
             GameObject neck = Build.Child(go, "Neck" + i, -16 + 16 * i, 16);
             GameObject head = Part(neck, "HydraHead" + i, 0, 0);
+            Build.Add<BotBossHydraHead>(head);
             head.transform.parent = neck.transform;
             MatchContent.Box(head, 12, 12, true, (int)eLayers.eProp, 400);
             AnimStateMachine states = MatchContent.States(head, "Spawn>Inactive", "Inactive", "Activate>Active", "Active", "Action>Active", "Deactivate>Inactive", "Despawn", "Disabled",
@@ -372,8 +391,10 @@ public static class BossContent
             data.m_actionableIndicator = MatchContent.Effect("HydraHeadIndicator");
             data.m_directionIndicator = MatchContent.Effect("HydraHeadDirection");
             Build.Set(trap, "m_sharedData", data);
-            Build.Add<BotBossHydraHead>(head).enabled = false;
-            Build.Set(trap, "m_attacks", new List<AttackData> { HeadAttack("HydraHeadBreath" + i) });
+            // Its action state plays the breath, whose clip starts the attack (as a level trap's does).
+            AttackData breath = HeadAttack("HydraHeadBreath" + i);
+            states.m_states.Find(a => a.m_name == "Action").m_animation = breath.m_animationFront;
+            Build.Set(trap, "m_attacks", new List<AttackData> { breath });
             Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData> { s_hydraFire });
             BossHydraHead hydraHead = Build.Add<BossHydraHead>(head);
             foreach (string anim in new string[] { "DefaultActive", "DefaultCooldown", "EndCooldown" })
@@ -391,7 +412,6 @@ public static class BossContent
         }
         Build.Set(boss, "m_parts", heads);
         Fodder(go, "HydraBody");
-        Build.Add<BotBossHydra>(go).enabled = false;
         Build.Set(boss, "m_flashOnHit", new ColorTinter[] { go.GetComponent<ColorTinter>() });
 
         // Its switches: smashable props that spawn about the room; the room's plates.

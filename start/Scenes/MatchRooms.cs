@@ -22,12 +22,15 @@ public static class MatchRooms
         Build.Set(env, "m_roomGroup4p", rooms);
         GameObject store = Room(name + "Store", false);
         RoomPowerup shelves = Build.Add<RoomPowerup>(store);
-        foreach (string kind in new string[] { "Weapon", "Spell", "Artifact", "Potion" })
+        string[] kinds = { "Weapon", "Spell", "Artifact", "Potion" };
+        for (int row = 0; row < kinds.Length; ++row)
         {
+            string kind = kinds[row];
+            // Two of a kind a row, one each side; a row for each kind.
             GameObject[] spots = new GameObject[2];
             for (int i = 0; i < spots.Length; ++i)
             {
-                spots[i] = Build.Child(store, kind + i, (i * 2 - 1) * 20, kind.Length * 3 - 20);
+                spots[i] = Build.Child(store, kind + i, (i * 2 - 1) * 20, row * 10 - 15);
             }
             Build.Set(shelves, "m_" + kind.ToLower() + "Positions", spots);
         }

@@ -189,7 +189,8 @@ public static class SceneSplash
         MenuTextMenuItem item = Build.ItemPrefab("MenuItemDebug");
         Build.Set(item, "m_useSpawnEffect", false);
         Build.Set(item, "m_actionWaitTime", 0f);
-        Build.Menu(menu, menu, item, 10);
+        // A long list: it scrolls within the screen, ten rows at a time.
+        Build.Set(Build.Menu(menu, menu, item, 10), "m_maxItems", 9);
         Build.Set(debug, "m_prefabDebugMenu", menuDebug);
         // What its keys spawn and swap, and the unlock popup as debug mode shows it.
         debug.m_testBoss = s_constants.m_bosses[0];

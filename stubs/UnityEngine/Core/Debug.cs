@@ -7,7 +7,7 @@ namespace UnityEngine
     {
         public static bool isDebugBuild
         {
-            get { return false; }
+            get { return Engine.DevelopmentBuild; }
         }
 
         public static void Log(object message)

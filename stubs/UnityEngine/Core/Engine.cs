@@ -43,6 +43,9 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
+        // A development build (Debug.isDebugBuild), as Unity's build setting makes one.
+        public static bool DevelopmentBuild { get; set; }
+
         public static event Action FrameEnded;
 
         public static void SetSeed(int seed)
@@ -98,6 +101,7 @@ namespace UnityEngine
             s_quitSent = false;
             s_fixedAccumulator = 0;
             QuitRequested = false;
+            DevelopmentBuild = false;
             FrameEnded = null;
             SceneManager.ClearHandlers();
             Time.Reset();
