@@ -244,10 +244,12 @@ public class BossTests
         EnterBossRoom();
         // Its bots, for ghosts that bots play: the body's and each head's.
         Assert.Equal(4, SystemBot.GetBossBots().Length);
-        // A head breathes fire.
-        GameRun.Frames(120);
-        boss.GetComponentInChildren<BossHydraHead>().GetComponent<AnimStateMachine>().SetState("Action");
-        GameRun.Frames(10);
+        // A bot's ghost goes into a head, and the head breathes fire at the hero.
+        for (int i = 0; i < 120 && Object.FindObjectOfType<BossHydraDFXProjectile>() == null; ++i)
+        {
+            GameRun.Frames(5);
+        }
+        Assert.Contains(boss.GetComponentsInChildren<PropTrap>(), head => head.GetInhabited());
         Assert.NotNull(Object.FindObjectOfType<BossHydraDFXProjectile>());
         Health body = boss.GetComponent<Health>();
         for (int i = 0; i < 200 && body.IsAlive(); ++i)
