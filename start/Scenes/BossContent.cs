@@ -216,12 +216,17 @@ public static class BossContent
         GameObject brain = Part(go, "BlobBrain", 0, 4);
         Health health = Hitable(brain, 6, "Idle", "VulnerableLoop", "VulnDmgOn>VulnerableLoop", "Damage1>VulnerableLoop", "Damage2>VulnerableLoop", "Damage3>VulnerableLoop");
         Build.Set(boss, "m_weakPoint", brain.GetComponent<PropHitable>());
+        // Opened, the blob lays its brain bare; closing again, it covers it.
+        MenuStateMachine machine = go.GetComponent<MenuStateMachine>();
+        machine.m_states.Find(a => a.m_name == "Vulnerable").m_actions.Add(Build.Action(brain, true, "VulnDmgOn"));
+        machine.m_states.Find(a => a.m_name == "VulnerableOut").m_actions.Add(Build.Action(brain, true, "Idle"));
         GameObject head = Build.Child(go, "Head", 0, 10);
         MatchContent.Box(head, 40, 20, false, (int)eLayers.eProp, 400);
         Build.Set(boss, "m_headCollision", head);
         Build.Set(boss, "m_spawnBombTime", new MinMaxRange(3, 5));
-        // Bombs drop in the room below the blob, where the hero can reach them.
-        Build.Set(boss, "m_spawnBombZone", new Rect(-40, -30, 80, 20));
+        // It sits high in its room; bombs drop below it, where the hero can get under them and strike them up into its mouth.
+        Build.Set(boss, "m_bossPosition", new Vector2(0, 15));
+        Build.Set(boss, "m_spawnBombZone", new Rect(-40, -37, 80, 15));
         GameObject bomb = Bomb();
         Build.Set(boss, "m_prefabBomber", bomb);
 
@@ -428,9 +433,12 @@ public static class BossContent
     // The blob's bomb: a body that walks to the mouth (or the door) and bursts, its burst named as the boss looks for it.
     static GameObject Bomb()
     {
-        GameObject bomb = Minion("BossBlobBomb", typeof(BossTentacleBlobBomb), 1);
+        // Struck, it rolls away rather than dying (a killing hit would only despawn it): it outlasts the hero's blows.
+        GameObject bomb = Minion("BossBlobBomb", typeof(BossTentacleBlobBomb), 100);
         Build.Set(bomb.GetComponent<BossTentacleBlobBomb>(), "m_explodeTime", new MinMaxRange(4, 6));
-        Build.Set(bomb.GetComponent<BossTentacleBlobBomb>(), "m_bossMouthRoomOffset", new Vector2(0, -10));
+        // The mouth, from the room's centre: the blob's place (0, 15) and its mouth below it (0, -10).
+        Build.Set(bomb.GetComponent<BossTentacleBlobBomb>(), "m_bossMouthRoomOffset", new Vector2(0, 5));
+        Build.Set(bomb.GetComponent<BossTentacleBlobBomb>(), "m_hitEffect", BombShot());
         Player player = bomb.GetComponent<Player>();
         AttackData burst = Build.Get<List<AttackData>>(player, "m_attacks")[0];
         exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
@@ -455,6 +463,23 @@ public static class BossContent
         data.m_object = explosion;
         Build.Set(player, "m_attackDamageEffects", new List<DamageEffectData> { data });
         return bomb;
+    }
+
+    // What a hero's hit makes of a bomb: a shot that rolls on the way it was struck; in the blob's mouth it opens it.
+    static GameObject BombShot()
+    {
+        GameObject go = Build.Prefab("BossBlobBombShot");
+        go.layer = (int)eLayers.eProp;
+        Build.Sprite(go);
+        exSpriteAnimation anim = Build.Add<exSpriteAnimation>(go);
+        anim.defaultAnimation = Build.Clip("BombShot", 10);
+        anim.playAutomatically = true;
+        MatchContent.Box(go, 6, 6, false, (int)eLayers.eProp, 400);
+        Rigidbody body = go.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        Build.Add<Effect>(go);
+        Build.Set(Build.Add<ParticleMotion>(go), "m_speed", new MinMaxRange(100));
+        return go;
     }
 
     // The portal room's portal (PropPortal): stones that melt, a text in range, the portal itself and the triforce of attempts.

@@ -148,6 +148,27 @@ public class BossTests
             GameRun.Frames(1);
         }
         Assert.NotNull(Object.FindObjectOfType<BossTentacleBlobBomb>());
+        // In the blob's room the hero strikes a bomb from below: the shot rolls up into the blob's mouth, which opens it.
+        EnterBossRoom();
+        bool struck = false;
+        for (int i = 0; i < 900 && !struck; ++i)
+        {
+            GameRun.Frames(1);
+            BossTentacleBlobBomb bomb = System.Array.Find(Object.FindObjectsOfType<BossTentacleBlobBomb>(), b => (b.transform.position - boss.transform.position).magnitude < 60);
+            if (bomb != null)
+            {
+                SystemLevel.GetHeroObject().transform.position = bomb.transform.position + new Vector3(0, -8, 0);
+                Build.Set(SystemLevel.GetHeroObject().GetComponent<PlayerMovement>(), "m_faceDirection", Vector2.up);
+                // The hit lands once the bomb is past its spawn's invulnerable moment.
+                struck = Hit(bomb.GetComponent<Health>(), 1);
+            }
+        }
+        Assert.True(struck);
+        for (int i = 0; i < 60 && !boss.GetVulnerable(); ++i)
+        {
+            GameRun.Frames(1);
+        }
+        Assert.True(boss.GetVulnerable());
         Health brain = boss.transform.Find("BlobBrain").GetComponent<Health>();
         Hit(brain, 1);
         GameRun.Frames(30);
