@@ -219,7 +219,8 @@ public static class MatchRooms
             Build.Sprite(s_teleporter);
             Build.Add<exSpriteAnimation>(s_teleporter);
             MatchContent.Box(s_teleporter, 10, 10, true, (int)eLayers.eProp, 400);
-            MatchContent.States(s_teleporter, "Inactive", "Activate>Active", "Active", "Action>Inactive");
+            // The states PropStoreTeleporter moves between, in range of the hero or not, shut while the room's doors are locked.
+            MatchContent.States(s_teleporter, "Inactive", "InactiveInRange", "Activate>Active", "Active", "ActiveInRange", "Action>Inactive", "Deactivate>Inactive", "Disabled");
             Build.Add<PropStoreTeleporter>(s_teleporter);
             Build.Add<SpawnConstraints>(s_teleporter);
         }

@@ -109,6 +109,53 @@ public class MatchTests
         Assert.DoesNotContain("Exception", GameRun.Log.ToString());
     }
 
+    // A monster that kills the hero becomes the hero; where the hero fell a store teleporter rises, which takes the new hero
+    // to the store for its price in gold.
+    [Fact]
+    public void TheHerosKillerBecomesTheHeroAndTheStoreTeleporterTakesItToTheStoreForGold()
+    {
+        StartMatch();
+        GameRun.Frames(20);
+        PlayerData killer = null;
+        for (int i = 0; i < 4000 && killer == null; i += 10)
+        {
+            GameRun.Frames(10);
+            for (int id = 0; id < Constants.MAX_PLAYERS; ++id)
+            {
+                PlayerData player = SystemPlayers.GetPlayer(id);
+                if (!player.IsHero && player.IsAlive && player.GameObject != null && player.GameObject.GetComponent<Ghost>() == null)
+                {
+                    killer = player;
+                }
+            }
+        }
+        Assert.NotNull(killer);
+        Health hero = SystemLevel.GetHeroObject().GetComponent<Health>();
+        for (int i = 0; i < 60 && hero.IsAlive(); ++i)
+        {
+            DamageInfo blow = new DamageInfo(100, 0f, 0f, Vector2.right, new DamageSource(killer.GameObject, killer.GameObject, killer));
+            blow.m_victim = hero.gameObject;
+            hero.Damage(blow, true);
+            GameRun.Frames(5);
+        }
+        Until(() => SystemLevel.GetHeroPlayerData() == killer && SystemLevel.GetHeroObject() != null && Object.FindObjectOfType<PropStoreTeleporter>() != null, 1200);
+        Assert.Same(killer, SystemLevel.GetHeroPlayerData());
+        PropStoreTeleporter teleporter = Object.FindObjectOfType<PropStoreTeleporter>();
+        Assert.NotNull(teleporter);
+        killer.OnGoldCollected(40);
+        float gold = killer.Gold;
+        Player heroBody = SystemLevel.GetHeroObject().GetComponent<Player>();
+        for (int i = 0; i < 60 && teleporter.GetComponent<AnimStateMachine>().GetStateName() != "ActiveInRange"; ++i)
+        {
+            SystemLevel.GetHeroObject().transform.position = teleporter.transform.position;
+            GameRun.Frames(1);
+        }
+        Assert.True(teleporter.OnAction(heroBody, false));
+        Until(() => SystemLevel.GetCurrentRoom().GetComponent<RoomPowerup>() != null, 300);
+        Assert.NotNull(SystemLevel.GetCurrentRoom().GetComponent<RoomPowerup>());
+        Assert.Equal(gold - Build.Get<float>(teleporter, "m_cost"), killer.Gold);
+    }
+
     // The bots play level 1 out: the hero reaching the stairs loads the evolve screen.
     [Fact]
     public void TheHeroReachingTheStairsLoadsTheEvolveScreen()
