@@ -465,7 +465,7 @@ public static class BossContent
         return bomb;
     }
 
-    // What a hero's hit makes of a bomb: a shot that rolls on the way it was struck; in the blob's mouth it opens it.
+    // What a hero's hit makes of a bomb: a rolling bomb that goes on the way it was struck; in the blob's mouth it opens it.
     static GameObject BombShot()
     {
         GameObject go = Build.Prefab("BossBlobBombShot");
@@ -479,6 +479,9 @@ public static class BossContent
         body.useGravity = false;
         Build.Add<Effect>(go);
         Build.Set(Build.Add<ParticleMotion>(go), "m_speed", new MinMaxRange(100));
+        // Its splash, shown while it rolls through water.
+        GameObject roll = Build.Child(go, "Roll", 0, 0);
+        Build.Set(Build.Add<BossTentacleBlobBombRoll>(roll), "m_sprite", Build.Sprite(roll));
         return go;
     }
 

@@ -48,6 +48,8 @@ public class BossTests
 
         GameRun.Press(KeyCode.Return, 60);
         Assert.Equal("SceneMenuUnlock", Scene());
+        // The game's end is saved for the signed-in player: the boss kill is in the user's save.
+        Assert.Contains("KillsBoss\t1", System.IO.File.ReadAllText(System.IO.Path.Combine(GameRun.DataDir, "User0.saveData")));
         Assert.Contains("AMULET UNLOCKED", GameRun.Screen());
         for (int i = 0; i < 5 && Scene() == "SceneMenuUnlock"; ++i)
         {
