@@ -292,6 +292,21 @@ public class BossTests
         Assert.DoesNotContain("at Boss", GameRun.Log.ToString());
     }
 
+    // In a development build the statue's own debug key, Tab+K, kills its weak point: the game is won.
+    [Fact]
+    public void InADevelopmentBuildTabKKillsTheStatue()
+    {
+        Fight<BossBuriedStatue>();
+        EnterBossRoom();
+        TabWith(KeyCode.K);
+        GameRun.Frames(30);
+        Assert.NotEqual("SceneMenuWin", Scene());
+        Engine.DevelopmentBuild = true;
+        TabWith(KeyCode.K);
+        UntilScene("SceneMenuWin", 1200);
+        Assert.Equal("SceneMenuWin", Scene());
+    }
+
     // Favour and gold come (Tab+F, Tab+G); Tab+S takes the hero to the store; a spell and an artifact there are bought with Action.
     [Fact]
     public void TheHeroBuysFromTheStoreWithGold()
