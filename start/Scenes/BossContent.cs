@@ -146,14 +146,11 @@ public static class BossContent
         Build.Add<ColorTinter>(go);
         PropTrap trap = Build.Add<PropTrap>(go);
         // Its action strikes once where it aims, as a level trap's does.
-        AttackData strike = HeadAttack(name + "Strike");
+        AttackData strike = MatchPlayers.Attack(name + "Strike", 1f);
         states.m_states.Find(a => a.m_name == "Action").m_animation = strike.m_animationFront;
         Build.Set(trap, "m_attacks", new List<AttackData> { strike });
         Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData> { MatchPlayers.Damage(name + "Damage", 1) });
-        PropTrapData data = Build.Add<PropTrapData>(go);
-        data.m_actionableIndicator = MatchContent.Effect(name + "Indicator");
-        data.m_directionIndicator = MatchContent.Effect(name + "Direction");
-        Build.Set(trap, "m_sharedData", data);
+        Build.Set(trap, "m_sharedData", MatchRooms.TrapData(go, name));
         return trap;
     }
 
@@ -267,9 +264,7 @@ public static class BossContent
         Build.Add<PlayerMovement>(go);
         Build.Add<ColorTinter>(go);
         MatchContent.States(go, "Idle", "Run", "Attack>Idle", "Dead", "Cutscene");
-        PropTrapData data = Build.Add<PropTrapData>(go);
-        data.m_actionableIndicator = MatchContent.Effect("BodyIndicator");
-        data.m_directionIndicator = MatchContent.Effect("BodyDirection");
+        PropTrapData data = MatchRooms.TrapData(go, "Body");
         Build.Set(Build.Add<PropFodder>(go), "m_sharedData", data);
         Build.Set(boss, "m_parts", new List<PropTrap> { Trap(go, "BodyArmL", -16, 0), Trap(go, "BodyArmR", 16, 0) });
         Build.Set(boss, "m_switchPrefab", Switch("BossBodySwitch"));
@@ -343,9 +338,7 @@ public static class BossContent
     // A ghost-inhabitable body: what PropFodder reads.
     static PropFodder Fodder(GameObject go, string name)
     {
-        PropTrapData data = Build.Add<PropTrapData>(go);
-        data.m_actionableIndicator = MatchContent.Effect(name + "Indicator");
-        data.m_directionIndicator = MatchContent.Effect(name + "Direction");
+        PropTrapData data = MatchRooms.TrapData(go, name);
         PropFodder fodder = Build.Add<PropFodder>(go);
         Build.Set(fodder, "m_sharedData", data);
         return fodder;
@@ -392,12 +385,9 @@ public static class BossContent
             states.m_states.Find(a => a.m_name == "LoseHeadThis").m_transitionOnFinish = true;
             states.m_states.Find(a => a.m_name == "LoseHeadDead").m_transitionOnFinish = true;
             PropTrap trap = Build.Add<PropTrap>(head);
-            PropTrapData data = Build.Add<PropTrapData>(head);
-            data.m_actionableIndicator = MatchContent.Effect("HydraHeadIndicator");
-            data.m_directionIndicator = MatchContent.Effect("HydraHeadDirection");
-            Build.Set(trap, "m_sharedData", data);
+            Build.Set(trap, "m_sharedData", MatchRooms.TrapData(head, "HydraHead"));
             // Its action state plays the breath, whose clip starts the attack (as a level trap's does).
-            AttackData breath = HeadAttack("HydraHeadBreath" + i);
+            AttackData breath = MatchPlayers.Attack("HydraHeadBreath" + i, 1f);
             states.m_states.Find(a => a.m_name == "Action").m_animation = breath.m_animationFront;
             Build.Set(trap, "m_attacks", new List<AttackData> { breath });
             Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData> { s_hydraFire });
@@ -441,11 +431,7 @@ public static class BossContent
         Build.Set(bomb.GetComponent<BossTentacleBlobBomb>(), "m_hitEffect", BombShot());
         Player player = bomb.GetComponent<Player>();
         AttackData burst = Build.Get<List<AttackData>>(player, "m_attacks")[0];
-        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
-        hit.time = 0.05f;
-        hit.methodName = "AnimAttack";
-        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
-        burst.m_animationFront.eventInfos.Add(hit);
+        Build.AnimAttack(burst.m_animationFront, 0.05f);
         GameObject explosion = Build.Prefab("Effect_BombExplosionBoss");
         explosion.layer = (int)eLayers.eDamage;
         Build.Sprite(explosion);
@@ -511,21 +497,6 @@ public static class BossContent
             triforce.AddRange(new string[] { "Inactive" + i, "Active" + i, "Action" + i });
         }
         Build.Set(portal, "m_triforce", MatchContent.States(Part(go, "Triforce", 0, 12), triforce.ToArray()));
-    }
-
-    // A head's breath: its clip starts damage effect 0 as it begins.
-    static AttackData HeadAttack(string name)
-    {
-        AttackData attack = Build.Fill(new AttackData());
-        attack.m_animationFront = Build.Clip(name, 3);
-        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
-        hit.time = 0.05f;
-        hit.methodName = "AnimAttack";
-        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
-        attack.m_animationFront.eventInfos.Add(hit);
-        attack.m_botData = Build.Fill(new BotAttackData());
-        attack.m_cooldown = 1f;
-        return attack;
     }
 
     // The hydra's fire: a projectile that flies on (ParticleMotion) and burns what it touches.

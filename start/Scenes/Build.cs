@@ -167,6 +167,17 @@ public static class Build
         return go;
     }
 
+    // The menu scenes' camera (MenuCamera) from z -100, a root like the others.
+    public static GameObject CameraMenu()
+    {
+        GameObject camera = Root("CameraMenu");
+        camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(0, 0, -100);
+        camera.AddComponent<Camera>().orthographicSize = 90;
+        Add<MenuCamera>(camera);
+        return camera;
+    }
+
     public static GameObject Child(GameObject parent, string name, float x = 0, float y = 0, bool active = true)
     {
         GameObject go = new GameObject(name);
@@ -209,18 +220,20 @@ public static class Build
 
     public static exSprite Sprite(GameObject go)
     {
-        if (go.GetComponent<MeshFilter>() == null)
-        {
-            go.AddComponent<MeshFilter>();
-        }
-        if (go.GetComponent<MeshRenderer>() == null)
-        {
-            go.AddComponent<MeshRenderer>().materials = new Material[] { new Material() };
-        }
+        Mesh(go);
         return Add<exSprite>(go);
     }
 
     public static exSpriteFont SpriteFont(GameObject go, string text)
+    {
+        Mesh(go);
+        exSpriteFont font = Add<exSpriteFont>(go);
+        font.text = text;
+        return font;
+    }
+
+    // The mesh an ex2D sprite draws into, once.
+    static void Mesh(GameObject go)
     {
         if (go.GetComponent<MeshFilter>() == null)
         {
@@ -230,9 +243,16 @@ public static class Build
         {
             go.AddComponent<MeshRenderer>().materials = new Material[] { new Material() };
         }
-        exSpriteFont font = Add<exSpriteFont>(go);
-        font.text = text;
-        return font;
+    }
+
+    // An animation event calling AnimAttack(0) at time into the clip: the attack's damage effect 0 starts there.
+    public static void AnimAttack(exSpriteAnimClip clip, float time)
+    {
+        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
+        hit.time = time;
+        hit.methodName = "AnimAttack";
+        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
+        clip.eventInfos.Add(hit);
     }
 
     // Blank placeholders for art.

@@ -130,21 +130,23 @@ public static class MatchPlayers
         return go;
     }
 
-    // An attack whose clip calls AnimAttack(0) as it starts.
+    // A body's attack: a bot strikes from 4 to 16 away.
     static AttackData Attack(string name)
+    {
+        AttackData attack = Attack(name, 0.4f);
+        attack.m_botData.m_rangeOuter = 16;
+        attack.m_botData.m_rangeInner = 4;
+        return attack;
+    }
+
+    // An attack whose clip calls AnimAttack(0) as it starts.
+    public static AttackData Attack(string name, float cooldown)
     {
         AttackData attack = Build.Fill(new AttackData());
         attack.m_animationFront = Build.Clip(name, 3);
-        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
-        hit.time = 0.05f;
-        hit.methodName = "AnimAttack";
-        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
-        hit.intParam = 0;
-        attack.m_animationFront.eventInfos.Add(hit);
+        Build.AnimAttack(attack.m_animationFront, 0.05f);
         attack.m_botData = Build.Fill(new BotAttackData());
-        attack.m_botData.m_rangeOuter = 16;
-        attack.m_botData.m_rangeInner = 4;
-        attack.m_cooldown = 0.4f;
+        attack.m_cooldown = cooldown;
         return attack;
     }
 
@@ -170,7 +172,7 @@ public static class MatchPlayers
         return data;
     }
 
-    static GameObject Pickup(string name, string message, float value, bool ghostOnly)
+    public static GameObject Pickup(string name, string message, float value, bool ghostOnly)
     {
         GameObject go = Build.Prefab(name);
         go.layer = (int)eLayers.eZone;

@@ -188,20 +188,23 @@ public static class MatchRooms
         AnimStateMachine states = MatchContent.States(go, "Inactive", "Activate>Active", "Active", "Action>Active", "Deactivate>Inactive", "Despawn", "Disabled");
         AttackData attack = Build.Fill(new AttackData());
         attack.m_animationFront = states.m_states[3].m_animation;
-        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
-        hit.methodName = "AnimAttack";
-        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
-        attack.m_animationFront.eventInfos.Add(hit);
+        Build.AnimAttack(attack.m_animationFront, 0);
         attack.m_cooldown = 1f;
         PropTrap trap = Build.Add<PropTrap>(go);
         Build.Set(trap, "m_attacks", new List<AttackData> { attack });
         Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData> { MatchPlayers.Damage(name + "Damage", 1) });
+        Build.Set(trap, "m_sharedData", TrapData(go, name));
+        Build.Add<SpawnConstraints>(go);
+        return go;
+    }
+
+    // What a possessable prop shares: its indicators, that it can be possessed and where it aims.
+    public static PropTrapData TrapData(GameObject go, string name)
+    {
         PropTrapData data = Build.Add<PropTrapData>(go);
         data.m_actionableIndicator = MatchContent.Effect(name + "Indicator");
         data.m_directionIndicator = MatchContent.Effect(name + "Direction");
-        Build.Set(trap, "m_sharedData", data);
-        Build.Add<SpawnConstraints>(go);
-        return go;
+        return data;
     }
 
     static GameObject s_teleporter;

@@ -86,21 +86,13 @@ public static class SceneMenuEnd
             scores.Add(data);
         }
 
-        GameObject prompt = Build.Child(root, "PressStart", 0, -70, false);
-        Build.Text(prompt, "PRESS START");
-
         MenuState s;
         s = Build.State(states, "Intro");
         s.m_turnOn.Add(content);
         s.m_transitionOnTime = 0.5f;
-        s = Build.State(states, "Content");
-        s = Build.State(states, "WaitForInput");
-        s.m_turnOn.Add(prompt);
-        s.m_transitionOnInput = true;
-        s = Build.State(states, "Outro");
-        s.m_turnOff.AddRange(new GameObject[] { content, prompt });
-        s.m_transitionOnTime = 0.25f;
-        s = Build.State(states, "Finished");
+        Build.State(states, "Content");
+        AwaitPress(states, root, content, "WaitForInput", "Outro");
+        Build.State(states, "Finished");
 
         Build.Activate(root);
     }
@@ -129,20 +121,11 @@ public static class SceneMenuEnd
         GameObject boss = Build.Child(content, "Boss", 0, -10);
         Build.Sprite(boss);
         Build.Add<exSpriteAnimation>(boss);
-        GameObject prompt = Build.Child(root, "PressStart", 0, -70, false);
-        Build.Text(prompt, "PRESS START");
-
-        MenuState s;
-        s = Build.State(states, "Intro");
+        MenuState s = Build.State(states, "Intro");
         s.m_turnOn.Add(content);
         s.m_transitionOnTime = 1.0f;
-        s = Build.State(states, "WaitForInput");
-        s.m_turnOn.Add(prompt);
-        s.m_transitionOnInput = true;
-        s = Build.State(states, "Outro");
-        s.m_turnOff.AddRange(new GameObject[] { content, prompt });
-        s.m_transitionOnTime = 0.25f;
-        s = Build.State(states, "Finished");
+        AwaitPress(states, root, content, "WaitForInput", "Outro");
+        Build.State(states, "Finished");
 
         Build.Activate(root);
     }
@@ -165,35 +148,34 @@ public static class SceneMenuEnd
         Build.Set(menu, "m_monsterArrow", Build.Sprite(Build.Child(content, "Arrow", 0, 20)));
         GameObject text = Build.Child(content, "Text", 0, -10);
         Build.Set(menu, "m_text", Build.GuiText(text, string.Empty).GetComponent<TextMesh>());
-        GameObject prompt = Build.Child(root, "PressStart", 0, -70, false);
-        Build.Text(prompt, "PRESS START");
-
         MenuState s;
         s = Build.State(states, "Intro");
         s.m_transitionOnTime = 0.25f;
         s = Build.State(states, "UnlockIn");
         s.m_turnOn.Add(content);
         s.m_transitionOnTime = 0.5f;
-        s = Build.State(states, "UnlockWait");
-        s.m_turnOn.Add(prompt);
-        s.m_transitionOnInput = true;
-        s = Build.State(states, "UnlockOut");
-        s.m_turnOff.AddRange(new GameObject[] { content, prompt });
-        s.m_transitionOnTime = 0.25f;
-        s = Build.State(states, "UnlockFinished");
-        s = Build.State(states, "Finished");
+        AwaitPress(states, root, content, "UnlockWait", "UnlockOut");
+        Build.State(states, "UnlockFinished");
+        Build.State(states, "Finished");
 
         Build.Activate(root);
     }
 
     static void Camera()
     {
-        GameObject camera = Build.Root("CameraMenu");
-        camera.tag = "MainCamera";
-        camera.transform.position = new Vector3(0, 0, -100);
-        UnityEngine.Camera cam = camera.AddComponent<UnityEngine.Camera>();
-        cam.orthographicSize = 90;
-        Build.Add<MenuCamera>(camera);
-        Build.Activate(camera);
+        Build.Activate(Build.CameraMenu());
+    }
+
+    // The "PRESS START" prompt: state wait shows it until a press, then state outro takes it and the content away.
+    static void AwaitPress(MenuStateMachine states, GameObject root, GameObject content, string wait, string outro)
+    {
+        GameObject prompt = Build.Child(root, "PressStart", 0, -70, false);
+        Build.Text(prompt, "PRESS START");
+        MenuState s = Build.State(states, wait);
+        s.m_turnOn.Add(prompt);
+        s.m_transitionOnInput = true;
+        s = Build.State(states, outro);
+        s.m_turnOff.AddRange(new GameObject[] { content, prompt });
+        s.m_transitionOnTime = 0.25f;
     }
 }

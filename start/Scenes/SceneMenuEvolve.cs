@@ -10,12 +10,8 @@ public static class SceneMenuEvolve
 
     public static void Build_()
     {
-        GameObject camera = Build.Root("CameraMenu");
-        camera.tag = "MainCamera";
-        Camera cam = camera.AddComponent<Camera>();
-        cam.orthographicSize = 90;
-        camera.transform.position = new Vector3(0, 0, -100);
-        MenuCamera menuCamera = Build.Add<MenuCamera>(camera);
+        GameObject camera = Build.CameraMenu();
+        MenuCamera menuCamera = camera.GetComponent<MenuCamera>();
 
         GameObject root = Build.Root("MenuEvolve");
         MenuStateMachine states = Build.Add<MenuStateMachine>(root);

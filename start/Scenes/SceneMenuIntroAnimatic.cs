@@ -8,12 +8,7 @@ public static class SceneMenuIntroAnimatic
 
     public static void Build_()
     {
-        GameObject camera = Build.Root("CameraMenu");
-        camera.tag = "MainCamera";
-        camera.transform.position = new Vector3(0, 0, -100);
-        Camera cam = camera.AddComponent<Camera>();
-        cam.orthographicSize = 90;
-        Build.Add<MenuCamera>(camera);
+        GameObject camera = Build.CameraMenu();
 
         GameObject root = Build.Root("MenuIntroAnimatic");
         MenuIntroAnimatic animatic = Build.Add<MenuIntroAnimatic>(root);

@@ -14,12 +14,7 @@ public static class SceneMenuMain
         s_item = Build.ItemPrefab("MenuItemText");
         s_itemHList = Build.ItemPrefab("MenuItemHList", typeof(MenuItemHList));
 
-        GameObject camera = Build.Root("CameraMenu");
-        camera.tag = "MainCamera";
-        camera.transform.position = new Vector3(0, 0, -100);
-        Camera cam = camera.AddComponent<Camera>();
-        cam.orthographicSize = 90;
-        Build.Add<MenuCamera>(camera);
+        GameObject camera = Build.CameraMenu();
 
         GameObject main = Build.Root("MenuMain");
         MenuMain menuMain = Build.Add<MenuMain>(main);

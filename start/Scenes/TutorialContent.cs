@@ -148,19 +148,12 @@ public static class TutorialContent
         AnimStateMachine states = MatchContent.States(go, "Inactive", "Activate>Active", "Active", "Action>Active", "Deactivate>Inactive", "Despawn", "Disabled");
         AttackData attack = Build.Fill(new AttackData());
         attack.m_animationFront = states.m_states[3].m_animation;
-        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
-        hit.time = 0;
-        hit.methodName = "AnimAttack";
-        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
-        attack.m_animationFront.eventInfos.Add(hit);
+        Build.AnimAttack(attack.m_animationFront, 0);
         attack.m_cooldown = 0.4f;
         PropTrap trap = Build.Add<PropTrap>(go);
         Build.Set(trap, "m_attacks", new List<AttackData> { attack });
         Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData>(MatchPlayers.s_weapons[0].GetComponent<Weapon>().m_attackDamageEffects));
-        PropTrapData data = Build.Add<PropTrapData>(go);
-        data.m_actionableIndicator = MatchContent.Effect(name + "Indicator");
-        data.m_directionIndicator = MatchContent.Effect(name + "Direction");
-        Build.Set(trap, "m_sharedData", data);
+        Build.Set(trap, "m_sharedData", MatchRooms.TrapData(go, name));
         Build.Add<BotTrap>(go).enabled = false;
     }
 
@@ -188,23 +181,7 @@ public static class TutorialContent
     {
         if (s_ectoplasm == null)
         {
-            GameObject go = Build.Prefab("EctoplasmPickupFromProp_everlasting");
-            go.layer = (int)eLayers.eZone;
-            Build.Sprite(go);
-            Build.Add<exSpriteAnimation>(go);
-            MatchContent.Box(go, 6, 6, true);
-            Rigidbody body = go.AddComponent<Rigidbody>();
-            body.useGravity = false;
-            body.isKinematic = true;
-            Pickup pickup = Build.Add<Pickup>(go);
-            Build.Set(pickup, "m_message", "MsgCollectEctoplasm");
-            MsgParams msg = new MsgParams();
-            msg.m_float = 1;
-            Build.Set(pickup, "m_messageParams", msg);
-            Build.Set(pickup, "m_canHeroCollect", false);
-            Build.Set(pickup, "m_canMonsterCollect", false);
-            Build.Set(pickup, "m_canGhostCollect", true);
-            s_ectoplasm = go;
+            s_ectoplasm = MatchPlayers.Pickup("EctoplasmPickupFromProp_everlasting", "MsgCollectEctoplasm", 1, true);
         }
         return s_ectoplasm;
     }
@@ -304,16 +281,7 @@ public static class TutorialContent
         Build.Set(powerup, "m_stackType", Powerup.eStackType.Swap);
         Build.Set(powerup, "m_guiIcon", Build.Clip(name + "Icon"));
         Build.Set(powerup, "m_animPurchasableBubble", Build.Clip(name + "Bubble"));
-        AttackData attack = Build.Fill(new AttackData());
-        attack.m_animationFront = Build.Clip(name + "Cast", 3);
-        exSpriteAnimClip.EventInfo hit = new exSpriteAnimClip.EventInfo();
-        hit.time = 0.05f;
-        hit.methodName = "AnimAttack";
-        hit.paramType = exSpriteAnimClip.EventInfo.ParamType.Int;
-        attack.m_animationFront.eventInfos.Add(hit);
-        attack.m_botData = Build.Fill(new BotAttackData());
-        attack.m_cooldown = 0.4f;
-        Build.Set(powerup, "m_specialAttack", attack);
+        Build.Set(powerup, "m_specialAttack", MatchPlayers.Attack(name + "Cast", 0.4f));
         Build.Set(powerup, "m_specialAttackChargeTime", 3f);
         Build.Set(powerup, "m_specialAttackDamageEffects", new List<DamageEffectData>(MatchPlayers.s_weapons[0].GetComponent<Weapon>().m_attackDamageEffects));
         return powerup;

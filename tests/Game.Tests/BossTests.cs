@@ -92,14 +92,7 @@ public class BossTests
         }
         GameRun.Frames(20);
         Assert.True(SystemDebug.Enabled);
-        Singleton<SystemBot>.Get.SetDifficulty(SystemBot.eDifficulty.Easy);
-        for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
-        {
-            Singleton<SystemBot>.Get.IncrementNumBots();
-            Singleton<SystemPlayers>.Get.AssignBot(i);
-        }
-        Singleton<SystemPlayers>.Get.OnPlayersConfirmed();
-        SystemMain.StartNewGame();
+        GameRun.StartFourBotMatch();
         for (int i = 0; i < 30 && !SystemLevel.GetHeroBattleActive(); ++i)
         {
             GameRun.Frames(10);

@@ -97,6 +97,19 @@ public static class GameRun
         return value;
     }
 
+    // What the join screen does when it finishes with four bots on Easy: the players confirmed, the match started.
+    public static void StartFourBotMatch()
+    {
+        Singleton<SystemBot>.Get.SetDifficulty(SystemBot.eDifficulty.Easy);
+        for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
+        {
+            Singleton<SystemBot>.Get.IncrementNumBots();
+            Singleton<SystemPlayers>.Get.AssignBot(i);
+        }
+        Singleton<SystemPlayers>.Get.OnPlayersConfirmed();
+        SystemMain.StartNewGame();
+    }
+
     public static void Frames(int frames)
     {
         GameStart.Step(frames);

@@ -14,14 +14,7 @@ public class MatchTests
             GameRun.Frames(10);
         }
         GameRun.Frames(30);
-        Singleton<SystemBot>.Get.SetDifficulty(SystemBot.eDifficulty.Easy);
-        for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
-        {
-            Singleton<SystemBot>.Get.IncrementNumBots();
-            Singleton<SystemPlayers>.Get.AssignBot(i);
-        }
-        Singleton<SystemPlayers>.Get.OnPlayersConfirmed();
-        SystemMain.StartNewGame();
+        GameRun.StartFourBotMatch();
     }
 
     static int Heroes()
@@ -41,6 +34,25 @@ public class MatchTests
         {
             GameRun.Frames(10);
         }
+    }
+
+    // Runs until a ghost has spawned as a monster (at most 4000 frames): the last such player, or null.
+    static PlayerData UntilAMonster()
+    {
+        PlayerData monster = null;
+        for (int i = 0; i < 4000 && monster == null; i += 10)
+        {
+            GameRun.Frames(10);
+            for (int id = 0; id < Constants.MAX_PLAYERS; ++id)
+            {
+                PlayerData player = SystemPlayers.GetPlayer(id);
+                if (!player.IsHero && player.IsAlive && player.GameObject != null && player.GameObject.GetComponent<Ghost>() == null)
+                {
+                    monster = player;
+                }
+            }
+        }
+        return monster;
     }
 
     [Fact]
@@ -90,21 +102,9 @@ public class MatchTests
     {
         StartMatch();
         GameRun.Frames(20);
-        GameObject monster = null;
-        for (int i = 0; i < 4000 && monster == null; i += 10)
-        {
-            GameRun.Frames(10);
-            for (int id = 0; id < Constants.MAX_PLAYERS; ++id)
-            {
-                PlayerData player = SystemPlayers.GetPlayer(id);
-                if (!player.IsHero && player.IsAlive && player.GameObject != null && player.GameObject.GetComponent<Ghost>() == null)
-                {
-                    monster = player.GameObject;
-                }
-            }
-        }
+        PlayerData monster = UntilAMonster();
         Assert.NotNull(monster);
-        Assert.StartsWith("Deity", monster.name);
+        Assert.StartsWith("Deity", monster.GameObject.name);
         Assert.True(SystemPlayers.GetHeroPlayerData().GameData.Gold > 0);
         Assert.DoesNotContain("Exception", GameRun.Log.ToString());
     }
@@ -116,19 +116,7 @@ public class MatchTests
     {
         StartMatch();
         GameRun.Frames(20);
-        PlayerData killer = null;
-        for (int i = 0; i < 4000 && killer == null; i += 10)
-        {
-            GameRun.Frames(10);
-            for (int id = 0; id < Constants.MAX_PLAYERS; ++id)
-            {
-                PlayerData player = SystemPlayers.GetPlayer(id);
-                if (!player.IsHero && player.IsAlive && player.GameObject != null && player.GameObject.GetComponent<Ghost>() == null)
-                {
-                    killer = player;
-                }
-            }
-        }
+        PlayerData killer = UntilAMonster();
         Assert.NotNull(killer);
         Health hero = SystemLevel.GetHeroObject().GetComponent<Health>();
         for (int i = 0; i < 60 && hero.IsAlive(); ++i)
