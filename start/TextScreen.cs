@@ -16,13 +16,14 @@ public static class TextScreen
     public static string Render()
     {
         List<Line> lines = new List<Line>();
+        Camera[] cameras = Object.FindObjectsOfType<Camera>();
         foreach (TextMesh mesh in Object.FindObjectsOfType<TextMesh>())
         {
-            Add(lines, mesh, mesh.text);
+            Add(lines, cameras, mesh, mesh.text);
         }
         foreach (exSpriteFont font in Object.FindObjectsOfType<exSpriteFont>())
         {
-            Add(lines, font, font.text);
+            Add(lines, cameras, font, font.text);
         }
         // Top to bottom, then left to right.
         lines.Sort((a, b) => a.m_y != b.m_y ? b.m_y.CompareTo(a.m_y) : a.m_x.CompareTo(b.m_x));
@@ -36,7 +37,7 @@ public static class TextScreen
         return sb.ToString();
     }
 
-    static void Add(List<Line> lines, Component text, string value)
+    static void Add(List<Line> lines, Camera[] cameras, Component text, string value)
     {
         if (string.IsNullOrEmpty(value) || !text.gameObject.activeInHierarchy)
         {
@@ -49,7 +50,6 @@ public static class TextScreen
         }
         // Outside every camera's view (the main camera's, the GUI camera's) nothing is drawn.
         Vector3 position = text.transform.position;
-        Camera[] cameras = Object.FindObjectsOfType<Camera>();
         if (cameras.Length > 0 && !System.Array.Exists(cameras, camera => InView(camera, position)))
         {
             return;
