@@ -77,7 +77,7 @@ public class MenuButtonMenu : MonoBehaviour
                 {
                     m_items[prevSelectedItem].OnDeselect();
                 }
-                m_items[m_selectedItem].OnSelect(instant: true);
+                m_items[m_selectedItem].OnSelect(instant: false);
             }
 
             UpdateIndicatorPos();
@@ -269,7 +269,7 @@ public class MenuButtonMenu : MonoBehaviour
                 // Count - 1 points at the last visible item; if this button was hidden it points
                 // at an earlier one, or at -1 when nothing is visible.
                 m_selectedItem = m_items.Count - 1;
-                buttonInstance.OnSelect(instant: true);
+                buttonInstance.OnSelect(instant: false);
             }
         }
 
@@ -324,7 +324,7 @@ public class MenuButtonMenu : MonoBehaviour
         if (m_selectedItem == -1 && newMenuItem.enabled)
         {
             m_selectedItem = m_items.Count - 1;
-            newMenuItem.OnSelect(instant: true);
+            newMenuItem.OnSelect(instant: false);
         }
 
         UpdateItemPositions();
@@ -371,7 +371,7 @@ public class MenuButtonMenu : MonoBehaviour
             // The selection is set to the last index, not to index, so it points at the inserted
             // item only when it went at the end.
             m_selectedItem = m_items.Count - 1;
-            newMenuItem.OnSelect(instant: true);
+            newMenuItem.OnSelect(instant: false);
         }
 
         UpdateItemPositions();
@@ -831,7 +831,7 @@ public class MenuButtonMenu : MonoBehaviour
                             if (PrevRow())
                             {
                                 m_items[prevSelectedItem].OnDeselect();
-                                m_items[m_selectedItem].OnSelect(instant: false);
+                                m_items[m_selectedItem].OnSelect(instant: true);
                             }
                         }
                         if (scrollUpOn && m_scrollOffset + m_rows < GetRow(m_items.Count - 1))
@@ -840,7 +840,7 @@ public class MenuButtonMenu : MonoBehaviour
                             if (NextRow())
                             {
                                 m_items[prevSelectedItem].OnDeselect();
-                                m_items[m_selectedItem].OnSelect(instant: false);
+                                m_items[m_selectedItem].OnSelect(instant: true);
                             }
                         }
                     }

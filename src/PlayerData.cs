@@ -19,6 +19,7 @@ public class PlayerData
     bool m_bossOnly = false;
     GameObject m_playerObject = null;
     bool m_alive = false;
+    PlayerTuteManager m_tuteManager = new PlayerTuteManager();
 
     public System.Action<PlayerData> CallbackOnBecomeHero = null;
     public System.Action<PlayerData, float> CallbackOnSpendGold = null;
@@ -248,6 +249,7 @@ public class PlayerData
 		m_name = string.Empty;
 
         m_gameData = new PlayerGameData(playerId, numPlayerMonsters);
+        m_tuteManager.Initialise(this);
         WeaponData weaponData = new WeaponData();
         if (SystemDebug.Enabled && Singleton<SystemDebug>.Get.m_weaponOverride != null) {
             weaponData.Init(Singleton<SystemDebug>.Get.m_weaponOverride, Singleton<SystemDebug>.Get.m_weaponCombo); 
@@ -444,6 +446,7 @@ public class PlayerData
             }
 
             GameData.Update(m_alive, m_isHero);
+            m_tuteManager.Update();
 		}
 	}
 
@@ -609,7 +612,7 @@ public class PlayerData
 
     public void OnSpecialAttack()
     {
-
+        m_tuteManager.OnSpecialUsed();
     }
 	
 	#region Fodder

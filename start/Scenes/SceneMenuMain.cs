@@ -209,7 +209,12 @@ public static class SceneMenuMain
         s = Build.State(states, "Start");
         s = Build.State(states, "Category");
         s.m_turnOn.Add(categories);
+        // The lists, and an entry's texts, which MenuLibrary turns on for a list's selected entry.
         s.m_turnOff.AddRange(new GameObject[] { items, monsters, achievements });
+        foreach (string text in new string[] { "Description", "DescriptionMonster", "DescriptionMonsterPassed", "TitleAchievement", "DescriptionAchievement" })
+        {
+            s.m_turnOff.Add(Build.Get<GUIText>(library, "m_text" + text).gameObject);
+        }
         s.m_backTransitionOnInput = true;
         s.m_backState = "Back";
         foreach (string name in new string[] { "Item", "Monster", "Achievements" })

@@ -22,6 +22,7 @@ public static class TutorialContent
             }
         }
         constants.m_tutorialData.m_toolTipPrefabs = new GameObject[] { ToolTip("ToolTipSpecial", "Press [B] for SPECIAL MOVE") };
+        constants.m_tutorialData.m_toolTipSpecialUnusedTime = 20f;
     }
 
     static SystemTutorial SystemTutorialPrefab(Constants constants)
