@@ -285,6 +285,19 @@ public static class Build
         return clip;
     }
 
+    // A sound or music cue with one clip of the given length.
+    public static AudioCue Cue(string name, AudioCue.eAudioType type, float length)
+    {
+        AudioCue cue = Fill(ScriptableObject.CreateInstance<AudioCue>());
+        cue.name = name;
+        cue.m_type = type;
+        AudioClip clip = new AudioClip();
+        clip.name = name;
+        clip.length = length;
+        cue.m_clips = new AudioClip[] { clip };
+        return cue;
+    }
+
     // A menu entry prefab: a text (TextMesh and GUIText) with the item script.
     public static MenuTextMenuItem ItemPrefab(string name, Type itemType = null)
     {

@@ -8,8 +8,12 @@ public static class SceneMenuEvolve
 {
     public const string NAME = "SceneMenuEvolve";
 
+    // The sound a menu button plays when it is selected.
+    static AudioCue s_soundSelect;
+
     public static void Build_()
     {
+        s_soundSelect = Build.Cue("MenuSelect", AudioCue.eAudioType.Sound, 0.25f);
         GameObject camera = Build.CameraMenu();
         MenuCamera menuCamera = camera.GetComponent<MenuCamera>();
 
@@ -280,6 +284,7 @@ public static class SceneMenuEvolve
         }
         T button = Build.Fill(Build.Add<T>(go));
         Build.Set(button, "m_message", message);
+        Build.Set(button, "m_soundOnSelect", s_soundSelect);
         if (text != null)
         {
             Build.Set(button, "m_displayText", text);

@@ -5,6 +5,8 @@ using UnityEngine;
 public static class SceneMenuMain
 {
     public const string NAME = "SceneMenuMain";
+    // The player name with an easter egg (Options > Easter Eggs): its own deity at the join screen.
+    public const string EASTER_EGG_PLAYER = "EGG";
 
     static MenuTextMenuItem s_item;
     static MenuTextMenuItem s_itemHList;
@@ -24,6 +26,9 @@ public static class SceneMenuMain
         Build.GuiText(cyleria, "CYLERIA");
         GameObject title = Build.Child(main, "Title", 0, 50, false);
         Build.Sprite(title);
+        GameObject buildNumber = Build.Child(title, "BuildNumber", 100, -110);
+        Build.Text(buildNumber, string.Empty);
+        Build.Add<MenuBuildNumber>(buildNumber);
         GameObject prompt = Build.Child(main, "PressStart", 0, -40, false);
         Build.GuiText(prompt, "PRESS START");
 
@@ -499,6 +504,12 @@ public static class SceneMenuMain
 
         GameObject deity = Build.Child(go, "DeitySelect", 0, 0);
         MenuDeitySelectPlayer deitySelect = Build.Add<MenuDeitySelectPlayer>(deity);
+        object egg = System.Activator.CreateInstance(typeof(MenuDeitySelectPlayer).GetNestedType("DeityOverride", System.Reflection.BindingFlags.NonPublic));
+        Build.Set(egg, "m_playerName", EASTER_EGG_PLAYER);
+        Build.Set(egg, "m_deityName", "The Egg");
+        Build.Set(egg, "m_deityText", "It hatched you");
+        Build.Set(egg, "m_deityPortrait", Build.Clip("PortraitEgg"));
+        Build.Get<System.Collections.IList>(deitySelect, "m_deityOverrides").Add(egg);
         GameObject deityPortrait = Build.Child(deity, "Portrait", 0, 10);
         Build.Sprite(deityPortrait);
         Build.Set(deitySelect, "m_portrait", Build.Add<exSpriteAnimation>(deityPortrait));

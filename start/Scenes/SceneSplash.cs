@@ -82,6 +82,9 @@ public static class SceneSplash
     {
         Constants constants = System<Constants>();
         s_constants = constants;
+        object version = Build.Get<object>(constants, "m_versionDefault");
+        Build.Set(version, "m_majorVersion", 1);
+        Build.Set(version, "m_releaseName", "Release");
         constants.m_textSpriteMaterial = new Material();
         GameObject pixel = Build.Prefab("PixelSprite");
         Build.Sprite(pixel);
@@ -348,6 +351,8 @@ public static class SceneSplash
         deities.Add(MakeDeityData("Deity Trial", true));
         Build.Set(deity, "m_deities", deities);
         Build.Set(deity, "m_defaultDeity", deities[0]);
+        // The easter egg's unlock, which the option locks and unlocks: SystemDeity's name and the player's (MenuDeitySelectPlayer).
+        s_constants.m_easterEggPrefabs = new GameObject[] { Build.Prefab(deity.name + SceneMenuMain.EASTER_EGG_PLAYER) };
         return deity;
     }
 

@@ -22,6 +22,7 @@ public static class TutorialContent
             }
         }
         constants.m_tutorialData.m_toolTipPrefabs = new GameObject[] { ToolTip("ToolTipSpecial", "Press [B] for SPECIAL MOVE") };
+        // The tip shows once a monster's special has been charged and unused for 20 s all told.
         constants.m_tutorialData.m_toolTipSpecialUnusedTime = 20f;
     }
 
@@ -259,12 +260,12 @@ public static class TutorialContent
         AudioCue[] lines = new AudioCue[9];
         for (int i = 0; i < lines.Length; ++i)
         {
-            lines[i] = Cue("TutorialDialog" + i, AudioCue.eAudioType.Sound, 2f);
+            lines[i] = Build.Cue("TutorialDialog" + i, AudioCue.eAudioType.Sound, 2f);
         }
         Build.Set(sequence, "m_audioDialogLine", lines);
         foreach (string music in new string[] { "m_audioMusicTutorial", "m_audioMusicUnwinnableFight", "m_audioMusicDeath", "m_audioMusicGhost", "m_audioMusicBecomeHero" })
         {
-            Build.Set(sequence, music, Cue("Tutorial" + music.Substring(2), AudioCue.eAudioType.Music, 30f));
+            Build.Set(sequence, music, Build.Cue("Tutorial" + music.Substring(2), AudioCue.eAudioType.Music, 30f));
         }
         return sequence;
     }
@@ -286,18 +287,6 @@ public static class TutorialContent
         Build.Set(powerup, "m_specialAttackChargeTime", 3f);
         Build.Set(powerup, "m_specialAttackDamageEffects", new List<DamageEffectData>(MatchPlayers.s_weapons[0].GetComponent<Weapon>().m_attackDamageEffects));
         return powerup;
-    }
-
-    static AudioCue Cue(string name, AudioCue.eAudioType type, float length)
-    {
-        AudioCue cue = Build.Fill(ScriptableObject.CreateInstance<AudioCue>());
-        cue.name = name;
-        cue.m_type = type;
-        AudioClip clip = new AudioClip();
-        clip.name = name;
-        clip.length = length;
-        cue.m_clips = new AudioClip[] { clip };
-        return cue;
     }
 
     // The message box: a backdrop holding the text, an image beside it, an OK button and an arrow at each corner.

@@ -12,7 +12,7 @@ public class MenuTests
     }
 
     // A returning user: one who has had the tutorial, which a new user's first press at the title starts.
-    static string ReturningUser()
+    internal static string ReturningUser()
     {
         string dir = Path.Combine(Path.GetTempPath(), "menu-test-" + System.Guid.NewGuid());
         Directory.CreateDirectory(dir);
@@ -21,7 +21,7 @@ public class MenuTests
     }
 
     // Boots, skips the splash and the logo, presses Action at the title and waits for the main menu.
-    static void ReachMenu(string dataDir)
+    internal static void ReachMenu(string dataDir)
     {
         GameRun.Boot(dataDir);
         GameRun.Frames(40);
@@ -32,7 +32,7 @@ public class MenuTests
         Assert.Equal("MenuLoop", MainStates().GetStateName());
     }
 
-    static void Keys(params KeyCode[] keys)
+    internal static void Keys(params KeyCode[] keys)
     {
         foreach (KeyCode key in keys)
         {

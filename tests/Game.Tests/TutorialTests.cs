@@ -98,13 +98,14 @@ public class TutorialTests
 
     // The key script plays the tutorial from a new data folder to its end: Start, the first level (hero, ghost,
     // hero again), the evolve menu, the second level; then the game is back at the main menu and the save says completed.
-    // It is run by the start itself in a process of its own, so its frames replay exactly; the next run reads the save.
+    // On the way its monsters never use their special: once it has been charged and unused long enough, the special-move
+    // tip shows. It is run by the start itself in a process of its own, so its frames replay exactly; the next run reads the save.
     [Fact]
     public void PlayingTheTutorialToItsEndSavesItCompleted()
     {
         string dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid());
         System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("dotnet");
-        foreach (string arg in new string[] { typeof(GameStart).Assembly.Location, "--keys", KeysFile(), "--frames", "18300", "--data", dataDir })
+        foreach (string arg in new string[] { typeof(GameStart).Assembly.Location, "--keys", KeysFile(), "--frames", "18300", "--data", dataDir, "--screen", "30" })
         {
             start.ArgumentList.Add(arg);
         }
@@ -115,7 +116,9 @@ public class TutorialTests
             output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
         }
-        Assert.Contains("== scene SceneMenuEvolve ==\n== scene SceneGame ==\n== scene SceneMenuMain ==", output.Replace("\r", ""));
+        string scenes = string.Join("\n", System.Array.FindAll(output.Replace("\r", "").Split('\n'), line => line.StartsWith("== scene")));
+        Assert.Contains("== scene SceneMenuEvolve ==\n== scene SceneGame ==\n== scene SceneMenuMain ==", scenes);
+        Assert.Contains("Press [B] for SPECIAL MOVE", output);
 
         PressStartAtTitle(dataDir);
         Assert.True(SystemTutorial.GetTutorialCompleted());
