@@ -504,12 +504,6 @@ public static class SceneMenuMain
 
         GameObject deity = Build.Child(go, "DeitySelect", 0, 0);
         MenuDeitySelectPlayer deitySelect = Build.Add<MenuDeitySelectPlayer>(deity);
-        object egg = System.Activator.CreateInstance(typeof(MenuDeitySelectPlayer).GetNestedType("DeityOverride", System.Reflection.BindingFlags.NonPublic));
-        Build.Set(egg, "m_playerName", EASTER_EGG_PLAYER);
-        Build.Set(egg, "m_deityName", "The Egg");
-        Build.Set(egg, "m_deityText", "It hatched you");
-        Build.Set(egg, "m_deityPortrait", Build.Clip("PortraitEgg"));
-        Build.Get<System.Collections.IList>(deitySelect, "m_deityOverrides").Add(egg);
         GameObject deityPortrait = Build.Child(deity, "Portrait", 0, 10);
         Build.Sprite(deityPortrait);
         Build.Set(deitySelect, "m_portrait", Build.Add<exSpriteAnimation>(deityPortrait));
@@ -545,6 +539,7 @@ public static class SceneMenuMain
         Build.Sprite(arrowR);
         Build.Set(deitySelect, "m_arrowL", arrowL);
         Build.Set(deitySelect, "m_arrowR", arrowR);
+        Build.Get<System.Collections.IList>(deitySelect, "m_deityOverrides").Add(EasterEgg());
         Build.Set(player, "m_deitySelect", deitySelect);
 
         MenuJoinOptions options = MakeJoinOptions(go);
@@ -632,6 +627,17 @@ public static class SceneMenuMain
         s["Unjoin"].m_transitionOnTime = 0.1f;
         s["Unjoin"].m_nextState = "WaitForJoin";
         return player;
+    }
+
+    // The easter egg's deity override (MenuDeitySelectPlayer.DeityOverride): the deity a player named EASTER_EGG_PLAYER sees.
+    static object EasterEgg()
+    {
+        object egg = System.Activator.CreateInstance(typeof(MenuDeitySelectPlayer).GetNestedType("DeityOverride", System.Reflection.BindingFlags.NonPublic));
+        Build.Set(egg, "m_playerName", EASTER_EGG_PLAYER);
+        Build.Set(egg, "m_deityName", "The Egg");
+        Build.Set(egg, "m_deityText", "It hatched you");
+        Build.Set(egg, "m_deityPortrait", Build.Clip("PortraitEgg"));
+        return egg;
     }
 
     static MenuItemImage MakeImageItem(string name)

@@ -82,6 +82,7 @@ public static class SceneSplash
     {
         Constants constants = System<Constants>();
         s_constants = constants;
+        // The version (m_versionString) the title shows: "v1.0.0 (Release)".
         object version = Build.Get<object>(constants, "m_versionDefault");
         Build.Set(version, "m_majorVersion", 1);
         Build.Set(version, "m_releaseName", "Release");
