@@ -467,8 +467,8 @@ public class SystemPlayers : Singleton<SystemPlayers>, ISaveable
     }
 
     /// <summary>
-    /// Names a player who dropped in after their user's most recent profile, when there is one.
-    /// A bot's name is not kept.
+    /// Names a player who dropped in after their user's most recent profile that no other player
+    /// plays under, when there is one. A bot's name is not kept.
     /// </summary>
     public void SetDropInPlayerName(int playerId)
     {
@@ -478,7 +478,7 @@ public class SystemPlayers : Singleton<SystemPlayers>, ISaveable
             return;
         }
 
-        string[] names = GetProfileNamesOrdered(playerId, player.ControllerId);
+        string[] names = System.Array.FindAll(GetProfileNamesOrdered(playerId, player.ControllerId), name => !GetPlayerList().Exists(other => other != player && other.IsActive && other.Name == name));
         if (names.Length > 0)
         {
             UserData user = GetUser(playerId);

@@ -434,12 +434,14 @@ public static class SceneMenuMain
         }
         Build.Set(join, "m_players", players);
 
+        // MenuJoin.OnEnable sets state 0 and hides the slots, which Intro then shows; Idle goes back to the main menu
+        // only through BackToMain, which MenuJoin queues once everyone who joined has left.
         MenuState s;
+        s = Build.State(states, "Start");
+        s.m_transitionOnTime = 0.01f;
         s = Build.State(states, "Intro");
         s.m_transitionOnTime = 0.25f;
-        s = Build.State(states, "Idle");
-        s.m_backTransitionOnInput = true;
-        s.m_backState = "BackToMain";
+        Build.State(states, "Idle");
         s = Build.State(states, "Ready");
         s.m_transitionOnTime = 1.0f;
         Build.State(states, "Save");
@@ -508,6 +510,7 @@ public static class SceneMenuMain
         Build.Sprite(deityPortrait);
         Build.Set(deitySelect, "m_portrait", Build.Add<exSpriteAnimation>(deityPortrait));
         Build.Add<Glitch>(deityPortrait).enabled = false;
+        Build.Add<MenuSpawnEffect>(deityPortrait);
         Build.Set(deitySelect, "m_name", Build.Text(Build.Child(deity, "Name", 0, -10), string.Empty));
         Build.Set(deitySelect, "m_text", Build.GuiText(Build.Child(deity, "Text", 0, -20), string.Empty));
         Build.Set(deitySelect, "m_textFlavour", Build.GuiText(Build.Child(deity, "Flavour", 0, -30), string.Empty));
@@ -580,6 +583,8 @@ public static class SceneMenuMain
         {
             s[name] = Build.State(states, name);
             s[name].m_turnOff.AddRange(new GameObject[] { pressJoin, nameMenu, charMenu, deity, optionsGo, diagram, ready });
+            // The boss streak of the profile named (MenuJoinPlayer.SetName) shows from joining on.
+            (System.Array.IndexOf(new string[] { "Intro", "WaitForJoin", "SigningIn", "Loading", "Unjoin" }, name) >= 0 ? s[name].m_turnOff : s[name].m_turnOn).Add(streak);
         }
         s["Intro"].m_transitionOnTime = 0.1f;
         s["WaitForJoin"].m_turnOff.Remove(pressJoin);
@@ -606,11 +611,16 @@ public static class SceneMenuMain
         s["InputDiagram"].m_transitionOnInput = true;
         s["InputDiagram"].m_nextState = "DeitySelect";
         s["DeitySelect"].m_turnOff.Remove(deity);
-        s["DeitySelect"].m_turnOn.Add(deity);
+        s["DeitySelect"].m_turnOn.AddRange(new GameObject[] { deity, deityMenu });
+        s["DeitySelect"].m_turnOff.Add(trialsMenu);
         s["DeitySelect"].m_backTransitionOnInput = true;
         s["DeitySelect"].m_backState = "Options";
+        // Trials: the trial deities' menu in place of the deities' (MenuDeitySelectPlayer reads the one that is on).
         s["DeityTrialSelect"].m_turnOff.Remove(deity);
-        s["DeityTrialSelect"].m_turnOn.Add(deity);
+        s["DeityTrialSelect"].m_turnOn.AddRange(new GameObject[] { deity, trialsMenu });
+        s["DeityTrialSelect"].m_turnOff.Add(deityMenu);
+        s["DeityTrialSelect"].m_backTransitionOnInput = true;
+        s["DeityTrialSelect"].m_backState = "DeitySelect";
         // MenuDeitySelectPlayer queues DeitySelected once a deity is chosen.
         s["DeitySelected"].m_turnOff.Remove(deity);
         s["DeitySelected"].m_turnOn.Add(deity);

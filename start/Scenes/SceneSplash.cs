@@ -298,11 +298,33 @@ public static class SceneSplash
     {
         SystemBot bot = System<SystemBot>();
         string[] names = { "Easy", "Normal", "Hard" };
+        // Each harder level aims truer and waits less before an attack, a special or a trap, notices damage sooner,
+        // avoids it more and presses on for longer.
+        float[] aimError = { 30f, 15f, 5f };
+        float[] delay = { 1f, 0.5f, 0f };
+        float[] delayMax = { 4f, 2f, 0.5f };
+        float[] notice = { 0.5f, 0.25f, 0.1f };
+        float[] avoidOn = { 0f, 1f, 2f };
+        float[] agressive = { 0.5f, 1f, 2f };
         DifficultyData[] data = new DifficultyData[names.Length];
         for (int i = 0; i < names.Length; ++i)
         {
             data[i] = Build.Fill(new DifficultyData());
             data[i].m_displayName = names[i];
+            data[i].m_targetAngleErrorMax = aimError[i];
+            data[i].m_targetAngleErrorCurve = AnimationCurve.Linear(0, 0, 1, aimError[i]);
+            data[i].m_attackDelayMult = new MinMaxRange(delay[i], 2 * delay[i]);
+            data[i].m_specialDelayMult = new MinMaxRange(delay[i], 2 * delay[i]);
+            data[i].m_specialDelayMax = delayMax[i];
+            data[i].m_trapDelayMult = new MinMaxRange(delay[i], 2 * delay[i]);
+            data[i].m_trapDelayMax = delayMax[i];
+            data[i].m_noticeDamageEffectTime = new MinMaxRange(notice[i], 2 * notice[i]);
+            data[i].m_damageAvoidOnTime = new MinMaxRange(avoidOn[i]);
+            data[i].m_damageAvoidOffTime = new MinMaxRange(1f);
+            data[i].m_heroAgressiveTimeMult = agressive[i];
+            data[i].m_heroDefensiveTimeMult = 1f / agressive[i];
+            data[i].m_monsterAgressiveTimeMult = agressive[i];
+            data[i].m_monsterDefensiveTimeMult = 1f / agressive[i];
         }
         Build.Set(bot, "m_data", data);
         GameObject safeArea = Build.Prefab("SafeAreaCollider");
@@ -363,6 +385,7 @@ public static class SceneSplash
         Build.Set(deity, "m_name", name);
         Build.Set(deity, "m_text", name);
         Build.Set(deity, "m_isTrial", trial);
+        Build.Set(deity, "m_neverChooseRandomly", trial);
         Build.Set(deity, "m_portrait", Build.Clip("Portrait" + name.Replace(" ", "")));
         Build.Set(deity, "m_startingMonsters", MatchPlayers.StartingMonsters(name));
         return deity;
