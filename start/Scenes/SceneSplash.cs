@@ -298,19 +298,24 @@ public static class SceneSplash
     {
         SystemBot bot = System<SystemBot>();
         string[] names = { "Easy", "Normal", "Hard" };
-        // Each harder level aims truer and waits less before an attack, a special or a trap, notices damage sooner,
-        // avoids it more and presses on for longer.
-        float[] aimError = { 30f, 15f, 5f };
-        float[] delay = { 1f, 0.5f, 0f };
-        float[] delayMax = { 4f, 2f, 0.5f };
-        float[] notice = { 0.5f, 0.25f, 0.1f };
-        float[] avoidOn = { 0f, 1f, 2f };
-        float[] agressive = { 0.5f, 1f, 2f };
+        // Hard keeps DifficultyData's own values: true aim, no wait before an attack, a special or a trap, damage always
+        // avoided. Easy and Normal aim wider, wait longer before each, notice damage later, avoid it for less of the time
+        // (Easy never) and press on for less of it.
+        float[] aimError = { 30f, 15f };
+        float[] delay = { 1f, 0.5f };
+        float[] delayMax = { 4f, 2f };
+        float[] notice = { 0.5f, 0.25f };
+        float[] avoidOn = { 0f, 1f };
+        float[] agressive = { 0.5f, 0.75f };
         DifficultyData[] data = new DifficultyData[names.Length];
         for (int i = 0; i < names.Length; ++i)
         {
             data[i] = Build.Fill(new DifficultyData());
             data[i].m_displayName = names[i];
+            if (i >= aimError.Length)
+            {
+                continue;
+            }
             data[i].m_targetAngleErrorMax = aimError[i];
             data[i].m_targetAngleErrorCurve = AnimationCurve.Linear(0, 0, 1, aimError[i]);
             data[i].m_attackDelayMult = new MinMaxRange(delay[i], 2 * delay[i]);
