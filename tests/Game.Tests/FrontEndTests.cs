@@ -451,4 +451,46 @@ public class FrontEndTests
         var listed = Build.Get<System.Collections.Generic.List<SystemLibrary.LibraryEntry>>(Object.FindObjectOfType<MenuLibrary>(), "m_achievementList");
         Assert.Equal("IntroNoMove", Assert.Single(listed, entry => entry.IsFound()).m_name);
     }
+
+    // SetDropInPlayerName's rule: a second keyboard dropping in mid-match takes its user's most recent profile that no one
+    // else plays under; keyboard 1 plays as BOB, so it is ANN.
+    [Fact]
+    public void ASecondKeyboardDroppingInMidMatchTakesAProfileNotInPlay()
+    {
+        JoinMatch("players.profiles\t2\nplayers.profiles[0]\tBOB\nplayers.profiles[1]\tANN\n");
+        Assert.Equal("BOB", SystemPlayers.GetPlayer(0).Name);
+        int playerId = Singleton<SystemPlayers>.Get.DropIn(eController.Keyboard2);
+        Singleton<SystemPlayers>.Get.SetDropInPlayerName(playerId);
+        PlayerData player = SystemPlayers.GetPlayer(playerId);
+        Assert.True(player.IsHuman);
+        Assert.Equal("ANN", player.Name);
+        Assert.Equal("ANN", player.Profile.m_name);
+        Assert.Equal("BOB", SystemPlayers.GetPlayer(0).Profile.m_name);
+    }
+
+    // The bots' difficulty (AI on the join screen): on Easy they leave off avoiding damage, on Hard they keep to it.
+    [Fact]
+    public void BotsOnEasyLeaveOffAvoidingDamageAndOnHardKeepToIt()
+    {
+        foreach (SystemBot.eDifficulty difficulty in new SystemBot.eDifficulty[] { SystemBot.eDifficulty.Easy, SystemBot.eDifficulty.Hard })
+        {
+            GameRun.Boot();
+            for (int i = 0; i < 60 && SceneManager.GetActiveScene().name != SceneMenuMain.NAME; ++i)
+            {
+                GameRun.Frames(10);
+            }
+            GameRun.StartFourBotMatch();
+            Singleton<SystemBot>.Get.SetDifficulty(difficulty);
+            for (int i = 0; i < 100 && !SystemLevel.GetHeroBattleActive(); ++i)
+            {
+                GameRun.Frames(10);
+            }
+            GameRun.Frames(120);
+            for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
+            {
+                Bot bot = SystemPlayers.GetPlayer(i).GameObject.GetComponent<Bot>();
+                Assert.Equal(difficulty == SystemBot.eDifficulty.Hard, Build.Get<bool>(bot, "m_damageAvoidOn"));
+            }
+        }
+    }
 }
