@@ -298,38 +298,25 @@ public static class SceneSplash
     {
         SystemBot bot = System<SystemBot>();
         string[] names = { "Easy", "Normal", "Hard" };
-        // Hard keeps DifficultyData's own values: true aim, no wait before an attack, a special or a trap, damage always
-        // avoided. Easy and Normal aim wider, wait longer before each, notice damage later, avoid it for less of the time
-        // (Easy never) and press on for less of it.
-        float[] aimError = { 30f, 15f };
-        float[] delay = { 1f, 0.5f };
-        float[] delayMax = { 4f, 2f };
-        float[] notice = { 0.5f, 0.25f };
-        float[] avoidOn = { 0f, 1f };
-        float[] agressive = { 0.5f, 0.75f };
+        // Hard keeps DifficultyData's own values. Easy (2) and Normal (1) are slower by their factor: they wait longer before
+        // a trap's attack, press its button and hold its crosshair on the hero longer, notice damage later and take longer to
+        // see the hydra's props.
+        float[] slower = { 2f, 1f };
         DifficultyData[] data = new DifficultyData[names.Length];
         for (int i = 0; i < names.Length; ++i)
         {
             data[i] = Build.Fill(new DifficultyData());
             data[i].m_displayName = names[i];
-            if (i >= aimError.Length)
+            if (i < slower.Length)
             {
-                continue;
+                float k = slower[i];
+                data[i].m_trapDelayMult = new MinMaxRange(0.5f * k, k);
+                data[i].m_trapDelayMax = 2f * k;
+                data[i].m_buttonPressTimer = new MinMaxRange(0.125f + 0.25f * k, 0.5f + 0.25f * k);
+                data[i].m_trapCrosshairAttackDelay = new MinMaxRange(0.1f + 0.25f * k, 0.5f + 0.25f * k);
+                data[i].m_noticeDamageEffectTime = new MinMaxRange(0.1f + 0.2f * k, 0.2f + 0.2f * k);
+                data[i].m_bossHydraSeePropTime = new MinMaxRange(1f + k, 2f + k);
             }
-            data[i].m_targetAngleErrorMax = aimError[i];
-            data[i].m_targetAngleErrorCurve = AnimationCurve.Linear(0, 0, 1, aimError[i]);
-            data[i].m_attackDelayMult = new MinMaxRange(delay[i], 2 * delay[i]);
-            data[i].m_specialDelayMult = new MinMaxRange(delay[i], 2 * delay[i]);
-            data[i].m_specialDelayMax = delayMax[i];
-            data[i].m_trapDelayMult = new MinMaxRange(delay[i], 2 * delay[i]);
-            data[i].m_trapDelayMax = delayMax[i];
-            data[i].m_noticeDamageEffectTime = new MinMaxRange(notice[i], 2 * notice[i]);
-            data[i].m_damageAvoidOnTime = new MinMaxRange(avoidOn[i]);
-            data[i].m_damageAvoidOffTime = new MinMaxRange(1f);
-            data[i].m_heroAgressiveTimeMult = agressive[i];
-            data[i].m_heroDefensiveTimeMult = 1f / agressive[i];
-            data[i].m_monsterAgressiveTimeMult = agressive[i];
-            data[i].m_monsterDefensiveTimeMult = 1f / agressive[i];
         }
         Build.Set(bot, "m_data", data);
         GameObject safeArea = Build.Prefab("SafeAreaCollider");

@@ -468,9 +468,10 @@ public class FrontEndTests
         Assert.Equal("BOB", SystemPlayers.GetPlayer(0).Profile.m_name);
     }
 
-    // The bots' difficulty (AI on the join screen): on Easy they leave off avoiding damage, on Hard they keep to it.
+    // The bots' difficulty (AI on the join screen): in the hero battle Hard bots see an attack's damage within a fifth of a
+    // second (DamageEffect.IsVisibleToBot), Easy bots only after half a second, if it lasts that long.
     [Fact]
-    public void BotsOnEasyLeaveOffAvoidingDamageAndOnHardKeepToIt()
+    public void EasyBotsSeeAnAttacksDamageLaterThanHardBots()
     {
         foreach (SystemBot.eDifficulty difficulty in new SystemBot.eDifficulty[] { SystemBot.eDifficulty.Easy, SystemBot.eDifficulty.Hard })
         {
@@ -485,12 +486,26 @@ public class FrontEndTests
             {
                 GameRun.Frames(10);
             }
-            GameRun.Frames(120);
-            for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
+            // The frame each damage effect was first seen unseen by the bots, and the fewest frames until one was seen.
+            var unseen = new System.Collections.Generic.Dictionary<DamageEffect, int>();
+            int fewest = int.MaxValue;
+            for (int frame = 0; frame < 900; ++frame)
             {
-                Bot bot = SystemPlayers.GetPlayer(i).GameObject.GetComponent<Bot>();
-                Assert.Equal(difficulty == SystemBot.eDifficulty.Hard, Build.Get<bool>(bot, "m_damageAvoidOn"));
+                GameRun.Frames(1);
+                foreach (DamageEffect effect in Object.FindObjectsOfType<DamageEffect>())
+                {
+                    if (!effect.IsVisibleToBot())
+                    {
+                        unseen.TryAdd(effect, frame);
+                    }
+                    else if (unseen.ContainsKey(effect))
+                    {
+                        fewest = Mathf.Min(fewest, frame - unseen[effect]);
+                    }
+                }
             }
+            Assert.NotEmpty(unseen);
+            Assert.True(difficulty == SystemBot.eDifficulty.Easy ? fewest >= 30 : fewest <= 12);
         }
     }
 }
