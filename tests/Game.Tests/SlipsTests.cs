@@ -72,7 +72,7 @@ public class SlipsTests
     }
 
     // From the main menu: Start, the keyboard player joins as E, G, G (six letters a row), Ready, the controls, then the
-    // first deity: the deity's name shown; Alt goes back to the main menu.
+    // first deity: the deity's name shown; Alt backs out (the deities, the options, the names: the slot left) to the main menu.
     static string DeityOfEgg()
     {
         MenuTests.Keys(KeyCode.UpArrow, KeyCode.UpArrow);
@@ -86,6 +86,8 @@ public class SlipsTests
         GameRun.Press(KeyCode.X, 60);
         GameRun.Press(KeyCode.RightArrow, 30);
         string name = Build.Get<TextMesh>(Object.FindObjectOfType<MenuDeitySelectPlayer>(), "m_name").text;
+        GameRun.Press(KeyCode.Z, 30);
+        GameRun.Press(KeyCode.Z, 30);
         GameRun.Press(KeyCode.Z, 60);
         return name;
     }
