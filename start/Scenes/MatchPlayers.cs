@@ -5,10 +5,10 @@ using UnityEngine;
 // The match's bodies and things to collect: hero, ghost, fodder, each deity's monsters, weapons, powerups, pickups.
 public static class MatchPlayers
 {
-    public static GameObject s_pickupGold, s_pickupXP, s_pickupHealth, s_pickupEcto;
+    public static GameObject s_pickupGold, s_pickupXP, s_pickupHealth, s_pickupEcto, s_fodder;
     public static GameObject[] s_weapons;
     public static Powerup[] s_powerups;
-    static GameObject s_hero, s_ghost, s_fodder, s_fodderLarge;
+    static GameObject s_hero, s_ghost, s_fodderLarge;
     static PlayerShadow s_shadow;
     static Dictionary<string, GameObject[]> s_monsters = new Dictionary<string, GameObject[]>();
 
@@ -44,7 +44,7 @@ public static class MatchPlayers
     {
         if (s_hero == null)
         {
-            s_hero = Body("Hero", true, false, typeof(BotHero), 6);
+            s_hero = Body("Hero", true, false, typeof(BotHero), 15);
         }
         return s_hero;
     }
@@ -81,6 +81,8 @@ public static class MatchPlayers
                 GameObject evolved = Body(prefix + kinds[i] + "Elder", false, false, typeof(BotMonster), 4);
                 monsters[i] = Body(prefix + kinds[i], false, false, typeof(BotMonster), 2);
                 Build.Set(monsters[i].GetComponent<Player>(), "m_evolveTo", new Player[] { evolved.GetComponent<Player>() });
+                StatusContent.Arm(kinds[i], monsters[i]);
+                StatusContent.Arm(kinds[i], evolved);
             }
             s_monsters[deity] = monsters;
         }
@@ -164,7 +166,7 @@ public static class MatchPlayers
         DamageEffect effect = Build.Add<DamageEffect>(go);
         Build.Set(effect, "m_damage", damage);
         ContactData contact = Build.Fill(new ContactData());
-        contact.m_layerMask = 1 << (int)eLayers.eDamagablePlayer;
+        contact.m_layerMask = 1 << (int)eLayers.eDamagablePlayer | 1 << (int)eLayers.eDamagableProp;
         effect.m_contactData.Add(contact);
         DamageEffectData data = Build.Fill(new DamageEffectData());
         data.m_object = go;

@@ -23,14 +23,14 @@ public static class MatchRooms
         GameObject store = Room(name + "Store", false);
         RoomPowerup shelves = Build.Add<RoomPowerup>(store);
         string[] kinds = { "Weapon", "Spell", "Artifact", "Potion" };
-        for (int row = 0; row < kinds.Length; ++row)
+        for (int column = 0; column < kinds.Length; ++column)
         {
-            string kind = kinds[row];
-            // Two of a kind a row, one each side; a row for each kind.
+            string kind = kinds[column];
+            // Two of a kind a column, one above the other; a column for each kind, each buy zone clear of the others.
             GameObject[] spots = new GameObject[2];
             for (int i = 0; i < spots.Length; ++i)
             {
-                spots[i] = Build.Child(store, kind + i, (i * 2 - 1) * 20, row * 10 - 15);
+                spots[i] = Build.Child(store, kind + i, column * 32 - 48, 22 - i * 38);
             }
             Build.Set(shelves, "m_" + kind.ToLower() + "Positions", spots);
         }
@@ -38,11 +38,12 @@ public static class MatchRooms
         Build.Set(env, "m_roomPortal", Room(name + "Portal", false).GetComponent<Room>());
         Build.Set(env, "m_doors", new GameObject[] { Door(name + "DoorSide"), Door(name + "DoorSide"), Door(name + "DoorTop"), Door(name + "DoorBottom") });
         Build.Set(env, "m_stairs", Stairs(name));
-        Build.Set(env, "m_traps", MatchContent.Group("Traps" + name, Trap(name + "TrapSpikes")));
-        Build.Set(env, "m_locks", MatchContent.Group("Locks" + name));
-        Build.Set(env, "m_propsDecal", MatchContent.Group("PropsDecal" + name, Prop(name + "Blood", false)));
+        Build.Set(env, "m_traps", MatchContent.Group("Traps" + name, Trap(name + "TrapSpikes", typeof(PropTrap), typeof(BotTrap)),
+            Trap(name + "TrapCrosshair", typeof(PropTrapAimCrosshair), typeof(BotTrapAimCrosshair))));
+        Build.Set(env, "m_locks", MatchContent.Group("Locks" + name, RoomContent.Encounter(name)));
+        Build.Set(env, "m_propsDecal", MatchContent.Group("PropsDecal" + name, Prop(name + "Blood", false), RoomContent.Floor(name + "Puddle", FloorZone.eType.Water)));
         Build.Set(env, "m_propsSmall", MatchContent.Group("PropsSmall" + name, Prop(name + "Bones", false)));
-        Build.Set(env, "m_propsLarge", MatchContent.Group("PropsLarge" + name, Prop(name + "Crate", true)));
+        Build.Set(env, "m_propsLarge", MatchContent.Group("PropsLarge" + name, Prop(name + "Crate", true), RoomContent.FodderSpawner(name)));
         Build.Set(env, "m_propsFeature", MatchContent.Group("PropsFeature" + name, Prop(name + "Books", true)));
         Build.Set(env, "m_storeTeleporter", StoreTeleporter());
         Build.Set(env, "m_signTips", Sign(name));
@@ -176,21 +177,28 @@ public static class MatchRooms
         return go;
     }
 
-    static GameObject Trap(string name)
+    // A trap aimed by turning (PropTrap) or with a crosshair moved over the room (PropTrapAimCrosshair), with its bot.
+    static GameObject Trap(string name, Type trapType, Type botType)
     {
         GameObject go = Build.Prefab(name);
         Build.Sprite(go);
         Build.Add<exSpriteAnimation>(go);
         MatchContent.Box(go, 12, 12, true, (int)eLayers.eProp, 400);
         // The bot comes first: its presses are read by the trap's states the same frame.
-        Build.Add<BotTrap>(go).enabled = false;
+        ((Behaviour)Build.Add(go, botType)).enabled = false;
         // Its states by the names PropTrap looks up; its action strikes once where it aims.
         AnimStateMachine states = MatchContent.States(go, "Inactive", "Activate>Active", "Active", "Action>Active", "Deactivate>Inactive", "Despawn", "Disabled");
         AttackData attack = Build.Fill(new AttackData());
         attack.m_animationFront = states.m_states[3].m_animation;
         Build.AnimAttack(attack.m_animationFront, 0);
         attack.m_cooldown = 1f;
-        PropTrap trap = Build.Add<PropTrap>(go);
+        PropTrap trap = (PropTrap)Build.Add(go, trapType);
+        if (trap is PropTrapPlayerColour)
+        {
+            // A material for each player who may take it, and the one it shows when free.
+            Build.Set(trap, "m_materialDefault", new Material());
+            Build.Set(trap, "m_materialPlayers", new Material[] { new Material(), new Material(), new Material(), new Material() });
+        }
         Build.Set(trap, "m_attacks", new List<AttackData> { attack });
         Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData> { MatchPlayers.Damage(name + "Damage", 1) });
         Build.Set(trap, "m_sharedData", TrapData(go, name));
@@ -248,7 +256,7 @@ public static class MatchRooms
         Build.Sprite(go);
         Build.Add<exSpriteAnimation>(go);
         // Its buying area reaches down to where a buyer stands, below the item.
-        MatchContent.Box(go, 16, 36, true, (int)eLayers.eProp, 400);
+        MatchContent.Box(go, 16, 28, true, (int)eLayers.eProp, 400);
         Build.Add<ColorTinter>(go);
         PropPurchasable prop = Build.Add<PropPurchasable>(go);
         Build.Set(prop, "m_indicator", MatchContent.Effect("PurchasableIndicator"));
@@ -298,7 +306,7 @@ public static class MatchRooms
         Timed(fight, 1.5f);
         Build.Set(battle, "m_prefabFight", fight);
         GameObject nameText = Build.Prefab("HeroBattleNameText");
-        Build.Text(nameText, string.Empty);
+        Build.GuiText(nameText, string.Empty);
         Build.Add<HeroBattleNameText>(nameText);
         Build.Set(battle, "m_prefabNameText", nameText);
         Status winner = Build.Add<Status>(Build.Prefab("StatusHeroBattleWinner"));
@@ -320,7 +328,7 @@ public static class MatchRooms
     }
 
     // An effect gone after its time.
-    static GameObject Timed(GameObject go, float time)
+    public static GameObject Timed(GameObject go, float time)
     {
         Effect effect = Build.Add<Effect>(go);
         Build.Set(effect, "m_destroyOnAnimEnd", false);
