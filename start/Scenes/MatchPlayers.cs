@@ -81,8 +81,11 @@ public static class MatchPlayers
                 GameObject evolved = Body(prefix + kinds[i] + "Elder", false, false, typeof(BotMonster), 4);
                 monsters[i] = Body(prefix + kinds[i], false, false, typeof(BotMonster), 2);
                 Build.Set(monsters[i].GetComponent<Player>(), "m_evolveTo", new Player[] { evolved.GetComponent<Player>() });
-                StatusContent.Arm(kinds[i], monsters[i]);
-                StatusContent.Arm(kinds[i], evolved);
+                if (deity == "Deity One")
+                {
+                    StatusContent.Arm(kinds[i], monsters[i]);
+                    StatusContent.Arm(kinds[i], evolved);
+                }
             }
             s_monsters[deity] = monsters;
         }

@@ -1,4 +1,4 @@
-// The start: status effects that weapons give: the poison the Axe's blows carry; what the deities' monsters bring to a
+// The start: status effects that weapons give: the poison the Axe's blows carry; what the first deity's monsters bring to a
 // fight: the grunt's blows knock gold out of the hero, the archer's special leaves a poison patch, the brute's raises a shield.
 using System.Collections.Generic;
 using UnityEngine;
@@ -20,7 +20,7 @@ public static class StatusContent
         return status;
     }
 
-    // A monster of a kind, given what that kind brings.
+    // A monster of a kind, given what that kind brings (Deity One's; the other deities' stay plain).
     public static void Arm(string kind, GameObject monster)
     {
         Player player = monster.GetComponent<Player>();

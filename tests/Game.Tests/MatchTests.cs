@@ -6,7 +6,7 @@ using Xunit;
 public class MatchTests
 {
     // Boots to the main menu, then does what the join screen does when it finishes.
-    static void StartMatch()
+    internal static void StartMatch()
     {
         GameRun.Boot();
         for (int i = 0; i < 60 && SceneManager.GetActiveScene().name != "SceneMenuMain"; ++i)
@@ -28,7 +28,7 @@ public class MatchTests
     }
 
     // Runs frames (at most frames of them) until done says so.
-    static void Until(System.Func<bool> done, int frames)
+    internal static void Until(System.Func<bool> done, int frames)
     {
         for (int i = 0; i < frames && !done(); i += 10)
         {
@@ -65,6 +65,10 @@ public class MatchTests
         Assert.True(SystemLevel.MapGenerator.GetNumRooms() > 3);
         Until(() => SystemLevel.GetHeroBattleActive(), 200);
         Assert.Equal(Constants.MAX_PLAYERS, Heroes());
+        // Each hero's name is typed out under its spotlight.
+        string name = SystemPlayers.GetPlayer(Constants.MAX_PLAYERS - 1).Name;
+        Until(() => GameRun.Screen().Contains(name), 600);
+        Assert.Contains(name, GameRun.Screen());
 
         Until(() => !SystemLevel.GetHeroBattleActive(), 2400);
         Assert.Equal(1, Heroes());
@@ -109,8 +113,8 @@ public class MatchTests
         Assert.DoesNotContain("Exception", GameRun.Log.ToString());
     }
 
-    // A monster that kills the hero becomes the hero; where the hero fell a store teleporter rises, which takes the new hero
-    // to the store for its price in gold.
+    // A monster that kills the hero becomes the hero, with the balance's health; where the hero fell a store teleporter rises,
+    // which takes the new hero to the store for its price in gold.
     [Fact]
     public void TheHerosKillerBecomesTheHeroAndTheStoreTeleporterTakesItToTheStoreForGold()
     {
@@ -128,6 +132,7 @@ public class MatchTests
         }
         Until(() => SystemLevel.GetHeroPlayerData() == killer && SystemLevel.GetHeroObject() != null && Object.FindObjectOfType<PropStoreTeleporter>() != null, 1200);
         Assert.Same(killer, SystemLevel.GetHeroPlayerData());
+        Assert.Equal(SystemBalance.HeroHealth, SystemLevel.GetHeroObject().GetComponent<Health>().GetHealthMax());
         PropStoreTeleporter teleporter = Object.FindObjectOfType<PropStoreTeleporter>();
         Assert.NotNull(teleporter);
         killer.OnGoldCollected(40);
