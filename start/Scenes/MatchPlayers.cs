@@ -44,7 +44,7 @@ public static class MatchPlayers
     {
         if (s_hero == null)
         {
-            s_hero = Body("Hero", true, false, typeof(BotHero), 15);
+            s_hero = Body("Hero", true, false, typeof(BotHero), 6);
         }
         return s_hero;
     }
