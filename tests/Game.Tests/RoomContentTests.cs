@@ -105,12 +105,17 @@ public class RoomContentTests
     {
         Room room = StartLevel();
         Player ghost = Ghost();
+        // The hero's bot stays where it is, in the trap's room.
+        SystemLevel.GetHeroObject().GetComponent<BotHero>().enabled = false;
         PropTrapAimCrosshair trap = room.SpawnInRoom(Constants.Get.m_environments[0].GetTraps().m_items[1].m_object).GetComponent<PropTrapAimCrosshair>();
         GameRun.Frames(1);
         MatchTests.Until(() => trap.OnAction(ghost, false), 120);
         Assert.True(trap.GetInhabited());
         Vector2 aim = trap.GetAttackSpawnNode(-1);
-        MatchTests.Until(() => trap.GetAttacking(), 600);
+        for (int i = 0; i < 600 && !trap.GetAttacking(); ++i)
+        {
+            GameRun.Frames(1);
+        }
         Assert.True(trap.GetAttacking());
         Assert.NotEqual(aim, trap.GetAttackSpawnNode(-1));
     }
@@ -136,6 +141,7 @@ public class RoomContentTests
         GameObject hero = SystemLevel.GetHeroObject();
         Player ghost = Ghost();
         Vector2 at = SystemLevel.GetCurrentRoom().transform.position;
+        // The hero's bot stays still, and the shielded body too.
         hero.GetComponent<BotHero>().enabled = false;
         GameObject brute = MatchPlayers.StartingMonsters("Deity One")[2];
         GameObject target = ExtentionsMethodsPool.Spawn(brute, (Vector3)at);
