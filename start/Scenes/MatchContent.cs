@@ -74,6 +74,8 @@ public static class MatchContent
         constants.m_weaponNamesWeak = new string[] { "Blunt" };
         constants.m_weaponNamesStrong = new string[] { "Keen" };
         constants.m_weaponMagicDescription = new string[] { "Magic" };
+        // A weapon traded in is worth half its cost above the least trade (10): the store offers weapons a hero's gold can reach.
+        constants.m_weaponTradeMultiplier = 0.5f;
         List<Constants.HeroUpgradeType> upgrades = new List<Constants.HeroUpgradeType>();
         foreach (eHeroUpgradeType type in Enum.GetValues(typeof(eHeroUpgradeType)))
         {
@@ -265,6 +267,18 @@ public static class MatchParts
                 {
                     ++parts;
                     field.SetValue(owner, part);
+                }
+            }
+        }
+        // A text named after a container (m_textBuy, m_containerBuy) sits inside it, shown and hidden with it.
+        for (System.Type t = owner.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        {
+            foreach (System.Reflection.FieldInfo field in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly))
+            {
+                System.Reflection.FieldInfo text = field.Name.StartsWith("m_container") ? t.GetField("m_text" + field.Name.Substring("m_container".Length), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public) : null;
+                if (text != null && field.GetValue(owner) is GameObject container && text.GetValue(owner) is Component label)
+                {
+                    label.transform.SetParent(container.transform, false);
                 }
             }
         }

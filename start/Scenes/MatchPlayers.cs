@@ -29,6 +29,7 @@ public static class MatchPlayers
         s_weapons[1].GetComponent<Weapon>().m_chanceOfStatus = 1;
         s_powerups = new Powerup[] { Powerup("PowerupSpark", 0, ePurchasableType.Spell), Powerup("PowerupSpell", 30, ePurchasableType.Spell),
             Powerup("PowerupPotion", 20, ePurchasableType.Potion), Powerup("PowerupArtifact", 50, ePurchasableType.Artifact) };
+        FillPowerups();
         s_shadow = Build.Add<PlayerShadow>(MatchContent.Effect("PlayerShadow"));
         foreach (string anim in new string[] { "Default", "Cooldown", "Special", "CooldownSpecial" })
         {
@@ -153,6 +154,12 @@ public static class MatchPlayers
     // A damage box in front of the attacker, gone when its clip ends.
     public static DamageEffectData Damage(string name, float damage)
     {
+        return Damage(name, damage, new DamageEffectData());
+    }
+
+    // The same, into the data given (a powerup's DamageEffectDataPowerup).
+    public static T Damage<T>(string name, float damage, T data) where T : DamageEffectData
+    {
         GameObject go = Build.Prefab(name);
         go.layer = (int)eLayers.eDamage;
         Build.Sprite(go);
@@ -166,7 +173,7 @@ public static class MatchPlayers
         ContactData contact = Build.Fill(new ContactData());
         contact.m_layerMask = 1 << (int)eLayers.eDamagablePlayer;
         effect.m_contactData.Add(contact);
-        DamageEffectData data = Build.Fill(new DamageEffectData());
+        Build.Fill(data);
         data.m_object = go;
         data.m_offsetX = new MinMaxRange(6);
         return data;
@@ -200,7 +207,7 @@ public static class MatchPlayers
         Build.Sprite(go);
         Weapon weapon = Build.Add<Weapon>(go);
         weapon.m_weaponName = name.Substring("Weapon".Length);
-        weapon.m_weaponDescription = "A " + weapon.m_weaponName.ToLower() + ".";
+        weapon.m_weaponDescription = "A " + weapon.m_weaponName.ToLower();
         weapon.m_cost = cost;
         weapon.m_attackSpeed = 1;
         weapon.m_comboResetTime = 1;
@@ -212,11 +219,17 @@ public static class MatchPlayers
         weapon.m_animationPurchasableBubble = Build.Clip(name + "Bubble");
         weapon.m_attacks = new List<AttackData> { Attack(name + "Swing"), Attack(name + "Thrust") };
         weapon.m_attackDamageEffects = new List<DamageEffectData> { Damage(name + "Damage", 2) };
-        foreach (string comboName in new string[] { "Slash", "Lunge" })
+        // Its combos in place of the constructor's unnamed one, each a chain of the attacks it names, struck in turn.
+        weapon.m_combos.Clear();
+        string[] comboNames = { "Slash", "Lunge" };
+        string[] comboDescriptions = { "Slashes", "Lunges" };
+        int[] comboAttacks = { (int)(Combo.eComboIds.Anim_A | Combo.eComboIds.Anim_B), (int)Combo.eComboIds.Anim_B };
+        for (int i = 0; i < comboNames.Length; ++i)
         {
             Combo combo = Build.Fill(new Combo());
-            combo.m_name = comboName;
-            combo.m_description = comboName + "es.";
+            combo.m_name = comboNames[i];
+            combo.m_description = comboDescriptions[i];
+            combo.m_attacks = comboAttacks[i];
             combo.m_animationIdle = weapon.m_animationIdle;
             combo.m_animationRun = weapon.m_animationRun;
             weapon.m_combos.Add(combo);
@@ -231,21 +244,53 @@ public static class MatchPlayers
         return go;
     }
 
-    // Spells swap for one another; potions and artifacts stack.
-    static Powerup Powerup(string name, float cost, ePurchasableType type)
+    // Spells swap for one another; potions and artifacts stack. A Powerup, or the subclass given.
+    public static Powerup Powerup(string name, float cost, ePurchasableType type, Type kind = null)
     {
         GameObject go = Build.Prefab(name);
         Build.Sprite(go);
         Build.Add<exSpriteAnimation>(go);
         MatchContent.States(go, "Idle", "Ready", "Activate>Active", "Active>Idle");
-        Powerup powerup = Build.Add<Powerup>(go);
+        Powerup powerup = (Powerup)Build.Add(go, kind ?? typeof(Powerup));
         powerup.m_displayName = powerup.m_displayNameHud = name.Substring("Powerup".Length);
-        powerup.m_description = "A " + powerup.m_displayName.ToLower() + ".";
         powerup.m_cost = cost;
         powerup.m_powerupType = type;
         Build.Set(powerup, "m_stackType", type == ePurchasableType.Spell ? global::Powerup.eStackType.Swap : global::Powerup.eStackType.Stack);
         Build.Set(powerup, "m_guiIcon", Build.Clip(name + "Icon"));
         Build.Set(powerup, "m_animPurchasableBubble", Build.Clip(name + "Bubble"));
         return powerup;
+    }
+
+    // What the bought powerups do, as their descriptions say (the spark, the starting spell, is left as it was). The spell's own
+    // attack takes the hero's special (Powerup.Collect); the potion raises a hero stat (shown in the store); the artifact adds to the
+    // hero's health, and its token strikes a spark beside the hero at each enemy hit (its effect on activation).
+    static void FillPowerups()
+    {
+        s_powerups[0].m_description = "A spark.";
+
+        Powerup spell = s_powerups[1];
+        spell.m_description = "Casts a bolt as the hero's special.";
+        Build.Set(spell, "m_specialAttack", Attack("PowerupSpellCast", 0.4f));
+        Build.Set(spell, "m_specialAttackDamageEffects", new List<DamageEffectData> { Damage("PowerupSpellBolt", 4) });
+
+        Powerup potion = s_powerups[2];
+        potion.m_description = "Raises the hero's strength by 2.";
+        HeroStatModifier strength = new HeroStatModifier();
+        strength.m_type = eHeroStatTypes.Strength;
+        strength.m_amount = 2;
+        potion.GetHeroStatModifiers().Add(strength);
+
+        Powerup artifact = s_powerups[3];
+        artifact.m_description = "Adds 2 to the hero's health and strikes a spark at each enemy hit.";
+        PlayerModifier health = new PlayerModifier();
+        health.m_modify = PlayerModifier.eType.HeroHealth;
+        health.m_type = ValueModifier.eModifierType.Add;
+        health.m_value = 2;
+        Build.Get<List<PlayerModifier>>(artifact, "m_modifiers").Add(health);
+        Build.Set(artifact, "m_activateOn", global::Powerup.eActivateOn.HitEnemy);
+        Build.Set(artifact, "m_effectSpawnOnActivate", true);
+        DamageEffectDataPowerup spark = Damage("PowerupArtifactSpark", 1, new DamageEffectDataPowerup());
+        spark.m_effectSpawnFrom = global::Powerup.eEffectSpawnPosition.ePlayer;
+        Build.Get<List<DamageEffectDataPowerup>>(artifact, "m_effects").Add(spark);
     }
 }

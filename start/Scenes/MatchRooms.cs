@@ -26,11 +26,12 @@ public static class MatchRooms
         for (int row = 0; row < kinds.Length; ++row)
         {
             string kind = kinds[row];
-            // Two of a kind a row, one each side; a row for each kind.
+            // Two of a kind side by side, two kinds a row, the rows far enough apart that a buyer (a bot stands 12 below) is at
+            // one item's buying area alone.
             GameObject[] spots = new GameObject[2];
             for (int i = 0; i < spots.Length; ++i)
             {
-                spots[i] = Build.Child(store, kind + i, (i * 2 - 1) * 20, row * 10 - 15);
+                spots[i] = Build.Child(store, kind + i, (row % 2 * 2 + i) * 32 - 48, row / 2 * 40 - 20);
             }
             Build.Set(shelves, "m_" + kind.ToLower() + "Positions", spots);
         }

@@ -93,7 +93,11 @@ public static class SceneSplash
         constants.m_materialHeroPaletteClip = new Material();
         constants.m_materialPaletteClip = new Material();
         constants.m_materialTintedClip = new Material();
-        // A hero stat for each eHeroStatTypes, in its order, on its PlayerStats stat.
+        // A hero stat for each eHeroStatTypes, in its order, on its PlayerStats stat; each point from the start multiplies what the
+        // stat rules by its step (vitality health, strength damage, dexterity speed, wisdom spell damage, charisma prices).
+        PlayerModifier.eType[] rules = { PlayerModifier.eType.HeroHealth, PlayerModifier.eType.HeroDamage, PlayerModifier.eType.HeroSpeed,
+                                         PlayerModifier.eType.PowerupDamage, PlayerModifier.eType.PurchasableCost };
+        float[] steps = { 0.1f, 0.1f, 0.1f, 0.1f, -0.03f };
         constants.m_heroStats = new Constants.HeroStatData[(int)eHeroStatTypes.Count];
         for (int i = 0; i < constants.m_heroStats.Length; ++i)
         {
@@ -102,6 +106,11 @@ public static class SceneSplash
             stat.m_name = stat.m_stat.ToString();
             stat.m_playerStat = (PlayerStats.eStat)Enum.Parse(typeof(PlayerStats.eStat), "Hero" + stat.m_name);
             stat.m_icon = Build.Clip("HeroStat" + stat.m_name);
+            PlayerModifier modifier = new PlayerModifier();
+            modifier.m_modify = rules[i];
+            modifier.m_type = ValueModifier.eModifierType.Multiply;
+            modifier.m_value = steps[i];
+            stat.m_modifiers = new PlayerModifier[] { modifier };
             constants.m_heroStats[i] = stat;
         }
         MatchContent.FillConstants(constants);

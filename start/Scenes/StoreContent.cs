@@ -1,5 +1,6 @@
-// The start: what the store and the unlocks add to the match's content: an artifact that is locked until a game's end unlocks it;
-// the hero stat each level's upgrade raises.
+// The start: what the store and the unlocks add to the match's content: an artifact that is locked until a game's end unlocks it,
+// a trade; the hero stat each level's upgrade raises.
+using System;
 using UnityEngine;
 
 public static class StoreContent
@@ -13,13 +14,27 @@ public static class StoreContent
         Build.Sprite(go);
         s_amulet = Build.Add<Powerup>(go);
         s_amulet.m_displayName = s_amulet.m_displayNameHud = "Amulet";
-        s_amulet.m_description = "An amulet.";
+        s_amulet.m_description = "An amulet: raises the hero's wisdom by 2.";
+        HeroStatModifier wisdom = new HeroStatModifier();
+        wisdom.m_type = eHeroStatTypes.Wisdom;
+        wisdom.m_amount = 2;
+        s_amulet.GetHeroStatModifiers().Add(wisdom);
         s_amulet.m_powerupType = ePurchasableType.Artifact;
         s_amulet.m_cost = 40;
         Build.Set(s_amulet, "m_guiIcon", Build.Clip("PowerupAmuletIcon"));
         SpawnItem item = Build.Fill(new SpawnItem());
         item.m_object = go;
         Build.Get<SpawnGroup>(store, "m_artifacts").m_items.Add(item);
+
+        // The trade, on the potions' shelf: the buyer swaps weapons with another player (PowerupTrade, used up once bought).
+        Powerup trade = MatchPlayers.Powerup("PowerupTrade", 25, ePurchasableType.Potion, typeof(PowerupTrade));
+        trade.m_description = "Swaps the hero's weapon with another player's.";
+        Build.Set(trade, "m_takeFrom", Enum.Parse(Build.Get<object>(trade, "m_takeFrom").GetType(), "RandomOther"));
+        Build.Set(trade, "m_giveTo", Enum.Parse(Build.Get<object>(trade, "m_giveTo").GetType(), "You"));
+        Build.Set(trade, "m_action", Enum.Parse(Build.Get<object>(trade, "m_action").GetType(), "SwapWeapon"));
+        SpawnItem tradeItem = Build.Fill(new SpawnItem());
+        tradeItem.m_object = trade.gameObject;
+        Build.Get<SpawnGroup>(store, "m_potions").m_items.Add(tradeItem);
     }
 
     // Called from the first scene's SystemUnlocks builder: what a game's end may unlock.

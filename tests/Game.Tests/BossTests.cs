@@ -501,9 +501,11 @@ public class BossTests
             monster = System.Array.Find(Object.FindObjectsOfType<Player>(), p => p.name.StartsWith("DeityOneBrute") && p.GetComponent<Health>().IsAlive())?.gameObject;
         }
         Assert.NotNull(monster);
+        // The hero's bot stands still, so that its own blows do not kill the monster first.
+        GameObject heroObject = SystemLevel.GetHeroObject();
+        heroObject.GetComponent<BotHero>().enabled = false;
         GameRun.Frames(40);
         Health health = monster.GetComponent<Health>();
-        GameObject heroObject = SystemLevel.GetHeroObject();
         DamageInfo info = new DamageInfo(0.5f, 0f, 0f, Vector2.right, new DamageSource(heroObject, heroObject, hero));
         info.m_victim = monster;
         info.m_status = axe.m_status;
