@@ -26,12 +26,15 @@ public static class StoreContent
         item.m_object = go;
         Build.Get<SpawnGroup>(store, "m_artifacts").m_items.Add(item);
 
-        // The trade, on the potions' shelf: the buyer swaps weapons with another player (PowerupTrade, used up once bought).
+        // The trade, on the potions' shelf: the buyer takes another player's gold (PowerupTrade, used up once bought), with an
+        // effect on the buyer for its success or failure.
         Powerup trade = MatchPlayers.Powerup("PowerupTrade", 25, ePurchasableType.Potion, typeof(PowerupTrade));
-        trade.m_description = "Swaps the hero's weapon with another player's.";
+        trade.m_description = "Takes all of another player's gold.";
         Build.Set(trade, "m_takeFrom", Enum.Parse(Build.Get<object>(trade, "m_takeFrom").GetType(), "RandomOther"));
         Build.Set(trade, "m_giveTo", Enum.Parse(Build.Get<object>(trade, "m_giveTo").GetType(), "You"));
-        Build.Set(trade, "m_action", Enum.Parse(Build.Get<object>(trade, "m_action").GetType(), "SwapWeapon"));
+        Build.Set(trade, "m_action", Enum.Parse(Build.Get<object>(trade, "m_action").GetType(), "StealGold"));
+        Build.Get<DamageEffectData>(trade, "m_effectOnSuccess").m_object = MatchContent.Effect("PowerupTradeSuccess");
+        Build.Get<DamageEffectData>(trade, "m_effectOnFail").m_object = MatchContent.Effect("PowerupTradeFail");
         SpawnItem tradeItem = Build.Fill(new SpawnItem());
         tradeItem.m_object = trade.gameObject;
         Build.Get<SpawnGroup>(store, "m_potions").m_items.Add(tradeItem);

@@ -327,6 +327,21 @@ public class BossTests
         Assert.NotEqual(spell.m_displayName, hero.GameData.GetPowerupSwappablePrefab().m_displayName);
         Buy(spellItem);
         Assert.Equal(spell.m_displayName, hero.GameData.GetPowerupSwappablePrefab().m_displayName);
+        // The spell's own attack is now the hero's special: the special (the state a charged special press queues) strikes the
+        // spell's bolt.
+        Player player = SystemLevel.GetHeroObject().GetComponent<Player>();
+        Assert.Equal("PowerupSpellCast", player.GetAttackComponent().GetSpecialAttackData().m_animationFront.name);
+        player.GetComponent<BotHero>().enabled = false;
+        player.transform.position = SystemLevel.GetCurrentRoom().transform.position;
+        GameRun.Frames(30);
+        typeof(Player).GetMethod("QueueState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(player, new object[] { Player.ePlayerState.AttackSpecial });
+        GameObject bolt = null;
+        for (int i = 0; i < 30 && bolt == null; ++i)
+        {
+            GameRun.Frames(1);
+            bolt = System.Array.Find(Object.FindObjectsOfType<DamageEffect>(), d => d.name.StartsWith("PowerupSpellBolt"))?.gameObject;
+        }
+        Assert.NotNull(bolt);
         for (int i = 0; i < 5; ++i)
         {
             TabWith(KeyCode.G);
@@ -334,9 +349,116 @@ public class BossTests
         PropPurchasable artifactItem = System.Array.Find(items, p => p.GetPurchasableType() == ePurchasableType.Artifact && p.GetCanPurchase());
         Powerup artifact = artifactItem.GetPowerup();
         int count = hero.GameData.GetPowerupCount();
+        Health health = SystemLevel.GetHeroObject().GetComponent<Health>();
+        float healthMax = health.GetHealthMax();
         Buy(artifactItem);
         Assert.Equal(count + 1, hero.GameData.GetPowerupCount());
         Assert.Contains(hero.GameData.GetPowerups(), p => p.m_displayName == artifact.m_displayName);
+        // The artifact adds 2 to the hero's health (as the next frame's health takes its modifiers).
+        GameRun.Frames(1);
+        Assert.Equal(healthMax + 2, health.GetHealthMax());
+    }
+
+    // In the store with no gold, an item's box says only that the gold is short; its buy label is hidden with its container.
+    [Fact]
+    public void TheStoreShowsOnlyNotEnoughGoldWhenGoldIsShort()
+    {
+        Match();
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        hero.OnGoldCollected(100);
+        TabWith(KeyCode.S);
+        SystemLevel.GetHeroObject().GetComponent<BotHero>().enabled = false;
+        PropPurchasable item = System.Array.Find(SystemLevel.GetCurrentRoom().GetComponentsInChildren<PropPurchasable>(), p => p.GetPurchasableType() == ePurchasableType.Spell);
+        StandAt(item.transform.position, () => Build.Get<bool>(item, "m_active"));
+        Assert.Contains("BUY SPELL", GameRun.Screen());
+        // Away, the gold gone, and back.
+        StandAt(SystemLevel.GetCurrentRoom().transform.position, () => !Build.Get<bool>(item, "m_active"));
+        hero.GameData.LoseGold(hero.GameData.Gold);
+        GameRun.Frames(2);
+        StandAt(item.transform.position, () => Build.Get<bool>(item, "m_active"));
+        string screen = GameRun.Screen();
+        Assert.Contains("NOT ENOUGH GOLD", screen);
+        Assert.DoesNotContain("BUY", screen);
+    }
+
+    static void StandAt(Vector3 position, System.Func<bool> done)
+    {
+        for (int i = 0; i < 60 && !done(); ++i)
+        {
+            SystemLevel.GetHeroObject().transform.position = position;
+            GameRun.Frames(1);
+        }
+        GameRun.Frames(2);
+    }
+
+    // A potion raises the hero's strength by 2, and with it the hero's damage; the store's stats box shows the raise.
+    [Fact]
+    public void APotionRaisesTheHerosStrengthAndDamage()
+    {
+        Match();
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        float strength = hero.StatsGame.GetStat(PlayerStats.eStat.HeroStrength);
+        Powerup.Collect(MatchPlayers.s_powerups[2], hero);
+        Assert.Equal(strength + 2, hero.StatsGame.GetStat(PlayerStats.eStat.HeroStrength));
+        Assert.True(hero.GameData.Modify(PlayerModifier.eType.HeroDamage) > 1);
+        GUIStoreStatsDisplay stats = Object.FindObjectOfType<GUIGame>().GetComponentInChildren<GUIStoreStatsDisplay>(true);
+        Assert.True(stats.Show(MatchPlayers.s_powerups[2]));
+        Assert.Equal("+2 Strength", Build.Get<TextMesh>(stats, "m_textUp").text);
+    }
+
+    // The store's trade, bought, takes another player's gold for the hero and is used up.
+    [Fact]
+    public void TheTradeTakesAnotherPlayersGold()
+    {
+        Match();
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        PowerupTrade trade = null;
+        foreach (SpawnItem item in Build.Get<SpawnGroup>(Build.Get<PowerupRoomManager>(Build.Get<MapGenerator>(Singleton<SystemLevel>.Get, "m_mapGenerator"), "m_powerupRoomData"), "m_potions").m_items)
+        {
+            trade = trade ?? item.m_object.GetComponent<PowerupTrade>();
+        }
+        Assert.NotNull(trade);
+        for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
+        {
+            SystemPlayers.GetPlayer(i).OnGoldCollected(10 * (i + 1));
+        }
+        float total = 0;
+        for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
+        {
+            total += SystemPlayers.GetPlayer(i).Gold;
+        }
+        float gold = hero.Gold;
+        Powerup.Collect(trade, hero);
+        Assert.True(hero.Gold > gold);
+        Assert.Equal(total, hero.Gold + System.Linq.Enumerable.Sum(System.Linq.Enumerable.Range(0, Constants.MAX_PLAYERS), i => SystemPlayers.GetPlayer(i) == hero ? 0 : SystemPlayers.GetPlayer(i).Gold));
+        Assert.Contains(System.Linq.Enumerable.Range(0, Constants.MAX_PLAYERS), i => SystemPlayers.GetPlayer(i) != hero && SystemPlayers.GetPlayer(i).Gold == 0);
+        Assert.DoesNotContain(trade, hero.GameData.GetPowerups());
+    }
+
+    // The hero's weapon strikes its combo's attacks in their order, named as its combo, with a description ending in one period.
+    [Fact]
+    public void TheHerosWeaponStrikesItsCombosAttacksInOrder()
+    {
+        Match();
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        WeaponData weapon = hero.GameData.GetWeaponData();
+        Assert.False(string.IsNullOrEmpty(weapon.m_combo.m_name));
+        Assert.DoesNotContain("..", weapon.GetDescription());
+        System.Collections.Generic.List<AttackData> combo = weapon.m_weapon.m_attacks.FindAll(a => ((1 << weapon.m_weapon.m_attacks.IndexOf(a)) & weapon.m_combo.m_attacks) != 0);
+        // The hero's bot stands still until the last chain has lapsed; then the chain is struck from its start, and starts again.
+        Player player = SystemLevel.GetHeroObject().GetComponent<Player>();
+        player.GetComponent<BotHero>().enabled = false;
+        GameRun.Frames(120);
+        Attacks attacks = player.GetAttackComponent();
+        System.Collections.Generic.List<AttackData> struck = new System.Collections.Generic.List<AttackData>();
+        for (int i = 0; i <= combo.Count; ++i)
+        {
+            int id = attacks.GetNextAttackId(i > 0);
+            struck.Add(Build.Get<Attacks.PlayerAttacksData>(attacks, "m_data").m_attacks[id]);
+            attacks.OnEnterAttackState(id);
+        }
+        combo.Add(combo[0]);
+        Assert.Equal(combo, struck);
     }
 
     // The hero steps up to a purchasable (its bubble and price show), then presses Action: its cost is paid in gold.
@@ -369,6 +491,8 @@ public class BossTests
         }
         Assert.Equal(level + 1, hero.GameData.Level);
         Assert.True(statRaised);
+        // The raised stat changes what it rules (the level's upgrade: strength, the hero's damage).
+        Assert.True(hero.GameData.Modify(PlayerModifier.eType.HeroDamage) > 1);
     }
 
     // On the last attempt the boss kills the hero: the boss is unleashed (SceneMenuBoss), then the lose screen.

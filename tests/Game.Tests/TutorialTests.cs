@@ -70,6 +70,11 @@ public class TutorialTests
         GameRun.Press(KeyCode.X, 60);
         Assert.Equal("SceneGame", Scene());
         Assert.True(SystemMenu.GetChallengeMode());
+        // The challenge's hero is weakened: its -5 vitality, strength and dexterity halve its health, damage and speed.
+        PlayerData hero = SystemPlayers.GetPlayer(PlayerNumber.TWO);
+        Assert.Equal(0.5f, hero.GameData.Modify(PlayerModifier.eType.HeroHealth), 3);
+        Assert.Equal(0.5f, hero.GameData.Modify(PlayerModifier.eType.HeroDamage), 3);
+        Assert.Equal(0.5f, hero.GameData.Modify(PlayerModifier.eType.HeroSpeed), 3);
         for (int i = 0; i < 20 && Scene() == "SceneGame"; ++i)
         {
             GameRun.Frames(100);
