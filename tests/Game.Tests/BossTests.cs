@@ -357,6 +357,11 @@ public class BossTests
         // The artifact adds 2 to the hero's health (as the next frame's health takes its modifiers).
         GameRun.Frames(1);
         Assert.Equal(healthMax + 2, health.GetHealthMax());
+        // Its token, ready, strikes a spark beside the hero when the hero hits an enemy.
+        GameRun.Frames(30);
+        hero.GameData.MessagePowerups("OnHitEnemy");
+        GameRun.Frames(2);
+        Assert.Contains(Object.FindObjectsOfType<DamageEffect>(), d => d.name.StartsWith("PowerupArtifactSpark"));
     }
 
     // In the store with no gold, an item's box says only that the gold is short; its buy label is hidden with its container.
