@@ -45,7 +45,7 @@ public static class MatchPlayers
     {
         if (s_hero == null)
         {
-            s_hero = Body("Hero", true, false, typeof(BotHero), 6);
+            s_hero = Body("Hero", true, false, typeof(BotHero), 15);
         }
         return s_hero;
     }

@@ -113,8 +113,8 @@ public class MatchTests
         Assert.DoesNotContain("Exception", GameRun.Log.ToString());
     }
 
-    // A monster that kills the hero becomes the hero; where the hero fell a store teleporter rises, which takes the new hero
-    // to the store for its price in gold.
+    // A monster that kills the hero becomes the hero, with the balance's health; where the hero fell a store teleporter rises,
+    // which takes the new hero to the store for its price in gold.
     [Fact]
     public void TheHerosKillerBecomesTheHeroAndTheStoreTeleporterTakesItToTheStoreForGold()
     {
@@ -132,6 +132,7 @@ public class MatchTests
         }
         Until(() => SystemLevel.GetHeroPlayerData() == killer && SystemLevel.GetHeroObject() != null && Object.FindObjectOfType<PropStoreTeleporter>() != null, 1200);
         Assert.Same(killer, SystemLevel.GetHeroPlayerData());
+        Assert.Equal(SystemBalance.HeroHealth, SystemLevel.GetHeroObject().GetComponent<Health>().GetHealthMax());
         PropStoreTeleporter teleporter = Object.FindObjectOfType<PropStoreTeleporter>();
         Assert.NotNull(teleporter);
         killer.OnGoldCollected(40);
