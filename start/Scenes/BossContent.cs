@@ -113,10 +113,14 @@ public static class BossContent
         return go;
     }
 
-    // A part that has health: hits reach the boss through OnDamaged/OnKilled.
+    // A part that has health: hits reach the boss through OnDamaged/OnKilled. Its body lets a blow's damage effect (which has
+    // none) touch it.
     static Health Hitable(GameObject go, float health, params string[] states)
     {
         MatchContent.Box(go, 16, 16, false, (int)eLayers.eDamagablePlayer, 400);
+        Rigidbody body = go.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        body.isKinematic = true;
         go.AddComponent<Animation>();
         Build.Add<ColorTinter>(go);
         MatchContent.States(go, states);
@@ -304,12 +308,14 @@ public static class BossContent
         Build.Set(boss, "m_weakPoint", weak);
         // Its parts: the head trap first, the centre trap sixth (as the bots read them), fists and blocker traps between.
         string[] partStates = { "Vulnerable", "Win", "Death" };
-        PropTrap blocker = Trap(go, "StatueBlockerL", -12, -20, partStates);
+        // The fists' and blockers' bots are the statue's own (BotTrapBossStatue): they hop to a trap near the shaman.
+        System.Type bot = typeof(BotTrapBossStatue);
+        PropTrap blocker = Trap(go, "StatueBlockerL", -12, -20, bot, partStates);
         Build.Add<BossBuriedStatueBlockerTrap>(blocker.gameObject);
-        PropTrap blockerR = Trap(go, "StatueBlockerR", 12, -20, partStates);
+        PropTrap blockerR = Trap(go, "StatueBlockerR", 12, -20, bot, partStates);
         Build.Add<BossBuriedStatueBlockerTrap>(blockerR.gameObject);
-        Build.Set(boss, "m_parts", new List<PropTrap> { Trap(go, "StatueHeadTrap", 0, 20, partStates), Trap(go, "StatueFistL", -24, 0, partStates),
-            Trap(go, "StatueFistR", 24, 0, partStates), blocker, blockerR, Trap(go, "StatueCentre", 0, -4, partStates) });
+        Build.Set(boss, "m_parts", new List<PropTrap> { Trap(go, "StatueHeadTrap", 0, 20, partStates), Trap(go, "StatueFistL", -24, 0, bot, partStates),
+            Trap(go, "StatueFistR", 24, 0, bot, partStates), blocker, blockerR, Trap(go, "StatueCentre", 0, -4, partStates) });
         object stage = Build.Fill(System.Activator.CreateInstance(typeof(BossBuriedStatue).GetNestedType("HealthStage", System.Reflection.BindingFlags.NonPublic), true));
         Build.Set(stage, "m_enableParts", new List<GameObject> { blocker.gameObject });
         System.Collections.IList stages = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(stage.GetType()));
@@ -401,6 +407,8 @@ public static class BossContent
             // What comes off: the head monster, a body the head's ghost goes on driving.
             GameObject monster = Minion("BossHydraHeadMonster" + i, typeof(PlayerAI), 3);
             Fodder(monster, "HydraHeadMonster");
+            // Killed, it leaves its ghost to the fodder's release the next frame (which cancels a delayed spawn), not two ghosts.
+            Build.Set(monster.GetComponent<Player>(), "m_delayGhostSpawnOnDeath", true);
             Build.Set(Build.Add<BossHydraHeadMonster>(monster), "m_headNumber", i);
             Build.Set(hydraHead, "m_loseHeadEffectPrefab", monster);
             heads.Add(trap);
@@ -532,7 +540,7 @@ public static class BossContent
         GameObject go = Build.Prefab(name);
         Build.Sprite(go);
         Build.Add<exSpriteAnimation>(go);
-        Hitable(go, 1, "Idle", "Action>Idle", "Death>Dead", "Dead", "Despawn>Despawned", "Despawned", "HeroWin");
+        Hitable(go, 1, "Idle", "Action>Idle", "Death>Dead", "Dead", "Despawn>Despawned", "Despawned", "HeroWin", "HeroLose");
         Build.Add<BossHydraPropSmashable>(go);
         Build.Add<SpawnConstraints>(go);
         return go;

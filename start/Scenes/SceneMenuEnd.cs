@@ -121,6 +121,19 @@ public static class SceneMenuEnd
         GameObject boss = Build.Child(content, "Boss", 0, -10);
         Build.Sprite(boss);
         Build.Add<exSpriteAnimation>(boss);
+        // The hydra as it won (MenuBossHydraParts reads the boss status mask BossHydra wrote): the body, or (a blank) where it fell;
+        // each head on its neck, and each head come off as a head monster that lives.
+        MenuBossHydraParts parts = Build.Add<MenuBossHydraParts>(boss);
+        Build.Set(parts, "m_body", new GameObject[] { Build.Text(Build.Child(boss, "Body", 0, -10), "HYDRA BODY").gameObject });
+        GameObject bodyOff = Build.Child(boss, "BodyOff", 0, -10);
+        Build.Sprite(bodyOff);
+        Build.Set(parts, "m_bodyOff", new GameObject[] { bodyOff });
+        string[] heads = { "A", "B", "C" };
+        for (int i = 0; i < heads.Length; ++i)
+        {
+            Build.Set(parts, "m_headOn" + heads[i], new GameObject[] { Build.Text(Build.Child(boss, "HeadOn" + heads[i], -30 + 30 * i, 4), "HEAD " + heads[i]).gameObject });
+            Build.Set(parts, "m_headOff" + heads[i], new GameObject[] { Build.Text(Build.Child(boss, "HeadOff" + heads[i], -30 + 30 * i, -24), "HEAD MONSTER " + heads[i]).gameObject });
+        }
         MenuState s = Build.State(states, "Intro");
         s.m_turnOn.Add(content);
         s.m_transitionOnTime = 1.0f;

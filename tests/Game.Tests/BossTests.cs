@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -111,12 +112,26 @@ public class BossTests
         GameRun.Press(key, 20);
     }
 
-    static bool Hit(Health health, float amount)
+    // The keyboard takes the hero's place, as a player dropping in takes a bot's (SystemPlayers.DropIn): X is now its blow.
+    static void KeyboardHero()
     {
-        GameObject hero = SystemLevel.GetHeroObject();
-        DamageInfo info = new DamageInfo(amount, 0f, 0f, Vector2.right, new DamageSource(hero, hero, SystemLevel.GetHeroPlayerData()));
-        info.m_victim = health.gameObject;
-        return health.Damage(info, true);
+        PlayerData hero = SystemLevel.GetHeroPlayerData();
+        hero.Unassign();
+        hero.AssignController(eController.Keyboard1);
+        hero.GameObject.SendMessage("OnBotControlledChange");
+    }
+
+    // The hero stands beside the target (to its left, or below it facing up), turns to it and swings (X), as often as it takes
+    // (at most tries) until done.
+    static bool Strike(GameObject target, System.Func<bool> done, int tries = 30, bool below = false)
+    {
+        for (int i = 0; i < tries && !done() && target != null && target.activeInHierarchy; ++i)
+        {
+            SystemLevel.GetHeroObject().transform.position = target.transform.position + (below ? new Vector3(0, -13, 0) : new Vector3(-13, 0, 0));
+            GameRun.Press(below ? KeyCode.UpArrow : KeyCode.RightArrow, 1);
+            GameRun.Press(KeyCode.X, 25);
+        }
+        return done();
     }
 
     // Runs until the end scene loads (at most frames frames).
@@ -145,30 +160,20 @@ public class BossTests
         Assert.NotNull(Object.FindObjectOfType<BossTentacleBlobBomb>());
         // In the blob's room the hero strikes a bomb from below: the shot rolls up into the blob's mouth, which opens it.
         EnterBossRoom();
-        bool struck = false;
-        for (int i = 0; i < 900 && !struck; ++i)
+        KeyboardHero();
+        for (int i = 0; i < 900 && !boss.GetVulnerable(); ++i)
         {
             GameRun.Frames(1);
             BossTentacleBlobBomb bomb = System.Array.Find(Object.FindObjectsOfType<BossTentacleBlobBomb>(), b => (b.transform.position - boss.transform.position).magnitude < 60);
             if (bomb != null)
             {
-                SystemLevel.GetHeroObject().transform.position = bomb.transform.position + new Vector3(0, -8, 0);
-                Build.Set(SystemLevel.GetHeroObject().GetComponent<PlayerMovement>(), "m_faceDirection", Vector2.up);
-                // The hit lands once the bomb is past its spawn's invulnerable moment.
-                struck = Hit(bomb.GetComponent<Health>(), 1);
+                Strike(bomb.gameObject, boss.GetVulnerable, 3, true);
             }
         }
-        Assert.True(struck);
-        for (int i = 0; i < 60 && !boss.GetVulnerable(); ++i)
-        {
-            GameRun.Frames(1);
-        }
         Assert.True(boss.GetVulnerable());
+        // Its brain bared, the hero's blows from below kill it.
         Health brain = boss.transform.Find("BlobBrain").GetComponent<Health>();
-        Hit(brain, 1);
-        GameRun.Frames(30);
-        Assert.True(brain.GetHealthCurrent() < brain.GetHealthMax());
-        Hit(brain, 100);
+        Assert.True(Strike(brain.gameObject, () => !brain.IsAlive(), 30, true));
         UntilScene("SceneMenuWin", 1200);
         Assert.Equal("SceneMenuWin", Scene());
         Assert.DoesNotContain("at Boss", GameRun.Log.ToString());
@@ -195,17 +200,17 @@ public class BossTests
         Assert.True(boss.GetComponent<PropFodder>().OnAction(ghost.GameObject.GetComponent<Player>(), false));
         Assert.Same(ghost, Build.Get<PlayerData>(boss, "m_playerData"));
         Health health = boss.GetComponent<Health>();
-        Hit(health, 2);
-        GameRun.Frames(30);
-        Assert.True(health.GetHealthCurrent() < health.GetHealthMax());
-        // In its room switches spawn; three smashed lay the body open.
+        KeyboardHero();
+        Assert.True(Strike(boss.gameObject, () => health.GetHealthCurrent() < health.GetHealthMax(), 5));
+        // In its room switches spawn; three struck down lay the body open.
         EnterBossRoom();
         int smashed = 0;
         for (int i = 0; i < 300 && smashed < 3; ++i)
         {
             foreach (BossHydraPropSmashable sw in Object.FindObjectsOfType<BossHydraPropSmashable>())
             {
-                if (sw.GetComponent<Health>().IsAlive() && Hit(sw.GetComponent<Health>(), 10))
+                Health switchHealth = sw.GetComponent<Health>();
+                if (switchHealth.IsAlive() && Strike(sw.gameObject, () => !switchHealth.IsAlive(), 5))
                 {
                     ++smashed;
                 }
@@ -228,26 +233,30 @@ public class BossTests
     }
 
     [Fact]
-    public void BuriedStatuesShamanThenWeakPointKilledWinsTheGame()
+    public void BuriedStatuesShamanThenWeakPointKilledByTheHerosBlowsWinsTheGame()
     {
         Boss boss = Fight<BossBuriedStatue>();
         EnterBossRoom();
-        // The shaman shows (or hides first, then shows elsewhere); the hero's blows kill it.
+        KeyboardHero();
+        // The shaman shows (or hides first, then shows elsewhere); the hero's blows kill it, which lays the head open.
         BossBuriedStatue statue = (BossBuriedStatue)boss;
         for (int i = 0; i < 120 && !statue.GetVulnerable(); ++i)
         {
             BossBuriedStatueShaman shaman = boss.GetComponentInChildren<BossBuriedStatueShaman>();
             if (statue.GetBotHasTarget() && shaman != null)
             {
-                Hit(shaman.GetComponent<Health>(), 100);
+                Strike(shaman.gameObject, statue.GetVulnerable, 4);
             }
             GameRun.Frames(10);
         }
-        GameRun.Frames(30);
-        Assert.True(boss.GetVulnerable());
+        Assert.True(statue.GetVulnerable());
+        // Its weak point comes out; the hero's blows kill it.
         GameObject weak = boss.transform.Find("StatueWeakPoint").gameObject;
-        Assert.True(weak.activeSelf);
-        Hit(weak.GetComponent<Health>(), 100);
+        for (int i = 0; i < 30 && !weak.activeSelf; ++i)
+        {
+            GameRun.Frames(2);
+        }
+        Assert.True(Strike(weak, () => !weak.GetComponent<Health>().IsAlive()));
         UntilScene("SceneMenuWin", 1200);
         Assert.Equal("SceneMenuWin", Scene());
         Assert.DoesNotContain("at Boss", GameRun.Log.ToString());
@@ -267,20 +276,29 @@ public class BossTests
         }
         Assert.Contains(boss.GetComponentsInChildren<PropTrap>(), head => head.GetInhabited());
         Assert.NotNull(Object.FindObjectOfType<BossHydraDFXProjectile>());
-        Health body = boss.GetComponent<Health>();
-        for (int i = 0; i < 200 && body.IsAlive(); ++i)
+        // A switch spawns in the room (after 5 to 10 s); the hero's blows break it.
+        BossHydraPropSmashable smashable = null;
+        for (int i = 0; i < 150 && smashable == null; ++i)
         {
-            Hit(body, 5);
             GameRun.Frames(10);
+            smashable = Object.FindObjectOfType<BossHydraPropSmashable>();
         }
-        Assert.False(body.IsAlive());
+        Assert.NotNull(smashable);
+        KeyboardHero();
+        Assert.True(Strike(smashable.gameObject, () => Build.Get<int>(boss, "m_switchesTriggered") == 1, 5));
+        // The hero's blows fell the body (its heads come off as head monsters), then kill the head monsters.
+        Health body = boss.GetComponent<Health>();
+        Assert.True(Strike(boss.gameObject, () => !body.IsAlive(), 60));
         GameRun.Frames(60);
         Assert.Equal(3, Build.Get<int>(boss, "m_headMonstersCreated"));
         foreach (BossHydraHeadMonster monster in Object.FindObjectsOfType<BossHydraHeadMonster>())
         {
-            Hit(monster.GetComponent<Health>(), 100);
+            Health health = monster.GetComponent<Health>();
+            Assert.True(Strike(monster.gameObject, () => !health.IsAlive(), 10));
         }
         UntilScene("SceneMenuWin", 1200);
+        // Each dead head monster's ghost comes back once.
+        Assert.DoesNotContain("NullReferenceException", GameRun.Log.ToString());
         Assert.Equal("SceneMenuWin", Scene());
         Assert.DoesNotContain("at Boss", GameRun.Log.ToString());
     }
@@ -500,26 +518,46 @@ public class BossTests
         Assert.True(hero.GameData.Modify(PlayerModifier.eType.HeroDamage) > 1);
     }
 
-    // On the last attempt the boss kills the hero: the boss is unleashed (SceneMenuBoss), then the lose screen.
+    // On the last attempt the hydra kills the hero, one head come off: the boss is unleashed (SceneMenuBoss) as it was, its body,
+    // the two heads left on it and the head monster that lives (MenuBossHydraParts); then the lose screen.
     [Fact]
     public void HeroKilledOnTheLastAttemptLosesTheGame()
     {
-        Boss boss = Fight<BossTentacleBlob>();
+        Boss boss = Fight<BossHydra>();
         PlayerData hero = SystemLevel.GetHeroPlayerData();
         hero.GameData.DebugIncrementLifeStat(PlayerStats.eStat.BossAttempts, SystemMenu.GetBossAttemptsAllowed() - SystemPlayers.GetTotalBossAttempts());
         EnterBossRoom();
-        for (int i = 0; i < 60 && SystemLevel.GetHeroObject() != null && SystemLevel.GetHeroObject().GetComponent<Health>().IsAlive(); ++i)
+        // A switch stands in the room when the hero falls: it takes its HeroLose state.
+        for (int i = 0; i < 150 && Object.FindObjectOfType<BossHydraPropSmashable>() == null; ++i)
         {
-            Health health = SystemLevel.GetHeroObject().GetComponent<Health>();
-            DamageInfo info = new DamageInfo(100, 0f, 0f, Vector2.right, new DamageSource(boss.gameObject, boss.gameObject, null));
-            info.m_victim = health.gameObject;
-            health.Damage(info, true);
             GameRun.Frames(10);
         }
+        KeyboardHero();
+        Assert.True(Strike(boss.gameObject, () => Build.Get<int>(boss, "m_headMonstersCreated") > 0, 60));
+        Assert.NotNull(Object.FindObjectOfType<BossHydraPropSmashable>());
+        Health health = SystemLevel.GetHeroObject().GetComponent<Health>();
+        health.Damage(new DamageInfo(100, 0f, 0f, Vector2.right, new DamageSource(boss.gameObject, boss.gameObject, null)) { m_victim = health.gameObject }, true);
+        Assert.False(health.IsAlive());
+        // What lives as the hero falls: the body, the heads on it, the head monsters.
+        bool body = boss.GetComponent<Health>().IsAlive();
+        List<PropTrap> heads = Build.Get<List<PropTrap>>(boss, "m_parts");
+        GameObject[] monsters = Build.Get<GameObject[]>(boss, "m_headMonsters");
+        bool[] on = heads.ConvertAll(head => head.enabled).ToArray();
+        bool[] off = System.Array.ConvertAll(monsters, monster => monster != null);
+        Assert.Contains(false, on);
         UntilScene("SceneMenuBoss", 1800);
         Assert.Equal("SceneMenuBoss", Scene());
+        Assert.DoesNotContain("invalid state name: HeroLose", GameRun.Log.ToString());
         GameRun.Frames(90);
-        Assert.Contains("THE BOSS IS UNLEASHED", GameRun.Screen());
+        string screen = GameRun.Screen();
+        Assert.Contains("THE BOSS IS UNLEASHED", screen);
+        Assert.Equal(body, screen.Contains("HYDRA BODY"));
+        for (int i = 0; i < 3; ++i)
+        {
+            string head = "ABC".Substring(i, 1);
+            Assert.Equal(on[i], screen.Contains("  HEAD " + head + "\n"));
+            Assert.Equal(off[i], screen.Contains("HEAD MONSTER " + head));
+        }
         GameRun.Press(KeyCode.Return, 60);
         Assert.Equal("SceneMenuLose", Scene());
         Assert.Contains("THE MONSTERS WIN", GameRun.Screen());
