@@ -518,8 +518,8 @@ public class BossTests
         Assert.True(hero.GameData.Modify(PlayerModifier.eType.HeroDamage) > 1);
     }
 
-    // On the last attempt the hydra kills the hero, one head come off: the boss is unleashed (SceneMenuBoss) as it was, its body,
-    // the two heads left on it and the head monster that lives (MenuBossHydraParts); then the lose screen.
+    // On the last attempt the hydra kills the hero, a head struck off: the boss is unleashed (SceneMenuBoss) as it was, the parts
+    // that lived shown (MenuBossHydraParts: the body, the heads left on it, the head monsters); then the lose screen.
     [Fact]
     public void HeroKilledOnTheLastAttemptLosesTheGame()
     {
