@@ -345,14 +345,16 @@ public class BossTests
         Assert.NotEqual(spell.m_displayName, hero.GameData.GetPowerupSwappablePrefab().m_displayName);
         Buy(spellItem);
         Assert.Equal(spell.m_displayName, hero.GameData.GetPowerupSwappablePrefab().m_displayName);
-        // The spell's own attack is now the hero's special: the special (the state a charged special press queues) strikes the
-        // spell's bolt.
+        // The spell's own attack is now the hero's special: the keyboard hero's special (Z) strikes the spell's bolt.
         Player player = SystemLevel.GetHeroObject().GetComponent<Player>();
         Assert.Equal("PowerupSpellCast", player.GetAttackComponent().GetSpecialAttackData().m_animationFront.name);
-        player.GetComponent<BotHero>().enabled = false;
+        KeyboardHero();
         player.transform.position = SystemLevel.GetCurrentRoom().transform.position;
-        GameRun.Frames(30);
-        typeof(Player).GetMethod("QueueState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(player, new object[] { Player.ePlayerState.AttackSpecial });
+        for (int i = 0; i < 600 && !player.GetSpecialReady(); ++i)
+        {
+            GameRun.Frames(1);
+        }
+        GameRun.Press(KeyCode.Z, 5);
         GameObject bolt = null;
         for (int i = 0; i < 30 && bolt == null; ++i)
         {
