@@ -519,7 +519,8 @@ public static class SceneSplash
                 crossbow.m_withDamageEffect = new DamageEffect[] { axe.m_attackDamageEffects[0].m_object.GetComponent<DamageEffect>() };
                 break;
             case AchievementDataGnome gnome:
-                gnome.m_usingMonster = new GameObject[] { monsters[2] };
+                // The grunt, whose blows knock gold out (StatusContent).
+                gnome.m_usingMonster = new GameObject[] { monsters[0] };
                 break;
             case AchievementDataTombstone tombstone:
                 tombstone.m_tombstonePowerups = new Powerup[] { MatchPlayers.s_powerups[1], MatchPlayers.s_powerups[3] };
