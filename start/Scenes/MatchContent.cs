@@ -66,7 +66,7 @@ public static class MatchContent
         constants.m_guiHealthBarHero = Bar<GUIHealthBar>("GUIHealthBarHero");
         constants.m_guiXPBar = Bar<GUIXPBar>("GUIXPBar");
         constants.m_guiEctoplasmBar = Bar<GUIEctoplasmBar>("GUIEctoplasmBar");
-        constants.m_guiActionIndicator = Build.Add<GUIActionIndicator>(Effect("GUIActionIndicator"));
+        constants.m_guiActionIndicator = MatchParts.Fill(Build.Add<GUIActionIndicator>(Effect("GUIActionIndicator")));
         constants.m_startingWeapons = Group("StartingWeapons", MatchPlayers.s_weapons[0]);
         constants.m_startingPowerup = MatchPlayers.s_powerups[0];
         constants.m_weaponNamesSlow = new string[] { "Heavy" };
