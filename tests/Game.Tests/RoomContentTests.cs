@@ -82,6 +82,24 @@ public class RoomContentTests
         Assert.False(room.GetDoorsLocked());
     }
 
+    // In reach of the lever, the hero has its prompt over it: PULL.
+    [Fact]
+    public void TheHeroAtTheLeverSeesPull()
+    {
+        Room room = StartLevel();
+        GameObject hero = SystemLevel.GetHeroObject();
+        hero.GetComponent<BotHero>().enabled = false;
+        DoorLockEncounter encounter = Constants.Get.m_environments[0].GetLocks().m_items[0].m_object.GetComponent<DoorLockEncounter>();
+        GameObject lever = room.SpawnInRoom(Build.Get<SpawnGroup>(encounter, "m_smashableLockPrefabs").m_items[0].m_object);
+        // The lever turns on in its own time; the hero is held at it.
+        for (int i = 0; i < 60 && !GameRun.Screen().Contains("PULL"); ++i)
+        {
+            hero.transform.position = lever.transform.position;
+            GameRun.Frames(1);
+        }
+        Assert.Contains("PULL", GameRun.Screen());
+    }
+
     // A ghost at a fodder spawner summons a fodder monster of its own.
     [Fact]
     public void AGhostSummonsAMonsterAtAFodderSpawner()
