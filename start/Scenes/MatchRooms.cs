@@ -200,7 +200,10 @@ public static class MatchRooms
             Build.Set(trap, "m_materialPlayers", new Material[] { new Material(), new Material(), new Material(), new Material() });
         }
         Build.Set(trap, "m_attacks", new List<AttackData> { attack });
-        Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData> { MatchPlayers.Damage(name + "Damage", 1) });
+        // Its blow has a DepthHandler, so that it lands at the bodies' depth (Attacks spawns such effects at z 0), not the trap's.
+        DamageEffectData damage = MatchPlayers.Damage(name + "Damage", 1);
+        Build.Add<DepthHandler>(damage.m_object);
+        Build.Set(trap, "m_attackDamageEffects", new List<DamageEffectData> { damage });
         Build.Set(trap, "m_sharedData", TrapData(go, name));
         Build.Add<SpawnConstraints>(go);
         return go;
