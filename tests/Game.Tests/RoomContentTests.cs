@@ -117,7 +117,7 @@ public class RoomContentTests
         Assert.Equal(monsters + 1, Object.FindObjectsOfType<PlayerAI>().Length);
     }
 
-    // A ghost's bot in a crosshair trap moves the crosshair to the hero and fires.
+    // A ghost's bot in a crosshair trap moves the crosshair to the hero and fires: the shot strikes the hero.
     [Fact]
     public void AGhostAimsACrosshairTrapAndFiresIt()
     {
@@ -125,6 +125,8 @@ public class RoomContentTests
         Player ghost = Ghost();
         // The hero's bot stays where it is, in the trap's room.
         SystemLevel.GetHeroObject().GetComponent<BotHero>().enabled = false;
+        Health hero = SystemLevel.GetHeroObject().GetComponent<Health>();
+        float health = hero.GetHealthCurrent();
         PropTrapAimCrosshair trap = room.SpawnInRoom(Constants.Get.m_environments[0].GetTraps().m_items[1].m_object).GetComponent<PropTrapAimCrosshair>();
         GameRun.Frames(1);
         MatchTests.Until(() => trap.OnAction(ghost, false), 120);
@@ -136,6 +138,8 @@ public class RoomContentTests
         }
         Assert.True(trap.GetAttacking());
         Assert.NotEqual(aim, trap.GetAttackSpawnNode(-1));
+        MatchTests.Until(() => hero.GetHealthCurrent() < health, 600);
+        Assert.True(hero.GetHealthCurrent() < health);
     }
 
     // The archer's special leaves a patch of poison: the hero standing in it is poisoned.
