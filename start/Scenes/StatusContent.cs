@@ -89,7 +89,8 @@ public static class StatusContent
         body.useGravity = false;
         body.isKinematic = true;
         Build.Add<DamageEffect>(go);
-        Build.Add<DamageNullifier>(go);
+        // It stops a blow when it stands between its holder and the striker, wherever the blow itself lands.
+        Build.Set(Build.Add<DamageNullifier>(go), "m_blockFromAttackerPos", true);
         return go;
     }
 }

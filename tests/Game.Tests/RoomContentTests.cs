@@ -172,7 +172,9 @@ public class RoomContentTests
         target.GetComponent<Rigidbody>().isKinematic = true;
         target.transform.position = at;
         Spawn(Effect(brute, 1), at - Vector2.right * 6, target);
-        DamageEffect blow = Spawn(Effect(hero, 0), at - Vector2.right * 8, hero).GetComponent<DamageEffect>();
+        // The hero strikes from beyond the shield; its blow lands past it, as a real blow does.
+        hero.transform.position = at - Vector2.right * 12;
+        DamageEffect blow = Spawn(Effect(hero, 0), at - Vector2.right * 3, hero).GetComponent<DamageEffect>();
         blow.AnimDamageOn();
         float health = target.GetComponent<Health>().GetHealthCurrent();
         GameRun.Frames(3);
