@@ -440,12 +440,7 @@ public static class BossContent
         Player player = bomb.GetComponent<Player>();
         AttackData burst = Build.Get<List<AttackData>>(player, "m_attacks")[0];
         Build.AnimAttack(burst.m_animationFront, 0.05f);
-        GameObject explosion = Build.Prefab("Effect_BombExplosionBoss");
-        explosion.layer = (int)eLayers.eDamage;
-        Build.Sprite(explosion);
-        exSpriteAnimation anim = Build.Add<exSpriteAnimation>(explosion);
-        anim.defaultAnimation = Build.Clip("BombExplosion", 3);
-        anim.playAutomatically = true;
+        GameObject explosion = Build.Animated("Effect_BombExplosionBoss", (int)eLayers.eDamage, Build.Clip("BombExplosion", 3));
         MatchContent.Box(explosion, 30, 30, true);
         Build.Add<Effect>(explosion);
         DamageEffect effect = Build.Add<DamageEffect>(explosion);
@@ -462,12 +457,7 @@ public static class BossContent
     // What a hero's hit makes of a bomb: a rolling bomb that goes on the way it was struck; in the blob's mouth it opens it.
     static GameObject BombShot()
     {
-        GameObject go = Build.Prefab("BossBlobBombShot");
-        go.layer = (int)eLayers.eProp;
-        Build.Sprite(go);
-        exSpriteAnimation anim = Build.Add<exSpriteAnimation>(go);
-        anim.defaultAnimation = Build.Clip("BombShot", 10);
-        anim.playAutomatically = true;
+        GameObject go = Build.Animated("BossBlobBombShot", (int)eLayers.eProp, Build.Clip("BombShot", 10));
         MatchContent.Box(go, 6, 6, false, (int)eLayers.eProp, 400);
         Rigidbody body = go.AddComponent<Rigidbody>();
         body.useGravity = false;
@@ -510,13 +500,7 @@ public static class BossContent
     // The hydra's fire: a projectile that flies on (ParticleMotion) and burns what it touches.
     static DamageEffectData HydraFire()
     {
-        GameObject go = Build.Prefab("DFX_HydraFire");
-        go.layer = (int)eLayers.eDamage;
-        Build.Sprite(go);
-        exSpriteAnimation anim = Build.Add<exSpriteAnimation>(go);
-        exSpriteAnimClip clip = Build.Clip("HydraFire", 10);
-        anim.defaultAnimation = clip;
-        anim.playAutomatically = true;
+        GameObject go = Build.Animated("DFX_HydraFire", (int)eLayers.eDamage, Build.Clip("HydraFire", 10));
         MatchContent.Box(go, 8, 8, true);
         Rigidbody body = go.AddComponent<Rigidbody>();
         body.useGravity = false;

@@ -224,6 +224,18 @@ public static class Build
         return Add<exSprite>(go);
     }
 
+    // A prefab on a layer, drawn as a sprite whose clip plays from the start (an effect, a shot).
+    public static GameObject Animated(string name, int layer, exSpriteAnimClip clip)
+    {
+        GameObject go = Prefab(name);
+        go.layer = layer;
+        Sprite(go);
+        exSpriteAnimation anim = Add<exSpriteAnimation>(go);
+        anim.defaultAnimation = clip;
+        anim.playAutomatically = true;
+        return go;
+    }
+
     public static exSpriteFont SpriteFont(GameObject go, string text)
     {
         Mesh(go);

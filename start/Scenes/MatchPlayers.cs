@@ -165,12 +165,7 @@ public static class MatchPlayers
     // The same, into the data given (a powerup's DamageEffectDataPowerup).
     public static T Damage<T>(string name, float damage, T data) where T : DamageEffectData
     {
-        GameObject go = Build.Prefab(name);
-        go.layer = (int)eLayers.eDamage;
-        Build.Sprite(go);
-        exSpriteAnimation anim = Build.Add<exSpriteAnimation>(go);
-        anim.defaultAnimation = Build.Clip(name, 2);
-        anim.playAutomatically = true;
+        GameObject go = Build.Animated(name, (int)eLayers.eDamage, Build.Clip(name, 2));
         MatchContent.Box(go, 12, 12, true);
         Build.Add<Effect>(go);
         DamageEffect effect = Build.Add<DamageEffect>(go);
