@@ -76,8 +76,11 @@ public static class BossContent
         if (s_doorSeal == null)
         {
             s_doorSeal = Build.Prefab("BossDoorSeal");
-            // A door at each side's doorway: the hero may have come in by any of them.
-            float[][] doors = { new float[] { 0, -40, 16, 8 }, new float[] { 0, 40, 16, 8 }, new float[] { -64, 0, 8, 20 }, new float[] { 64, 0, 8, 20 } };
+            // A door at each side's doorway: the hero may have come in by any of them. And one along each whole side, its inner
+            // face a hair (0.001) inside the room's edge, where the neighbouring rooms' bounds begin: a body pressed against the
+            // side, at the doorway or the walls beside it, stays in the boss room's bounds alone.
+            float[][] doors = { new float[] { 0, -40, 16, 8 }, new float[] { 0, 40, 16, 8 }, new float[] { -64, 0, 8, 20 }, new float[] { 64, 0, 8, 20 },
+                                new float[] { 0, -43.999f, 128, 8 }, new float[] { 0, 43.999f, 128, 8 }, new float[] { -67.999f, 0, 8, 80 }, new float[] { 67.999f, 0, 8, 80 } };
             foreach (float[] at in doors)
             {
                 GameObject door = Build.Child(s_doorSeal, "Door", at[0], at[1]);

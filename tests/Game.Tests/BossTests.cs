@@ -303,6 +303,37 @@ public class BossTests
         Assert.DoesNotContain("at Boss", GameRun.Log.ToString());
     }
 
+    // The hero comes into the hydra's room from the entry room and, once the entry room's walls (which stand inside the boss
+    // room's edge) are gone after 4 s away, walks against the side it came in by, beside the doorway, where the entry room's
+    // bounds begin, and is knocked back into it from a step away: the seal keeps it in the boss room's bounds alone, and the
+    // fight goes on.
+    [Fact]
+    public void TheBossRoomsSealKeepsTheHeroOutOfTheEntryRoomsBounds()
+    {
+        Fight<BossHydra>();
+        KeyboardHero();
+        Room bossRoom = Build.Get<Room>(SystemLevel.GetBossEncounter(), "m_bossRoom");
+        Vector3 back = (SystemLevel.GetCurrentRoom().transform.position - bossRoom.transform.position).normalized;
+        bool across = Mathf.Abs(back.x) > Mathf.Abs(back.y);
+        KeyCode[] keys = across ? new KeyCode[] { KeyCode.LeftArrow, KeyCode.RightArrow } : new KeyCode[] { KeyCode.DownArrow, KeyCode.UpArrow };
+        int outward = (across ? back.x : back.y) > 0 ? 1 : 0;
+        Player hero = SystemLevel.GetHeroObject().GetComponent<Player>();
+        hero.transform.position = Vector3.Lerp(bossRoom.transform.position, SystemLevel.GetCurrentRoom().transform.position, 0.55f).WithZ(hero.transform.position.z);
+        for (int i = 0; i < 60 && !SystemLevel.Get.GetInBossRoom(); ++i)
+        {
+            GameRun.Press(keys[1 - outward], 1, 2);
+        }
+        GameRun.Frames(260);
+        GameRun.Press(across ? KeyCode.DownArrow : KeyCode.LeftArrow, 20, 10);
+        GameRun.Press(keys[outward], 30, 60);
+        hero.transform.position -= back;
+        hero.KnockbackPush(back, 1);
+        GameRun.Frames(30);
+        Assert.Equal(bossRoom, SystemLevel.GetCurrentRoom());
+        Assert.True(SystemLevel.Get.GetInBossRoom());
+        Assert.DoesNotContain("Exited boss room", GameRun.Log.ToString());
+    }
+
     // In a development build the statue's own debug key, Tab+K, kills its weak point: the game is won.
     [Fact]
     public void InADevelopmentBuildTabKKillsTheStatue()
