@@ -583,8 +583,8 @@ public static class SceneMenuMain
         {
             s[name] = Build.State(states, name);
             s[name].m_turnOff.AddRange(new GameObject[] { pressJoin, nameMenu, charMenu, deity, optionsGo, diagram, ready });
-            // The boss streak of the profile named (MenuJoinPlayer.SetName) shows from joining on.
-            (System.Array.IndexOf(new string[] { "Intro", "WaitForJoin", "SigningIn", "Loading", "Unjoin" }, name) >= 0 ? s[name].m_turnOff : s[name].m_turnOn).Add(streak);
+            // The slot's name and the boss streak of the profile named (MenuJoinPlayer.SetName) show from joining on.
+            (System.Array.IndexOf(new string[] { "Intro", "WaitForJoin", "SigningIn", "Loading", "Unjoin" }, name) >= 0 ? s[name].m_turnOff : s[name].m_turnOn).AddRange(new GameObject[] { streak, playerName });
         }
         s["Intro"].m_transitionOnTime = 0.1f;
         s["WaitForJoin"].m_turnOff.Remove(pressJoin);

@@ -179,6 +179,8 @@ public class MenuTests
         Assert.Equal("MenuLoop", MainStates().GetStateName());
         GameRun.Press(KeyCode.X, 60);
         Assert.Equal(4, Regex.Matches(GameRun.Screen(), "Press to join").Count);
+        // The slot left keeps none of BOB's letters.
+        Assert.DoesNotContain(Object.FindObjectsOfType<MenuJoinPlayer>(), slot => Build.Get<GameObject>(slot, "m_playerName").activeInHierarchy);
     }
 
     [Fact]
