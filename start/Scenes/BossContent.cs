@@ -121,9 +121,7 @@ public static class BossContent
     static Health Hitable(GameObject go, float health, params string[] states)
     {
         MatchContent.Box(go, 16, 16, false, (int)eLayers.eDamagablePlayer, 400);
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.useGravity = false;
-        body.isKinematic = true;
+        MatchContent.Kinematic(go);
         go.AddComponent<Animation>();
         Build.Add<ColorTinter>(go);
         MatchContent.States(go, states);
@@ -505,9 +503,7 @@ public static class BossContent
     {
         GameObject go = Build.Animated("DFX_HydraFire", (int)eLayers.eDamage, Build.Clip("HydraFire", 10));
         MatchContent.Box(go, 8, 8, true);
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.useGravity = false;
-        body.isKinematic = true;
+        MatchContent.Kinematic(go);
         Build.Add<Effect>(go);
         Build.Set(Build.Add<ParticleMotion>(go), "m_speed", new MinMaxRange(80));
         DamageEffect effect = Build.Add<DamageEffect>(go);

@@ -180,6 +180,14 @@ public static class MatchContent
         return group;
     }
 
+    // A body that moves only as its scripts move it, with no gravity: triggers without a body of their own (blows) meet it.
+    public static void Kinematic(GameObject go)
+    {
+        Rigidbody body = go.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        body.isKinematic = true;
+    }
+
     public static BoxCollider Box(GameObject go, float w, float h, bool trigger, int layer = -1, float depth = 40f)
     {
         BoxCollider box = go.AddComponent<BoxCollider>();

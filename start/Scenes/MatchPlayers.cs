@@ -186,9 +186,7 @@ public static class MatchPlayers
         Build.Sprite(go);
         Build.Add<exSpriteAnimation>(go);
         MatchContent.Box(go, 6, 6, true);
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.useGravity = false;
-        body.isKinematic = true;
+        MatchContent.Kinematic(go);
         Pickup pickup = Build.Add<Pickup>(go);
         Build.Set(pickup, "m_message", message);
         MsgParams msg = new MsgParams();

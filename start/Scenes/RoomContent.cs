@@ -33,10 +33,7 @@ public static class RoomContent
     {
         GameObject go = Lock("DoorLockCrystal" + name, 8, 8, true, (int)eLayers.eDamagableProp);
         MatchContent.States(go, "Idle", "Death>Dead", "Dead");
-        // Kinematic: blows, triggers without a body like it, meet it.
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.useGravity = false;
-        body.isKinematic = true;
+        MatchContent.Kinematic(go);
         Health health = Build.Add<Health>(go);
         Build.Set(health, "m_healthMax", 3f);
         Build.Set(health, "m_allowedDamageSource", eAllowedDamageSource.Hero);

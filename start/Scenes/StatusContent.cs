@@ -84,10 +84,7 @@ public static class StatusContent
         go.layer = (int)eLayers.eDamagablePlayer;
         Build.Sprite(go);
         MatchContent.Box(go, 6, 16, true);
-        // Kinematic: blows, triggers without a body, meet it.
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.useGravity = false;
-        body.isKinematic = true;
+        MatchContent.Kinematic(go);
         Build.Add<DamageEffect>(go);
         // It stops a blow when it stands between its holder and the striker, wherever the blow itself lands.
         Build.Set(Build.Add<DamageNullifier>(go), "m_blockFromAttackerPos", true);

@@ -168,9 +168,7 @@ public static class TutorialContent
         Build.Sprite(go);
         Build.Add<exSpriteAnimation>(go);
         MatchContent.Box(go, 8, 8, false, (int)eLayers.eDamagableProp, 400);
-        Rigidbody urnBody = go.AddComponent<Rigidbody>();
-        urnBody.useGravity = false;
-        urnBody.isKinematic = true;
+        MatchContent.Kinematic(go);
         MatchContent.States(go, "Idle", "Death>Dead", "Dead");
         Build.Set(Build.Add<Health>(go), "m_healthMax", 1f);
         PropHitable hitable = Build.Add<PropHitable>(go);
