@@ -26,7 +26,7 @@ public class AchievementChallenge : AchievementGenericBase<AchievementDataChalle
 
     public override float GetProgress()
     {
-        if(m_data.m_challengeCompletionCountRequired > 0 && m_data.m_challengeCompletionCountRequired > 0)
+        if(m_data.m_challengeCompletionRatioRequired > 0.0f && m_data.m_challengeCompletionCountRequired > 0)
         {
             return Mathf.Min(SystemLibrary.GetCompletionRatioChallenges(GetUserId()) / m_data.m_challengeCompletionRatioRequired, SystemLibrary.GetCompletionCountChallenges(GetUserId()) / m_data.m_challengeCompletionCountRequired);
         }
