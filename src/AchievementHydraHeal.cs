@@ -33,12 +33,20 @@ public class AchievementHydraHeal : AchievementGenericBase<AchievementDataHydraH
         }
 
         // The kill callback is subscribed only when a Hydra room is entered by a human hero.
+        SystemLevel.GetHeroPlayerData().CallbackOnKillBoss -= CallbackOnKillBoss;
         SystemLevel.GetHeroPlayerData().CallbackOnKillBoss += CallbackOnKillBoss;
         m_healthAtStart = SystemLevel.GetHeroPlayerData().GameObject.GetComponent<Health>().GetHealthCurrent();
     }
 
     private void CallbackOnKillBoss(PlayerData playerData)
     {
+        playerData.CallbackOnKillBoss -= CallbackOnKillBoss;
+
+        if (!(SystemLevel.GetBossEncounter().GetBoss() is BossHydra))
+        {
+            return;
+        }
+
         if (GetMatchAchivementsDisabled(false) || GetPlayerAchievementsDisabled(playerData))
         {
             return;
