@@ -57,6 +57,9 @@ public class AchievementKourokNoBomb : AchievementGenericBase<AchievementDataKou
         if (playerData.GameObject == null)
             return;
 
+        if (!(SystemLevel.GetBossEncounter().GetBoss() is BossTentacleBlob))
+            return;
+
         // Any bomb hit since the encounter began blocks the unlock.
         if (!m_bombUsed)
             Unlock();
