@@ -401,7 +401,9 @@ public class AnimStateMachine : MonoBehaviour
         // The queued state is applied after any timed or finish transition this frame, so it wins.
         if (m_stateQueued != -1)
         {
-            SetState ( m_stateQueued );
+            var queued = m_stateQueued;
+            m_stateQueued = -1;
+            SetState ( queued );
         }
     }
 
