@@ -823,7 +823,7 @@ public class Attacks
                                     if (m_owner.GetAttackSpawnerPlayer().Id != i)
                                     {
                                         PlayerData playerData = SystemPlayers.GetPlayer(i);
-                                        if (!playerData.IsHero)
+                                        if (playerData != null && !playerData.IsHero)
                                         {
                                             if (playerData != null && playerData.IsAlive && playerData.GameObject != null)
                                             {
@@ -893,7 +893,7 @@ public class Attacks
             if (effectData.m_attach)
             {
                 // The rotation is stored as the base for the rotate-limit clamp in Update.
-                m_attackAttachedEffects.Add(new tAttachedObject {m_object = obj, m_offset = offset, m_effectData = effectData, m_initialRotation = rot});
+                m_attackAttachedEffects.Add(new tAttachedObject {m_object = obj, m_offset = offset, m_effectData = effectData, m_effectId = effectId, m_initialRotation = rot});
             }
 
             ExtentionsMethodsPool.SpawnFinalize(obj);
