@@ -471,7 +471,7 @@ public class BossBuriedStatue : Boss
                 SpawnShaman(m_currShamanPos);
             }
 
-            m_shamanHittable = true;
+            m_shamanHittable = false;
         }
     }
 
@@ -519,6 +519,7 @@ public class BossBuriedStatue : Boss
                 if (!m_head.GetVulnerable())
                 {
                     m_states.SetState("Idle");
+                    break;
                 }
 
                 // Reapplied every frame so these parts stay disabled for the whole vulnerable
