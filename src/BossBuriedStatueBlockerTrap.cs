@@ -16,6 +16,7 @@ public class BossBuriedStatueBlockerTrap : MonoBehaviour
         m_states = GetComponent<AnimStateMachine>();
 
         m_states.SetDelegateOnEnterState(OnEnterState);
+        m_states.SetDelegateOnExitState(OnExitState);
     }
 
     // Update is called once per frame
@@ -36,7 +37,7 @@ public class BossBuriedStatueBlockerTrap : MonoBehaviour
     }
 
     /// <summary>
-    /// Never registered as an exit delegate in Start, so OnEndAttack is not reached through it.
+    /// Registered as the exit delegate in Start, so OnEndAttack is reached through it.
     /// </summary>
     private void OnExitState(int newStateId, string newStateName)
     {
