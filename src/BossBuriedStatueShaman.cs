@@ -53,7 +53,11 @@ public class BossBuriedStatueShaman : MonoBehaviour
 	
 	void Update()
 	{
-		// animation looping
+		// animation looping; a different animation taking over ends the loop
+		if(m_animLoopStartTime > 0 && m_animComponent != null && m_animComponent.GetCurrentAnimation() != null && m_animComponent.GetCurrentAnimation().name != m_animLoopAnimName)
+		{
+			m_animLoopStartTime = -1;
+		}
 		if(m_animLoopStartTime > 0 && m_animComponent != null && !m_animComponent.IsPlaying(null))
 		{
 			// Restarts the remembered animation from the loop point rather than from zero, so only
