@@ -54,7 +54,7 @@ public class BossDestructableDoor : BossDoor
 			}
 		}
 		
-		if(!m_killed)
+		if(!m_killed && m_inRoom)
 		{
 			m_spawnBombTimer -= Time.deltaTime;
 			
