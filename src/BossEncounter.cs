@@ -241,6 +241,7 @@ public class BossEncounter
 
             // Enable active boss encounter flag
             m_encounterActive = true;
+            m_heroKilled = false;
 
             // Construct everything
             BeginEncounter();
