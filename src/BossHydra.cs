@@ -122,9 +122,9 @@ public class BossHydra : Boss
     base.OnExitBossRoom();
     SystemLevel.GetCamera().ClearDynamicZoomTargets();
     m_states.SetState("Wait");
-    // Leaving the room mid-fight is treated as fatal to the encounter, unless the boss has already
+    // Leaving the room mid-fight puts the boss back into waiting, unless the boss has already
     // won.
-    throw new Exception("Exited boss room in hydra fight");
+    Debug.Log("Exited boss room in hydra fight");
   }
 
   public override void OnHeroKilled(Player killed, DamageInfo damage)
@@ -829,7 +829,7 @@ public class BossHydra : Boss
   private void OnDamaged(DamageInfo info)
   {
     // Damage from the player inhabiting the boss is ignored.
-    if (m_playerData != null && m_playerData == info.m_source.m_sourcePlayer)
+    if (m_playerData != null && info.m_source != null && m_playerData == info.m_source.m_sourcePlayer)
       return;
 
     // Prop-spawned damage bypasses normal damage. It applies a fixed amount, scaled by resistance,
