@@ -184,6 +184,7 @@ public class BossHydraHead : MonoBehaviour {
 		m_headVel = Vector2.zero;
 		transform.localScale = Vector3.one;
 		transform.rotation = Quaternion.identity;
+		m_springAnglePrev = 0f;
 		transform.position = transform.parent.position;
 	}
 

@@ -61,9 +61,9 @@ public class BossTests
 
     // A four-bot match, then the encounter with the boss of type T picked as the debug test boss (SystemDebug.m_testBoss) and
     // started by its key, Tab+B; runs until the hero stands in the entry room beside the boss room.
-    static Boss Fight<T>() where T : Boss
+    static Boss Fight<T>(int seed = 1) where T : Boss
     {
-        Match();
+        Match(seed);
         Singleton<SystemDebug>.Get.m_testBoss = System.Array.Find(Singleton<Constants>.Get.m_bosses, b => b is T);
         TabWith(KeyCode.B);
         for (int i = 0; i < 60 && SystemLevel.GetBossEncounter().GetBoss() == null; ++i)
@@ -76,9 +76,9 @@ public class BossTests
     }
 
     // Boots, enters the debug code at the title, starts a four-bot match and runs it past the level 1 hero battle.
-    static void Match()
+    static void Match(int seed = 1)
     {
-        GameRun.Boot();
+        GameRun.Boot(null, seed);
         for (int i = 0; i < 60 && Scene() != "SceneMenuMain"; ++i)
         {
             GameRun.Frames(10);
@@ -265,7 +265,8 @@ public class BossTests
     [Fact]
     public void HydraLosesItsHeadsAndTheHeadMonstersKilledWinTheGame()
     {
-        Boss boss = Fight<BossHydra>();
+        // Seed 2: on seed 1 the heads' fire, its course changed since the heads' spring angle is reset, smashes the switch first.
+        Boss boss = Fight<BossHydra>(2);
         EnterBossRoom();
         // Its bots, for ghosts that bots play: the body's and each head's.
         Assert.Equal(4, SystemBot.GetBossBots().Length);
