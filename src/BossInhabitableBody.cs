@@ -681,7 +681,7 @@ public class BossInhabitableBody : Boss, IAttacksOwner
     {
         // Damage from the player inhabiting this body is ignored entirely, with no knockback,
         // sound or status.
-        if ( m_playerData != null && m_playerData == info.m_source.m_sourcePlayer )
+        if ( m_playerData != null && info.m_source != null && m_playerData == info.m_source.m_sourcePlayer )
             return;
 
         Knockback( info, 1.0f );
