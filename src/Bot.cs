@@ -290,7 +290,7 @@ public class Bot : MonoBehaviour
 	{
 		m_targetBaseOffset = baseOffset;
 		m_targetOffset = targetOffset;
-		if(m_target == obj)
+		if(m_target == (obj != null ? obj.transform : null))
 		{
 			return;
 		}
@@ -299,7 +299,7 @@ public class Bot : MonoBehaviour
 		m_target = obj.transform;
 		if(m_target != null)
 		{
-			m_targetOffset = Vector2.zero;
+			m_targetOffset = targetOffset;
 			m_targetMovement = m_target.GetComponent<PlayerMovement>();
 			m_followPosition = m_target.position + (Vector3)m_targetBaseOffset;
 			m_followVelocity = Vector2.zero;
