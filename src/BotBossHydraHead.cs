@@ -86,7 +86,7 @@ public class BotBossHydraHead : BotBoss
 			return;
 		}
 
-		if(!SystemLevel.GetHeroPlayerData().IsActive)
+		if(SystemLevel.GetHeroPlayerData() == null || !SystemLevel.GetHeroPlayerData().IsActive)
 		{
 			return;
 		}
@@ -316,7 +316,7 @@ public class BotBossHydraHead : BotBoss
 				bool blocked = false;
 				if(requireRaycast)
 				{
-					blocked = !HasLineOfSight(sw.transform, direction, Mathf.Sqrt(mag));
+					blocked = !HasLineOfSight(sw.transform, direction.normalized, Mathf.Sqrt(mag));
 				}
 				if(!blocked)
 				{
