@@ -188,8 +188,8 @@ public class BotBossInhabitableBody : BotBoss
 			SetTarget(SystemLevel.GetHeroObject());
 		}
 
-		// GetHeroPlayerData is dereferenced here without the null check used just above.
-		if(!SystemLevel.GetHeroPlayerData().IsActive)
+		// Nothing to do while the hero player data is absent or inactive.
+		if(SystemLevel.GetHeroPlayerData() == null || !SystemLevel.GetHeroPlayerData().IsActive)
 		{
 			return;
 		}
