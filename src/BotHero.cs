@@ -2023,10 +2023,10 @@ public class BotHero : Bot
                     {
                         // If there's a hydra in the way, don't attack, reposition away instead
                         float distToTarget = GetTargetDistBase() - attackData.m_rangeRetreat;
-                        // The ray runs from the target toward the hero along the base direction,
+                        // The ray runs from the target toward the hero against the base direction,
                         // on layer 19 only, covering the gap down to retreat range. Anything hit
                         // first means a body lies between them.
-                        bool hydraInWay = distToTarget > 0f && RaycastForDamage(GetTarget().transform.position, GetTargetDirBase(), distToTarget, 1 << 19) < distToTarget;
+                        bool hydraInWay = distToTarget > 0f && RaycastForDamage(GetTarget().transform.position, -GetTargetDirBase(), distToTarget, 1 << 19) < distToTarget;
                         if (hydraInWay == false)
                         {
                             updated = TryAttack(attackData, eInput.Action, true, false);
