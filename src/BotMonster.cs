@@ -202,8 +202,8 @@ public class BotMonster : Bot
 			SetTarget(SystemLevel.GetHeroObject());
 		}
 
-		// No null check on the hero data here, unlike the line above.
-		if(!SystemLevel.GetHeroPlayerData().IsActive)
+		// Hero data is checked for null here, as in the line above.
+		if(SystemLevel.GetHeroPlayerData() == null || !SystemLevel.GetHeroPlayerData().IsActive)
 		{
 			return false;
 		}
