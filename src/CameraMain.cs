@@ -218,16 +218,18 @@ public class CameraMain : MonoBehaviour
 	{
 		// A shake of the same intensity only extends the timer. A different intensity replaces the
 		// current shake only if no shake is running or the new one is stronger.
-		if (m_shakeIntensities[(int)type] == m_shakeIntensity)
+		int index = Mathf.Min((int)type, m_shakeIntensities.Length - 1);
+		int speedIndex = Mathf.Min((int)type, m_shakeSpeeds.Length - 1);
+		if (m_shakeIntensities[index] == m_shakeIntensity)
 		{
 			m_shakeTimer = Mathf.Max(m_shakeTimer, time);
 		}
 		else
 		{
-			if (m_shakeTimer <= 0.0f || (m_shakeIntensities[(int)type] > m_shakeIntensity))
+			if (m_shakeTimer <= 0.0f || (m_shakeIntensities[index] > m_shakeIntensity))
 			{
-				m_shakeIntensity = m_shakeIntensities[(int)type];
-				m_shakeSpeed = m_shakeSpeeds[(int)type];
+				m_shakeIntensity = m_shakeIntensities[index];
+				m_shakeSpeed = m_shakeSpeeds[speedIndex];
 				m_shakeTimer = time;
 			}
 		}

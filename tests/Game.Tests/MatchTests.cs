@@ -203,6 +203,17 @@ public class MatchTests
         Assert.Equal(0, SystemLevel.GetEnemiesAlive());
     }
 
+    // The strongest shake (the hydra's and the body's falls) has no entry of its own in the camera's four intensities: it
+    // shakes as the hardest one.
+    [Fact]
+    public void TheMegaShakeShakesTheCameraAsTheHardestOne()
+    {
+        StartMatch();
+        GameRun.Frames(20);
+        SystemLevel.GetCamera().Shake(1f, CameraMain.eShake.Mega);
+        Assert.Equal(5.0f, Build.Get<float>(SystemLevel.GetCamera(), "m_shakeIntensity"));
+    }
+
     // Ghosts collect ectoplasm, and a ghost bot possesses one of the room's traps and fires it at the hero.
     [Fact]
     public void AGhostCollectsEctoplasmAndPossessesATrapAndFiresIt()
