@@ -60,7 +60,7 @@ public class EffectFlicker : MonoBehaviour
 				// focus point.
 				SetFocusPointInternal(m_focusPoints[m_focusPoints.Count - 1].Key, m_focusPoints[m_focusPoints.Count - 1].Value);
 			}
-			else
+			else if (m_focusPointSource == source)
 			{
 				m_focusPointSource = null;
 			}
