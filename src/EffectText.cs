@@ -20,10 +20,14 @@ public class EffectText : MonoBehaviour
 
 		if (m_mesh != null)
 		{
-			// m_textWrapper is created only in Start, so calling this with a positive wrap width
-			// before Start leaves it null.
+			// m_textWrapper is normally created in Start, so create it here if this runs
+			// before Start with a positive wrap width.
 			if (m_wrapWidth > 0)
 			{
+				if (m_textWrapper == null)
+				{
+					m_textWrapper = new TextWrapper(m_mesh);
+				}
 				text = m_textWrapper.WrapText(text, m_wrapWidth);
 			}
 
