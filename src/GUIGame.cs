@@ -121,6 +121,8 @@ public class GUIGame : MonoBehaviour
     // since they affect where the GUI is drawn
     private void UpdatePlayerGuiPositions()
     {
+        // Show lays the players out again when the HUD reappears.
+        if (!m_show) return;
         // set positions of players
         // count number of since some may be in menu
         int numActive = 0;
