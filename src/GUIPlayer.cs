@@ -135,6 +135,7 @@ public class GUIPlayer : MonoBehaviour
 		// Stopping coroutines mid-way would leave the tally shown and gold scaled, so the cleanup
 		// restores that state, and a streak end flash is finished too.
 		StopAllCoroutines();
+		m_streakEndFlash = null;
 		CleanupCoroutineFavourTally();
 		if (m_streakState == eStreakState.SSStreakEnding)
 		{
@@ -270,7 +271,9 @@ public class GUIPlayer : MonoBehaviour
 						// does not flash.
 						if (num != m_killStreakPrev && m_killStreakPrev != -1)
 						{
-							StartCoroutine(CoroutineStreakNumberIconFlash(m_streakNumberIcon.color));
+							if (!m_streakIconFlashing)
+								m_streakIconColour = m_streakNumberIcon.color;
+							StartCoroutine(CoroutineStreakNumberIconFlash(m_streakIconColour));
 						}
 					}
 					m_killStreakPrev = num;
@@ -289,7 +292,8 @@ public class GUIPlayer : MonoBehaviour
 							// this branch is hit again each frame.
 							if (m_killStreakPrev > 0)
 							{
-								StartCoroutine(CoroutineStreakEndFlash());
+								if (m_streakEndFlash == null)
+									m_streakEndFlash = StartCoroutine(CoroutineStreakEndFlash());
 							}
 							else
 							{
@@ -488,9 +492,11 @@ public class GUIPlayer : MonoBehaviour
 
 	IEnumerator CoroutineStreakNumberIconFlash(Color oldColour)
 	{
+		m_streakIconFlashing = true;
 		m_streakNumberIcon.color = m_barStreak.GetFlashColor();
 		yield return Wait.WaitForTime(this, m_barStreak.GetFlashTime());
 		m_streakNumberIcon.color = oldColour;
+		m_streakIconFlashing = false;
 	}
 
 	IEnumerator CoroutineStreakEndFlash()
@@ -504,6 +510,7 @@ public class GUIPlayer : MonoBehaviour
 	{
 		m_streakBarContainer.StopFlashRepeating();
 		m_streakState = eStreakState.SSNotHero;
+		m_streakEndFlash = null;
 	}
 
 	
@@ -656,6 +663,9 @@ public class GUIPlayer : MonoBehaviour
 	[SerializeField] int m_heroStreakNumberThreshold = 10;
 	[SerializeField] float m_streakEndDisplayTime = 3f;
 	float m_killStreakPrev = -1;
+	Coroutine m_streakEndFlash;
+	bool m_streakIconFlashing;
+	Color m_streakIconColour;
 
 	int m_flashGoldRefCount;
 	int m_flashFavourRefCount;
