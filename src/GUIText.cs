@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 /// <summary>
 /// Text label that replaces [tag] markers with inline sprite quads chosen for the current platform
@@ -218,7 +219,7 @@ public class GUIText : MonoBehaviour
         newMaterial.SetFloat ("_OffsetY", data.m_offsetY);
         // Quad rect values are normalised to the texture, e.g. x 64 on a 256 wide texture gives
         // 0.25; size is half the font size.
-        textToReplace = string.Format (TAG_QUAD, materialIndex, m_mesh.fontSize * 0.5f, sprite.textureRect.x / sprite.texture.width, sprite.textureRect.y / sprite.texture.height, sprite.textureRect.width / sprite.texture.width, sprite.textureRect.height / sprite.texture.height);
+        textToReplace = string.Format (CultureInfo.InvariantCulture, TAG_QUAD, materialIndex, m_mesh.fontSize * 0.5f, sprite.textureRect.x / sprite.texture.width, sprite.textureRect.y / sprite.texture.height, sprite.textureRect.width / sprite.texture.width, sprite.textureRect.height / sprite.texture.height);
 
         return textToReplace;
     }
