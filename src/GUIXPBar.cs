@@ -107,19 +107,19 @@ public class GUIXPBar : MonoBehaviour
 
             m_showTimer -= Time.deltaTime;
 
-            // With a positive speed the value jumps straight to the new target here, so the
-            // gradual fill and drain below only run when that speed is zero or less.
+            // With a speed of zero or less the value jumps straight to the new target here, so the
+            // gradual fill and drain below only run when that speed is positive.
             if (!Mathf.Approximately (m_valueCached, GetValueTarget ())) {
                 m_showTimer = m_showTime;
                 m_valueCached = GetValueTarget ();
 
                 if (m_valueCached < m_currValue) {
-                    if (m_animIncreaseSpeed > 0) {
+                    if (m_animDecreaseSpeed <= 0) {
                         m_currValue = m_valueCached;
                     }
                 }
                 if (m_valueCached > m_currValue) {
-                    if (m_animDecreaseSpeed > 0) {
+                    if (m_animIncreaseSpeed <= 0) {
                         m_currValue = m_valueCached;
                     }
                 }
