@@ -379,13 +379,15 @@ public class Health : MonoBehaviour
 
 	public void DelayDeathEnd()
 	{
-		// Replays the stored lethal hit with a tiny amount and friendly fire allowed, so the
-		// remaining 0.01 health drops to zero and OnKilled is sent.
+		// Kills with the stored lethal hit and a tiny amount, so the remaining 0.01 health drops
+		// to zero and OnKilled is sent.
 		if(m_delayDeath && m_delayedDeathInfo != null)
 		{
 			m_delayDeath = false;
 			m_delayedDeathInfo.m_amount = 0.1f;
-			Damage( m_delayedDeathInfo, true );
+			DamageInfo delayedInfo = m_delayedDeathInfo;
+			m_delayedDeathInfo = null;
+			InstaKill( delayedInfo );
 		}
 		else
 		{
