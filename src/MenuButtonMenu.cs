@@ -133,6 +133,10 @@ public class MenuButtonMenu : MonoBehaviour
 
             if (m_hideDisabledItems)
             {
+                MenuButton oldSelectedItem = GetItemExists(m_selectedItem) ?
+                    m_items[m_selectedItem] :
+                    null;
+
                 //add or remove to the sorted list of items using the master list as the source of truth
 
                 //only hide
@@ -145,15 +149,21 @@ public class MenuButtonMenu : MonoBehaviour
                 }
                 //only show
                 //if it doesn't exist or is different to what's stored in the master
-                else if (!GetItemExists(itemId) || m_items[itemId] != m_itemsAll[itemId])
+                else if (!m_items.Contains(m_itemsAll[itemId]))
                 {
-                    // Inserting at the master index assumes the earlier items are all present;
-                    // Insert throws if itemId is greater than m_items.Count.
-                    m_items.Insert(itemId, m_itemsAll[itemId]);
+                    // Inserted after the visible items that come before it in the master list.
+                    m_items.Insert(GetItemsInsertIndex(itemId), m_itemsAll[itemId]);
                     m_itemsAll[itemId].gameObject.SetActive(true);
                 }
 
                 UpdateItemPositions();
+
+                //update the original selected item
+                m_selectedItem = m_items.FindIndex(item => item == oldSelectedItem);
+                if (m_selectedItem < 0)
+                {
+                    SelectFirstEnabledItem();
+                }
             }
         }
     }
@@ -180,9 +190,9 @@ public class MenuButtonMenu : MonoBehaviour
             }
             //only show
             //if it doesn't exist or is different to what's stored in the master
-            else if (!GetItemExists(itemId) || m_items[itemId] != m_itemsAll[itemId])
+            else if (!m_items.Contains(m_itemsAll[itemId]))
             {
-                m_items.Insert(itemId, m_itemsAll[itemId]);
+                m_items.Insert(GetItemsInsertIndex(itemId), m_itemsAll[itemId]);
                 m_itemsAll[itemId].gameObject.SetActive(true);
             }
 
@@ -202,9 +212,9 @@ public class MenuButtonMenu : MonoBehaviour
     /// </summary>
     public void Clear()
     {
-        // Only visible items are destroyed; hidden items in m_itemsAll keep their objects, and
-        // m_itemsAll itself is never cleared here.
-        foreach (MenuButton item in m_items)
+        // Every item in the master list is destroyed, hidden ones included, and both lists are
+        // cleared.
+        foreach (MenuButton item in m_itemsAll)
         {
             if (item != null)
             {
@@ -212,6 +222,7 @@ public class MenuButtonMenu : MonoBehaviour
             }
         }
         m_items.Clear();
+        m_itemsAll.Clear();
 
         m_selectedItem = -1;
         m_scrollOffset = 0;
@@ -366,11 +377,14 @@ public class MenuButtonMenu : MonoBehaviour
         m_items.Insert(index, newMenuItem);
         m_itemsAll.Insert(index, newMenuItem);
 
+        if (m_selectedItem >= index)
+        {
+            m_selectedItem++;
+        }
         if (m_selectedItem == -1 && newMenuItem.enabled)
         {
-            // The selection is set to the last index, not to index, so it points at the inserted
-            // item only when it went at the end.
-            m_selectedItem = m_items.Count - 1;
+            // The selection is set to the index of the inserted item.
+            m_selectedItem = index;
             newMenuItem.OnSelect(instant: false);
         }
 
@@ -387,6 +401,10 @@ public class MenuButtonMenu : MonoBehaviour
 
         if (m_itemsAll.IsIndexValid(index))
         {
+            MenuButton oldSelectedItem = GetItemExists(m_selectedItem) ?
+                m_items[m_selectedItem] :
+                null;
+
             // The master list decides which button goes; Remove on m_items is a no-op if that
             // button was hidden.
             m_items.Remove(m_itemsAll[index]);
@@ -396,6 +414,13 @@ public class MenuButtonMenu : MonoBehaviour
             Destroy(m_itemsAll[index].gameObject);
 
             m_itemsAll.RemoveAt(index);
+
+            //update the original selected item
+            m_selectedItem = m_items.FindIndex(item => item == oldSelectedItem);
+            if (m_selectedItem < 0)
+            {
+                SelectFirstEnabledItem();
+            }
         }
 
         UpdateItemPositions();
@@ -518,6 +543,20 @@ public class MenuButtonMenu : MonoBehaviour
         var button = m_itemsAll[indexAll];
         // Returns -1 when the button is hidden, which the caller treats as not navigable.
         return m_items.FindIndex(item => item == button);
+    }
+
+    //finds where a master list item belongs in the sorted list of visible/enabled items
+    private int GetItemsInsertIndex(int indexAll)
+    {
+        int index = 0;
+        for (int i = 0; i < indexAll; i++)
+        {
+            if (m_itemsAll[i] == null || m_items.Contains(m_itemsAll[i]))
+            {
+                index++;
+            }
+        }
+        return index;
     }
 
     /// <summary>
@@ -702,7 +741,7 @@ public class MenuButtonMenu : MonoBehaviour
 
                 // Only items from the scroll offset on are tested, and with m_rows set, stops
                 // after the last row on screen plus one.
-                for (int i = m_scrollOffset; i < m_items.Count && (m_rows <= 0 || GetRow(i) <= m_scrollOffset + m_rows); i++)
+                for (int i = m_scrollOffset * m_columns; i < m_items.Count && (m_rows <= 0 || GetRow(i) <= m_scrollOffset + m_rows); i++)
                 {
                     MenuButton item = m_items[i];
                     if (item != null)
@@ -710,7 +749,7 @@ public class MenuButtonMenu : MonoBehaviour
                         var hotspot = item.GetHotspot();
 
                         //init rect to the first item's hotspot
-                        if (i == m_scrollOffset)
+                        if (i == m_scrollOffset * m_columns)
                         {
                             // The menu rectangle starts from the first scanned item; if that item
                             // is null it keeps its zero rect and later hotspots grow from the
