@@ -78,13 +78,13 @@ public class MenuCamera : MonoBehaviour
     public void Shake(CameraShakeData shakeData)
     {
         //only shake if we need to based on multipliers - 0 means to disable all screenshake. only allow screenshake to override current screenshake if it's stronger, to avoid problems with looping.
-        shakeData.m_intensity *= m_shakeIntensityMult * SystemMenu.GetScreenshakeMultiplier();
+        float intensity = shakeData.m_intensity * m_shakeIntensityMult * SystemMenu.GetScreenshakeMultiplier();
         // A weaker shake never replaces a stronger running one; a multiplier of zero therefore
         // never starts a shake.
-        if (shakeData.m_intensity > m_shakeIntensity)
+        if (intensity > m_shakeIntensity)
         {
             m_shakeDurationTimer = shakeData.m_duration;
-            m_shakeIntensity = shakeData.m_intensity;
+            m_shakeIntensity = intensity;
             m_shakeFalloff = shakeData.m_falloff * m_shakeFalloffMult;
         }
     }
