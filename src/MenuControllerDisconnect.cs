@@ -106,7 +106,7 @@ public class MenuControllerDisconnect : MonoBehaviour
         UserData userData = SystemUsers.Get.GetUserByUid(m_reassignUserId);
         if (userData)
         {
-            if (!done && SystemInput.InputDown(eInput.Alt))
+            if (!done && m_cancelBehaviour != CancelBehaviour.None && SystemInput.InputDown(eInput.Alt))
             {
                 done = true;
 
