@@ -9,8 +9,11 @@ public class MenuDisabledAnimTags : MonoBehaviour
     public void PlayAnim( string animName )
     {
         m_animLoopAnimName = null;
-        // PlayAnim does not fetch the component and relies on StopAnim or AnimLoopStart having
-        // cached it first.
+        // PlayAnim fetches the component if StopAnim or AnimLoopStart has not cached it yet.
+        if (m_animComponent == null)
+        {
+            m_animComponent = GetComponent<exSpriteAnimation>();
+        }
         m_animComponent.Play( animName );
     }
 
