@@ -43,8 +43,10 @@ public class MenuEvolveHero : MonoBehaviour {
 			GetComponent<ColorTinterBase>().ReapplyTint();
 
 			ColorSwapper colSwap = new ColorSwapper(gameObject);
-			// weaponData is used here with no null check, unlike the animation setup above.
-			weaponData.ApplyColorSwap(colSwap);
+			// weaponData may be null here, as in the animation setup above.
+			if (weaponData != null) {
+				weaponData.ApplyColorSwap(colSwap);
+			}
 
 			colSwap.Apply();
 		}
