@@ -53,10 +53,11 @@ public class MenuInputBinding : MonoBehaviour
 			// Clearing active before the callback stops a second completion if the callback starts
 			// a new binding.
 			m_active = false;
-			m_actionOnComplete();
-			// Cleared after the call, so a callback that starts another binding loses its new
-			// action here.
+			System.Action action = m_actionOnComplete;
+			// Cleared before the call, so a callback that starts another binding keeps its new
+			// action.
 			m_actionOnComplete = null;
+			action();
 		}
 	}
 }
