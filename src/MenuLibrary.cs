@@ -450,13 +450,16 @@ public class MenuLibrary : MonoBehaviour
 						m_portraitSprite.anchor = realSprite != null ? realSprite.anchor : exPlane.Anchor.MidCenter;
 
 						Renderer realRenderer = m_portraitSprite.GetComponent<Renderer>();
-						Renderer fakeRenderer = realSprite.GetComponent<Renderer>();
+						Renderer fakeRenderer = realSprite != null ? realSprite.GetComponent<Renderer>() : null;
 
 						// The material is assigned now and again after the frame ends; see
 						// CoroutineOnSelectMonster.
-						realRenderer.material = fakeRenderer.sharedMaterial;
+						if( fakeRenderer != null )
+						{
+							realRenderer.material = fakeRenderer.sharedMaterial;
 
-						StartCoroutine( CoroutineOnSelectMonster( realRenderer, fakeRenderer ) );
+							StartCoroutine( CoroutineOnSelectMonster( realRenderer, fakeRenderer ) );
+						}
 
 						showDescriptionBackground = false;
 						m_textButtonA.text = "Challenge";
