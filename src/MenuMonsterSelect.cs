@@ -47,7 +47,7 @@ public class MenuMonsterSelect : MonoBehaviour
 		{
 			++numInChoice;
 
-			if ( numInChoice > monstersPerChoice )
+			if ( numInChoice >= monstersPerChoice )
 			{
 				numInChoice -= monstersPerChoice;
 				
