@@ -249,11 +249,12 @@ public partial class MenuSpawnEffect : MonoBehaviour
 
 			m_transform.position = m_originalPos;
 			m_transform.localScale = m_originalScale;
+			m_coroutineRunning = false;
 
 			if (m_despawnAction == eDespawnAction.Deactivate)
 			{
 				// SetActive(false) triggers OnDisable, which calls this again; m_coroutineRunning
-				// is still true here, so the inner call also performs restore and despawn action.
+				// is already false here, so the inner call does nothing.
 				gameObject.SetActive(false);
 			}
 			if (m_despawnAction == eDespawnAction.Destroy)
@@ -313,6 +314,7 @@ public partial class MenuSpawnEffect : MonoBehaviour
 		else
 		{
 			m_barSprite.Despawn();
+			m_barSprite = null;
 		}
 	}
 
