@@ -327,7 +327,7 @@ public class MenuStateMachine : MonoBehaviour
 
 		// Entered from a higher index with instant back set, the state is skipped straight to its
 		// back state; this can chain through several states.
-		if (state.m_backTransitionInstant && m_state < oldState)
+		if (state.m_backTransitionInstant && m_state < oldState && (state.m_backStateId >= 0 || m_state > 0))
 		{
 			SetState((state.m_backStateId >= 0)? state.m_backStateId: m_state-1);
 			return;
