@@ -205,18 +205,23 @@ public class MenuTextMenu : MonoBehaviour
             m_itemsAll[itemId].SetEnabled(enabled);
             if (m_hideDisabledItems)
             {
+                MenuTextMenuItem oldSelectedItem = m_items.IsIndexValid(m_selectedItem) ? m_items[m_selectedItem] : null;
                 if (!enabled)
                 {
                     m_items.Remove(m_itemsAll[itemId]);
                     m_itemsAll[itemId].gameObject.SetActive(false);
                 }
-                else if (!m_items.IsIndexValid(itemId) || m_items[itemId] != m_itemsAll[itemId])
+                else if (!m_items.Contains(m_itemsAll[itemId]))
                 {
-                    m_items.Insert(itemId, m_itemsAll[itemId]);
+                    m_items.Insert(GetVisibleInsertIndex(itemId), m_itemsAll[itemId]);
                     m_itemsAll[itemId].gameObject.SetActive(true);
                 }
 
                 UpdateItemPositions();
+
+                m_selectedItem = m_items.FindIndex(item => item == oldSelectedItem);
+                if (m_selectedItem < 0)
+                    SelectFirstEnabledItem();
             }
         }
     }
@@ -233,9 +238,9 @@ public class MenuTextMenu : MonoBehaviour
                 m_items.Remove(m_itemsAll[itemId]);
                 m_itemsAll[itemId].gameObject.SetActive(false);
             }
-            else if (!m_items.IsIndexValid(itemId) || m_items[itemId] != m_itemsAll[itemId])
+            else if (!m_items.Contains(m_itemsAll[itemId]))
             {
-                m_items.Insert(itemId, m_itemsAll[itemId]);
+                m_items.Insert(GetVisibleInsertIndex(itemId), m_itemsAll[itemId]);
                 m_itemsAll[itemId].gameObject.SetActive(true);
             }
 
@@ -376,10 +381,15 @@ public class MenuTextMenu : MonoBehaviour
         m_items.Insert(index, menuItem);
         m_itemsAll.Insert(index, menuItem);
 
+        if (m_selectedItem >= index)
+        {
+            m_selectedItem++;
+        }
+
         if (m_selectedItem == -1 && menuItem.enabled)
         {
             // Select item
-            m_selectedItem = m_items.Count - 1;
+            m_selectedItem = index;
             menuItem.OnSelect(true);
         }
 
@@ -398,11 +408,17 @@ public class MenuTextMenu : MonoBehaviour
         if (m_itemsAll.IsIndexValid(index))
         {
             // The item is taken out of both lists before the object is destroyed, so no index in
-            // m_items points at a dead item. The selection index is not adjusted.
+            // m_items points at a dead item. The selection follows the selected item; if it was
+            // removed, the first enabled item is chosen.
+            MenuTextMenuItem oldSelectedItem = m_items.IsIndexValid(m_selectedItem) ? m_items[m_selectedItem] : null;
             m_items.Remove(m_itemsAll[index]);
             Destroy(m_itemsAll[index].gameObject);
 
             m_itemsAll.RemoveAt(index);
+
+            m_selectedItem = m_items.FindIndex(item => item == oldSelectedItem);
+            if (m_selectedItem < 0)
+                SelectFirstEnabledItem();
         }
 
         UpdateItemPositions();
@@ -828,6 +844,17 @@ public class MenuTextMenu : MonoBehaviour
     private int GetColumn(int item)
     {
         return item % m_columns;
+    }
+
+    private int GetVisibleInsertIndex(int allItemsId)
+    {
+        int index = 0;
+        for (int i = 0; i < allItemsId; i++)
+        {
+            if (m_items.Contains(m_itemsAll[i]))
+                index++;
+        }
+        return index;
     }
 
 
