@@ -131,7 +131,14 @@ public class MenuUnlock : MonoBehaviour
 				}
 			}
 
-			m_guiText.SetText(text);
+			if (m_guiText != null)
+			{
+				m_guiText.SetText(text);
+			}
+			else
+			{
+				m_text.text = text;
+			}
 		} break;
 		case "UnlockFinished":
 		{
