@@ -25,8 +25,10 @@ public class MessageTimeline<T>
             Message m = m_messages[i];
             if (UnityEngine.Time.timeSinceLevelLoad >= m.m_time)
             {
-                m.m_callback(m.m_data);
                 m_messages.RemoveAt(i);
+                int count = m_messages.Count;
+                m.m_callback(m.m_data);
+                i += m_messages.Count - count;
             }
         }
     }
