@@ -60,7 +60,7 @@ public class ParticleMotion : MonoBehaviour
 	{
 		m_direction = direction;
 		if(m_effect){
-			m_effect.OnDirectionChange(m_velocity);
+			m_effect.OnDirectionChange(m_direction);
 		}
 
 		// With acceleration, direction changes only steer the next velocity increments; the
