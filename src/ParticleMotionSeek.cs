@@ -65,7 +65,7 @@ public class ParticleMotionSeek : MonoBehaviour
 		if(m_extraVelocityTimer < m_extraStartingSpeedFalloffTime)
 		{
 			m_extraVelocityTimer += Time.deltaTime;
-			transform.Translate((Vector3)Vector2.Lerp(m_extraVelocity, Vector2.zero, m_extraVelocityTimer / m_extraStartingSpeedFalloffTime) * Time.deltaTime);
+			transform.Translate((Vector3)Vector2.Lerp(m_extraVelocity, Vector2.zero, m_extraVelocityTimer / m_extraStartingSpeedFalloffTime) * Time.deltaTime, Space.World);
 		}
 	}
 }
