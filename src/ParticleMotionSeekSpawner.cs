@@ -49,6 +49,7 @@ public class ParticleMotionSeekSpawner : MonoBehaviour {
 	/// Pooled objects rerun Start on reuse, so the direction, heading and target are picked again.
 	/// </summary>
 	private void OnSpawn(){
+		m_extraVelocityTimer = 0;
 		Start();
 	}
 
