@@ -221,7 +221,7 @@ public class Pickup : MonoBehaviour
 				ParticleMotion trail = GetComponent< ParticleMotion >();
 				// The push grows by 1 each fixed step up to 10. It stops once the pickup is back
 				// in the room, the room changes, or a suck target appears.
-				while ( transform.parent == SystemLevel.GetCurrentRoom().transform && false == SystemLevel.GetInCurrentRoom( transform.position ) && SystemLevel.GetCurrentRoom() != null && m_suckTarget == null )
+				while ( SystemLevel.GetCurrentRoom() != null && transform.parent == SystemLevel.GetCurrentRoom().transform && false == SystemLevel.GetInCurrentRoom( transform.position ) && m_suckTarget == null )
 				{
 					Vector2 toRoomCenter = (Vector2)SystemLevel.GetCurrentRoom().transform.position - lastPos;
 
