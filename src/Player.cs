@@ -2329,11 +2329,12 @@ public class Player : MonoBehaviour, IAttacksOwner, IPickupCollector
             }
         }
 
-        // This clears the attack buffer, not the special one. The special buffer is only refreshed
-        // by a new unused alternate press.
+        // This clears both the attack buffer and the special one. The special buffer is only
+        // refreshed by a new unused alternate press.
         if (result == true)
         {
             m_timePressedAttack = -1.0f;
+            m_timePressedSpecial = -1.0f;
         }
         else if (downAlt == true)
         {
@@ -2976,7 +2977,7 @@ public class Player : MonoBehaviour, IAttacksOwner, IPickupCollector
 
     private void ApplyColorSwap(GameObject toObj = null)
     {
-        if (!m_isHero)
+        if (!m_isHero || m_playerData == null || m_playerData.GameData.GetWeaponData() == null)
         {
             return;
         }
@@ -2988,7 +2989,7 @@ public class Player : MonoBehaviour, IAttacksOwner, IPickupCollector
 
     private void RemoveColorSwaps(WeaponData oldWeapon)
     {
-        if (!m_isHero)
+        if (!m_isHero || oldWeapon == null)
         {
             return;
         }
