@@ -20,6 +20,10 @@ public class PlayerMonsterData
 
 	public GameObject					GetPrefab()
 	{
+		if(m_prefab == null)
+		{
+			return null;
+		}
 		return m_prefab.gameObject;
 	}
 
