@@ -647,7 +647,7 @@ public class PlayerMovement : MonoBehaviour
 		if(faceOverrideMagnitude > MOVE_THRESHOLD)
 		{
 			m_faceDirection			                                                    = faceOverrideDirection;
-			m_faceAngle				                                                    = Mathf.Atan2(input.y, input.x) * Mathf.Rad2Deg;
+			m_faceAngle				                                                    = Mathf.Atan2(faceOverrideDirection.y, faceOverrideDirection.x) * Mathf.Rad2Deg;
 		}
 		
 		// Flip animation if allowed
