@@ -315,15 +315,14 @@ public class PlayerStatusManager
 
             if (activeStatus.m_data.m_tintColour != Color.black && activeStatus.m_data.m_tintColour.a > 0f && m_gameObject != null)
             {
-                // Only the root tinter is cleared here, although tints were added to every part's
-                // tinter.
+                // The tint is cleared from every tinter it was added to, root and parts alike.
                 ColorTinterBase colorTinter = m_gameObject.GetComponent<ColorTinterBase>();
                 if (colorTinter == null)
                 {
                     colorTinter = m_gameObject.AddComponent<ColorTinterBase>();
                 }
 
-                colorTinter.RemoveTint(activeStatus.m_data.m_tintColour);
+                m_colorTinter.ForEach(item => item.RemoveTint(activeStatus.m_data.m_tintColour));
             }
 
             if (m_playerData != null && activeStatus.m_data.m_effectOnRemove != null && activeStatus.m_data.m_effectOnRemove.m_object != null && m_playerAttacks != null)
