@@ -90,9 +90,9 @@ public class PlayerTuteManager
                     toolTip.m_hide          = false;
                     toolTip.m_timeShown     = 0.0f;
 
-                    // m_gameObject is not cleared here, so a new tip spawns only once the pooled
-                    // object reads as destroyed or null.
+                    // m_gameObject is cleared here, so a new tip can spawn on a later showing.
                     ExtentionsMethodsPool.Despawn(toolTip.m_gameObject);
+                    toolTip.m_gameObject    = null;
                 }
             }
 
