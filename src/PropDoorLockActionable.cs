@@ -22,6 +22,10 @@ public class PropDoorLockActionable : PropDoorLock, IDoorLock
         {
             base.SendMessageUpwards("MsgAddDoorLock", this, SendMessageOptions.DontRequireReceiver);
             m_locked = true;
+            if (base.GetComponent<Collider>())
+            {
+                base.GetComponent<Collider>().enabled = true;
+            }
         }
     }
 
