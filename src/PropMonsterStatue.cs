@@ -115,12 +115,12 @@ public class PropMonsterStatue : Prop {
 	}
 
 	private void Update() {
-		// Update needs m_actionableIndicator to be set, so a statue without an indicator prefab
-		// fails here.
-		if ( m_actionPossible && ( m_actionableIndicator.activeSelf == false ) ) {
+		// Update only toggles m_actionableIndicator when it was spawned, so a statue without an
+		// indicator prefab skips this.
+		if ( m_actionableIndicator != null && m_actionPossible && ( m_actionableIndicator.activeSelf == false ) ) {
 			m_actionableIndicator.SetActive( true );
 		}
-		else if ( m_actionPossible == false && ( m_actionableIndicator.activeSelf ) ) {
+		else if ( m_actionableIndicator != null && m_actionPossible == false && ( m_actionableIndicator.activeSelf ) ) {
 			m_actionableIndicator.SetActive( false );
 		}
 
