@@ -196,12 +196,12 @@ public class PropSpawner : Prop {
 			monsterSpriteId++;
 		}
 	
-		// Starts one step back so the last of the four frames lands on the chosen monster. Found
-		// at 0: 0-1=-1, then +2 gives 1, frames 1,2,0,1, so it ends on slot 1.
-		monsterSpriteId -= (rouletteCount - 3);
+		// Starts three steps back so the last of the four frames lands on the chosen monster. Found
+		// at 0: 0-3=-3, then +3 gives 0, frames 0,1,2,0, so it ends on slot 0.
+		monsterSpriteId -= (rouletteCount - 1);
 
 		while (monsterSpriteId < 0) {
-			monsterSpriteId += 2;
+			monsterSpriteId += 3;
 		}
 		for (int i = 0; i < rouletteCount; i++) {
 			exSprite monsterSprite = monsterData[monsterSpriteId % 3].GetPrefab().GetComponent<exSprite>();
