@@ -199,9 +199,9 @@ public class Room : MonoBehaviour
 		m_pathfinder = new Pathfinder();
 
 		//Add polygon points for floor
-		Vector2[] points = m_pathfinderPointsOverride == null ? m_roomBounds.m_points.ToArray() : m_pathfinderPointsOverride;
-		// The override array is shifted in place. If InitPathfinder runs again with the same
-		// override, the room offset is added twice.
+		Vector2[] points = m_pathfinderPointsOverride == null ? m_roomBounds.m_points.ToArray() : (Vector2[])m_pathfinderPointsOverride.Clone();
+		// A copy of the override array is shifted, so running InitPathfinder again with the same
+		// override adds the room offset only once.
 		for (int i = 0; i < points.Length; ++i)
 			points[i] += (Vector2)transform.position;
 		m_pathfinder.AddPolygon(points, false);
@@ -216,8 +216,8 @@ public class Room : MonoBehaviour
 			// bounds and the generated walls. The floor polygon already covers those.
 			if (((1 << c.gameObject.layer) & m_pathfinderColliderMask) != 0 &&	// Check this collider's layer is on the mask
 				c != m_roomBounds.GetComponent<Collider>() &&					// Hasn't be created from the room bounds (added above)
-				c.transform.parent != m_wallContainer.transform &&				// Isn't a main room wall
-				c.transform.parent != m_topWallContainer.transform)				// Isn't a top room wall
+				(m_wallContainer == null || c.transform.parent != m_wallContainer.transform) &&				// Isn't a main room wall
+				(m_topWallContainer == null || c.transform.parent != m_topWallContainer.transform))				// Isn't a top room wall
 			{
 				m_pathfinder.AddPolygon(new Vector2[] { new Vector2(c.bounds.min.x, c.bounds.min.y), new Vector2(c.bounds.min.x, c.bounds.max.y), new Vector2(c.bounds.max.x, c.bounds.max.y), new Vector2(c.bounds.max.x, c.bounds.min.y) }, true);
 			}
@@ -493,8 +493,8 @@ public class Room : MonoBehaviour
 	}
 
 	/// <summary>
-	/// No duplicate limit or free-space search applies here. The prop rect is recorded only if the
-	/// prefab has constraints, but the object is always added, so the lists can fall out of step.
+	/// No duplicate limit or free-space search applies here. The prop rect and the object are recorded
+	/// only if the prefab has constraints, so the lists stay in step.
 	/// </summary>
 	public GameObject SpawnInRoom(GameObject prefab, Vector3 position)
 	{
@@ -506,7 +506,8 @@ public class Room : MonoBehaviour
 			m_propRects.Add(propRect);
 		}
 		GameObject obj = ExtentionsMethodsPool.Spawn(prefab, position, Quaternion.identity, transform);
-		m_propRectObjects.Add(obj);
+		if (sc != null)
+			m_propRectObjects.Add(obj);
 
 		return obj;
 	}
