@@ -61,7 +61,7 @@ public class StatusZone : MonoBehaviour
         {
             // If the zone was left grown when it was recycled, the offsets are restored first. The
             // transform and sprite are then forced back to one.
-            if (((this.m_playersInZoneCached.Count > 0) && (this.m_playersInZone.Count == 0)))
+            if (this.m_playersInZoneCached.Count > 0)
             {
                 this.ScaleDownZone();
             }
