@@ -1116,7 +1116,7 @@ public class SystemLevel : Singleton<SystemLevel>
 
                 // The trap budget starts from the room's own maximum, scaled by a factor that the
                 // serialized min and max scale factors and hero levels control.
-                float maxDifficulty = room.m_maxDifficulty * Mathf.Lerp(m_minRoomDifficultyScaleFactor, m_maxRoomDifficultyScaleFactor, Mathf.Lerp(m_roomDifficultyMinHeroLevel, m_roomDifficultyMaxHeroLevel, m_heroPlayerData.Level));
+                float maxDifficulty = room.m_maxDifficulty * Mathf.Lerp(m_minRoomDifficultyScaleFactor, m_maxRoomDifficultyScaleFactor, Mathf.InverseLerp(m_roomDifficultyMinHeroLevel, m_roomDifficultyMaxHeroLevel, m_heroPlayerData.Level));
 
                 // Enemies and statues already placed use up the trap budget. For example, a budget
                 // of 20 with 3 enemy spawners leaves 20 - 2 * 3 = 14. Both subtractions are never
@@ -1149,7 +1149,7 @@ public class SystemLevel : Singleton<SystemLevel>
                         maxDifficulty = 0;
                     }
                     tries++;
-                } while (maxDifficulty > 0 && count < room.m_maxTraps && tries < 20);
+                } while (maxDifficulty > 0 && count < maxTraps && tries < 20);
 
                 if (count > 0)
                 {

@@ -6,9 +6,9 @@ using Xunit;
 public class MatchTests
 {
     // Boots to the main menu, then does what the join screen does when it finishes.
-    internal static void StartMatch()
+    internal static void StartMatch(int seed = 1)
     {
-        GameRun.Boot();
+        GameRun.Boot(null, seed);
         for (int i = 0; i < 60 && SceneManager.GetActiveScene().name != "SceneMenuMain"; ++i)
         {
             GameRun.Frames(10);
@@ -218,7 +218,8 @@ public class MatchTests
     [Fact]
     public void AGhostCollectsEctoplasmAndPossessesATrapAndFiresIt()
     {
-        StartMatch();
+        // Seed 2: with each room's trap count kept, no ghost on seed 1 possesses a trap before the first level ends.
+        StartMatch(2);
         GameRun.Frames(20);
         PropTrap fired = null;
         float ectoplasm = 0;
