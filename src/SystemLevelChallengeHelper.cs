@@ -287,6 +287,7 @@ public class SystemLevelChallengeHelper
         yield return Wait.ForTime(0.3f * SystemTime.GetTimeScale());
         if (m_challengeOver)
         {
+            SystemTime.SlowMoEnd("CHALLENGEHERO");
             yield break;
         }
 
@@ -303,6 +304,7 @@ public class SystemLevelChallengeHelper
             if (m_challengeOver)
             {
                 // cancel!
+                SystemTime.SlowMoEnd("CHALLENGEHERO");
                 yield break;
             }
         }
