@@ -206,9 +206,13 @@ public class SystemLibrary : Singleton<SystemLibrary>, ISaveable
 			base.Sync(file, prefix);
 			
 			string userId = file.GetUserData().GetUid();
+			if(!m_usersMonsterSyncData.ContainsKey(userId) && m_usersMonsterSyncData.ContainsKey("User0"))
+			{
+				userId = "User0";
+			}
 			
-			// Relies on base.Sync having created a monster record on load. If base.Sync fell back
-			// to "User0", this still indexes by the file's own uid.
+			// Relies on base.Sync having created a monster record on load. If this user has no
+			// record but "User0" does, "User0" is used, as in base.Sync.
 			file.Sync(prefix + ".hs", ref m_usersMonsterSyncData[userId].m_highScore);
 			file.Sync(prefix + ".ls", ref m_usersMonsterSyncData[userId].m_lastScore);
 		}
@@ -516,6 +520,10 @@ public class SystemLibrary : Singleton<SystemLibrary>, ISaveable
 					if(file.GetUserData() != null)
 					{
 						string userId = file.GetUserData().GetUid();
+						if(!entry.m_usersSyncData.ContainsKey(userId))
+						{
+							userId = "User0";
+						}
 						
 						// Entries flagged m_startFound are forced to found and not new after
 						// loading, whatever the file holds, so they never show as new.
@@ -770,16 +778,15 @@ public class SystemLibrary : Singleton<SystemLibrary>, ISaveable
 		
 		numFound = 0;
 		
-		// IsFound() with no uid checks the primary user, not userUid; the challenge count below
-		// does the same through GetHighScore().
-		m_weapons.ForEach((LibraryEntry item) => { if(item.IsFound()) { ++numFound; } });
+		// Weapons and challenges below are counted for userUid as well.
+		m_weapons.ForEach((LibraryEntry item) => { if(item.IsFound(userUid)) { ++numFound; } });
 		completionStats.m_completionRatioWeapons = numFound / (float)m_weapons.Count;
 		
 		completionStats.m_completionCountChallenges = 0;
 		foreach(LibraryEntryMonster entry in Instance.m_monsters)
 		{
 			// A monster with m_targetScore 0 counts as won even with no score.
-			if(entry.GetHighScore() >= entry.m_targetScore)
+			if(entry.GetHighScore(userUid) >= entry.m_targetScore)
 			{
 				++completionStats.m_completionCountChallenges;
 			}
