@@ -784,6 +784,8 @@ public class SystemUnlocks : Singleton<SystemUnlocks>, ISaveable
         else if ( save.GetSaving() ) 
         { 
             save.Sync( "unlock.numGames", ref userUnlocks.m_gamesPlayed );
+            int saveVer = m_unlocksVersion;
+            save.Sync( "unlock.ver", ref saveVer );
             save.Sync( "unlock.numGamesFromUpdate", ref userUnlocks.m_gamesPlayedSinceUpdate );
             save.Sync( "unlock.nextIn", ref userUnlocks.m_nextUnlockGamesRemaining );
             save.Sync( "unlock.nextNum", ref userUnlocks.m_nextUnlockNum );
@@ -867,12 +869,12 @@ public class SystemUnlocks : Singleton<SystemUnlocks>, ISaveable
     void OnUserRemoved(string userId)
     {
         // When the tracked profile leaves, tracking moves to the remaining profile with the most
-        // games. With >=, the last one enumerated wins a tie. If none remain, tracking is null
+        // games. With >=, the last one enumerated wins a tie. If none remain, tracking is empty
         // until a placeholder is created.
         m_usersData.Remove(userId);
         if (m_userIdTracking == userId)
         {
-            m_userIdTracking = null;
+            m_userIdTracking = string.Empty;
             m_highestGamesPlayed = 0;
             foreach (var u in m_usersData)
             {
