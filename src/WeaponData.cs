@@ -289,13 +289,13 @@ public class WeaponData : IPurchasable
     #region effects
 
     /// <summary>
-    /// Applies strictly-greater level checks on both the magic and the effect, and rolls the proc
-    /// chance on every call. This is stricter than IsMagic, which uses &gt;=.
+    /// Applies a &gt;= level check on the magic, matching IsMagic, and a strictly-greater check on
+    /// the effect, and rolls the proc chance on every call.
     /// </summary>
     public DamageEffectData GetMagicTagResult(string tag)
     {
         // magic
-        if (m_magic && m_magicLevel > m_magic.GetLevelRequired() && m_magicChance >= Random.value)
+        if (m_magic && m_magicLevel >= m_magic.GetLevelRequired() && m_magicChance >= Random.value)
         {
             WeaponMagicEffectData data = m_magic.GetEffect(tag);
             if (data != null && m_magicLevel > data.m_magicLevelRequired)
@@ -436,8 +436,7 @@ public class WeaponData : IPurchasable
     }
 
     /// <summary>
-    /// This uses &gt;=, while GetMagicTagResult uses &gt;. At exactly the required level a weapon
-    /// is described as magic but never procs.
+    /// This uses &gt;=, matching the magic level check in GetMagicTagResult.
     /// </summary>
     public bool IsMagic()
     {
