@@ -919,13 +919,13 @@ public class PropTrap : Prop, IAttacksOwner
 			}
 		}
 
-		// m_actionableIndicator is assumed to exist; it is created only when shared data provides
-		// one.
-		if (m_actionPossible && !m_actionableIndicator.activeSelf)
+		// m_actionableIndicator is created only when shared data provides one, so a trap without
+		// one skips this.
+		if (m_actionableIndicator != null && m_actionPossible && !m_actionableIndicator.activeSelf)
 		{
 			m_actionableIndicator.SetActive(true);
 		}
-		else if (!m_actionPossible && m_actionableIndicator.activeSelf)
+		else if (m_actionableIndicator != null && !m_actionPossible && m_actionableIndicator.activeSelf)
 		{
 			m_actionableIndicator.SetActive(false);
 		}
