@@ -1454,11 +1454,6 @@ public class SystemInput : Singleton<SystemInput>, ISaveable
             {
 				// Get device
 				int deviceId = i;
-				if (!InputManager.Devices.IsIndexValid(deviceId))
-				{
-					// Device is gone, release any held state
-					UpdateSingleInput(ref controllerInput, false, false, false, false, false, false, 0.0f, 0.0f);
-				}
 				if (InputManager.Devices.IsIndexValid(deviceId))
 				{
 	                InputDevice device = InputManager.Devices[deviceId];
@@ -1519,6 +1514,11 @@ public class SystemInput : Singleton<SystemInput>, ISaveable
 											direction.x,
 											direction.y);
 	                }					
+				}
+				else
+				{
+					// Device is gone, release any held state
+					UpdateSingleInput(ref controllerInput, false, false, false, false, false, false, 0.0f, 0.0f);
 				}
             }
 
