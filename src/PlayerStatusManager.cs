@@ -316,12 +316,6 @@ public class PlayerStatusManager
             if (activeStatus.m_data.m_tintColour != Color.black && activeStatus.m_data.m_tintColour.a > 0f && m_gameObject != null)
             {
                 // The tint is cleared from every tinter it was added to, root and parts alike.
-                ColorTinterBase colorTinter = m_gameObject.GetComponent<ColorTinterBase>();
-                if (colorTinter == null)
-                {
-                    colorTinter = m_gameObject.AddComponent<ColorTinterBase>();
-                }
-
                 m_colorTinter.ForEach(item => item.RemoveTint(activeStatus.m_data.m_tintColour));
             }
 
