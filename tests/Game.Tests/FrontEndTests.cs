@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The front end of issue 12: the library, achievements, credits, the intro animatic and the debug mode, each from the start.
+// The front end: the library, achievements, credits, the intro animatic and the debug mode, each from the start.
 public class FrontEndTests
 {
     static readonly KeyCode[] DEBUG_CODE = { KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.LeftArrow,

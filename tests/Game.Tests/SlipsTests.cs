@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Small slips of issue 20, each from the start: the evolve menu's select sound, the library's description after a list,
+// Small slips, each from the start: the evolve menu's select sound, the library's description after a list,
 // the easter eggs option, the version on the title.
 public class SlipsTests
 {
