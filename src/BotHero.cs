@@ -2510,7 +2510,7 @@ public class BotHero : Bot
             for (int retries = 0; retries < 5 && foundIdlePos == false; ++retries)
             {
                 m_idleRunPos = Singleton<SystemBot>.Get.GetRandomSafePosition();
-                Vector2 directionTo = (Vector2)transform.position - m_idleRunPos;
+                Vector2 directionTo = m_idleRunPos - (Vector2)transform.position;
                 float distTo = Utils.NormalizeMag(ref directionTo);
                 if (RaycastForDamage(transform.position, directionTo, distTo, Constants.COL_MASK_DAMAGE) >= distTo)
                 {
