@@ -242,7 +242,7 @@ public static class BossContent
         MatchContent.Box(doorHead, 20, 10, false, (int)eLayers.eDamagablePlayer, 400);
         Rigidbody doorBody = doorHead.AddComponent<Rigidbody>();
         doorBody.isKinematic = true;
-        Build.Add<Health>(doorHead);
+        Build.Set(Build.Add<Health>(doorHead), "m_healthMax", 100f);
         BossDestructableDoor destructable = Build.Add<BossDestructableDoor>(door);
         Build.Set(destructable, "m_prefabBomber", bomb);
         Build.Set(destructable, "m_spawnBombTime", new MinMaxRange(3, 5));

@@ -158,9 +158,16 @@ public class BossTests
             GameRun.Frames(1);
         }
         Assert.NotNull(Object.FindObjectOfType<BossTentacleBlobBomb>());
+        // The hero waits by the door: the bombs come to it, and one going off beside the door blows it open.
+        KeyboardHero();
+        for (int i = 0; i < 900 && !door.GetCanGoThrough(); ++i)
+        {
+            SystemLevel.GetHeroObject().transform.position = door.transform.position + new Vector3(0, 12, 0);
+            GameRun.Frames(1);
+        }
+        Assert.True(door.GetCanGoThrough());
         // In the blob's room the hero strikes a bomb from below: the shot rolls up into the blob's mouth, which opens it.
         EnterBossRoom();
-        KeyboardHero();
         for (int i = 0; i < 900 && !boss.GetVulnerable(); ++i)
         {
             GameRun.Frames(1);
