@@ -240,8 +240,7 @@ public static class BossContent
         Build.Set(Build.Add<Health>(door), "m_healthMax", 1f);
         GameObject doorHead = Build.Child(door, "HeadCollision", 0, 0);
         MatchContent.Box(doorHead, 20, 10, false, (int)eLayers.eDamagablePlayer, 400);
-        Rigidbody doorBody = doorHead.AddComponent<Rigidbody>();
-        doorBody.isKinematic = true;
+        MatchContent.Kinematic(doorHead);
         Build.Set(Build.Add<Health>(doorHead), "m_healthMax", 100f);
         BossDestructableDoor destructable = Build.Add<BossDestructableDoor>(door);
         Build.Set(destructable, "m_prefabBomber", bomb);
