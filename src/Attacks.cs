@@ -825,7 +825,7 @@ public class Attacks
                                         PlayerData playerData = SystemPlayers.GetPlayer(i);
                                         if (playerData != null && !playerData.IsHero)
                                         {
-                                            if (playerData != null && playerData.IsAlive && playerData.GameObject != null)
+                                            if (playerData.IsAlive && playerData.GameObject != null)
                                             {
                                                 float sqrMag = ((Vector2)playerData.GameObject.transform.position - (Vector2)spawnPos).sqrMagnitude;
                                                 if (sqrMag < closestSqrMag)
