@@ -695,11 +695,12 @@ public class PropTrap : Prop, IAttacksOwner
     }
 
     /// <summary>
-    /// Safe to call when empty: each effect is despawned only if present, and ExitProp needs a live
-    /// actioner.
+    /// Safe to call when empty: each effect is despawned only if present, and ExitProp is called only
+    /// on a live actioner still inside, not on one that has since left for another prop.
     /// </summary>
     void ReleasePlayer()
 	{
+		bool wasInside = m_actionerInside;
 		m_actionerInside = false;
 
 		if (m_ghostInhabitingEffect != null)
@@ -716,7 +717,7 @@ public class PropTrap : Prop, IAttacksOwner
 			m_extraDamageEffect = null;
 		}
 
-		if (m_actioner)
+		if (m_actioner && wasInside)
 		{
 			m_actioner.ExitProp(transform.position + (Vector3)m_exitOffset);
 

@@ -140,6 +140,15 @@ public class RoomContentTests
         Assert.NotEqual(aim, trap.GetAttackSpawnNode(-1));
         MatchTests.Until(() => hero.GetHealthCurrent() < health, 600);
         Assert.True(hero.GetHealthCurrent() < health);
+
+        // The ghost leaves for a second trap; the first, disabled after that, leaves it there.
+        trap.DisableAction();
+        PropTrap other = room.SpawnInRoom(Constants.Get.m_environments[0].GetTraps().m_items[1].m_object).GetComponent<PropTrap>();
+        GameRun.Frames(1);
+        MatchTests.Until(() => other.OnAction(ghost, false), 120);
+        Assert.True(ghost.IsInProp());
+        trap.DisableAction();
+        Assert.True(ghost.IsInProp());
     }
 
     // The archer's special leaves a patch of poison: the hero standing in it is poisoned.
