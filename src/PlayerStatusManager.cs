@@ -335,13 +335,6 @@ public class PlayerStatusManager
 
     public void OnDamaged(DamageInfo info)
     {
-        // A status carried by the hit is added before the remove-on-damage pass, so one flagged
-        // that way can be removed by the very hit that applied it.
-        if (info.m_status != null && m_healthComponent != null && m_healthComponent.CanDamage(info.m_source))
-        {
-            AddStatus(info.m_status, info.m_source, STR_STATUS_DAMAGE);
-        }
-
         // Reverse iteration because RemoveStatus shrinks the list.
         for (int i = m_statuses.Count - 1; i >= 0; --i)
         {
@@ -351,6 +344,13 @@ public class PlayerStatusManager
             {
                 RemoveStatus(activeStatus);
             }
+        }
+
+        // A status carried by the hit is added after the remove-on-damage pass, so one flagged
+        // that way lasts until the next hit rather than being removed by the hit that applied it.
+        if (info.m_status != null && m_healthComponent != null && m_healthComponent.CanDamage(info.m_source))
+        {
+            AddStatus(info.m_status, info.m_source, STR_STATUS_DAMAGE);
         }
     }
 

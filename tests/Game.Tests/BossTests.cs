@@ -720,6 +720,15 @@ public class BossTests
         Assert.True(health.Damage(info, true));
         GameRun.Frames(2);
         Assert.True(monster.GetComponent<Player>().GetStatusManager().GetHasStatusWithClass("Poisoned"));
+        // A status that the next hit takes off is not taken off by the hit that brings it.
+        Status fragile = Object.Instantiate(axe.m_status);
+        fragile.m_class = "Fragile";
+        fragile.m_removeOnDamaged = true;
+        DamageInfo touch = new DamageInfo(0f, 0f, 0f, Vector2.right, new DamageSource(heroObject, heroObject, hero));
+        touch.m_victim = monster;
+        touch.m_status = fragile;
+        Assert.True(health.Damage(touch, true));
+        Assert.True(monster.GetComponent<Player>().GetStatusManager().GetHasStatusWithClass("Fragile"));
         float before = health.GetHealthCurrent();
         GameRun.Frames(150);
         Assert.True(health.GetHealthCurrent() < before);
