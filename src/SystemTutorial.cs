@@ -364,8 +364,9 @@ public class SystemTutorial : Singleton<SystemTutorial>
 			}
 
 			BuildMapRecursive(room, node);
-			SystemLevel.MapGenerator.OnManualGenerationComplete();
 		}
+
+		SystemLevel.MapGenerator.OnManualGenerationComplete();
 	}
 
 	private void BuildMapRecursive(Room room, MapNode node)

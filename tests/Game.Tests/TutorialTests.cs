@@ -30,6 +30,25 @@ public class TutorialTests
         Assert.Equal("QuestionMark1", Singleton<SystemTutorial>.Get.GetCurrentRoomNodeName());
     }
 
+    // A map whose later rooms are not reached through links from the first: every room is still built into the map.
+    [Fact]
+    public void ATutorialMapInTwoPartsHoldsAllItsRooms()
+    {
+        GameRun.Boot(null);
+        GameRun.Frames(200);
+        System.Array map = Build.Get<System.Array>(Constants.Get.m_prefabSystemTutorial, "m_map");
+        object bigFight = null;
+        foreach (object node in map)
+        {
+            bigFight = Build.Get<string>(node, "m_name") == "BigFight" ? node : bigFight;
+        }
+        System.Array links = Build.Get<System.Array>(bigFight, "m_links");
+        Build.Set(bigFight, "m_links", System.Array.CreateInstance(links.GetType().GetElementType(), 0));
+        GameRun.Press(KeyCode.Return, 200);
+        Assert.True(SystemTutorial.GetActive());
+        Assert.Equal(map.Length, SystemLevel.MapGenerator.GetNumRooms());
+    }
+
     // Escape, then the pause menu's third entry, Quit, and the prompt's Quit: saves and loads the main menu.
     static void QuitFromPause()
     {
