@@ -478,7 +478,7 @@ public class HeroBattleManager
 		bool isSecretFifthPlayerHeroBattle = false;
 
 		// No hero left alive means the killer also died. The killed player is then treated as the
-		// survivor so the end sequence can run, and the throw happens afterwards.
+		// survivor so the end sequence can run, and the error is logged afterwards.
 		if( aliveData == null )
 		{
 			aliveData = killedData;
@@ -492,8 +492,8 @@ public class HeroBattleManager
 			CallbackOnPlayerKilled( killedData, damage );
 		}
 
-		// Also covers zero alive players. Callbacks and the end sequence run before the throw
-		// below.
+		// Also covers zero alive players. Callbacks and the end sequence run before the error
+		// below, which is logged rather than thrown so the killed player's death still completes.
 		if( aliveCount <= 1 )
 		{
 			OnHeroBattleOver( aliveData );
@@ -501,7 +501,7 @@ public class HeroBattleManager
 
 		if( isSecretFifthPlayerHeroBattle )
 		{
-			throw new System.Exception( "Hero Battle: All heroes killed!" );
+			Debug.LogError( "Hero Battle: All heroes killed!" );
 		}
 	}
 

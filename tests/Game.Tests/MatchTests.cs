@@ -83,6 +83,23 @@ public class MatchTests
         Assert.DoesNotContain("Exception", GameRun.Log.ToString());
     }
 
+    // Every hero falls in the hero battle, the last after the battle is already won: its death still completes.
+    [Fact]
+    public void TheLastHeroFallingInTheHeroBattleStillDies()
+    {
+        StartMatch();
+        Until(() => SystemLevel.GetHeroBattleActive(), 200);
+        Player last = null;
+        for (int i = 0; i < Constants.MAX_PLAYERS; ++i)
+        {
+            last = SystemPlayers.GetPlayer(i).GameObject.GetComponent<Player>();
+            last.GetHealthComponent().Suicide();
+        }
+        GameRun.Frames(2);
+        Assert.Equal(Player.ePlayerState.Dead, last.GetState());
+        Assert.DoesNotContain("Exception", GameRun.Log.ToString());
+    }
+
     // After the battle the hero bot goes through the doors to other rooms, and the camera follows it there.
     [Fact]
     public void TheHeroLeavesTheFirstRoomAndTheCameraFollows()
