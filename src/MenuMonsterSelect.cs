@@ -51,7 +51,7 @@ public class MenuMonsterSelect : MonoBehaviour
 			{
 				numInChoice -= monstersPerChoice;
 				
-				GameObject monsterObj = null;
+				GameObject monsterObj = SystemLibrary.GetMonsters()[monstersObjectIndex].m_prefab;
 				if ( !SystemUnlocks.GetLocked( monsterObj ) )
 				{
 					m_monsterObjs.Add( monsterObj );
